@@ -1,0 +1,77 @@
+using UnityEngine;
+using System.Collections.Generic;
+using RuntimeEngine;
+
+namespace QuavoTo
+{
+	public class ShopHeader : GNUIHeader
+	{
+		/// <summary>
+		/// Instance and instance are different fields. Awake sets only the lowercase one, and
+		/// Show/Close read the capitalised one.
+		/// </summary>
+		public static ShopHeader Instance;
+
+		private const string SHOP_HEADER_CONTENT = "ShopHeaderContent";
+
+		[SerializeField]
+		private Transform ShopHeaderContent;
+		
+		/// <summary>
+		/// A stack of previous parents. Show pushes onto it and Close pops, putting the header back
+		/// in its earlier container.
+		/// </summary>
+		public static List<Transform> ParentTree = new List<Transform>();
+
+
+		public static ShopHeader instance;
+		void Awake()
+		{
+			instance = this;
+		}
+		
+		// override method
+		public override void Init()
+		{
+			base.Init ();
+			
+			ShopHeaderContent = transform.Child(SHOP_HEADER_CONTENT, true);
+			GNUIManager.LoadUIBase<HeaderRubyItem>(ENGINE_V1_COMPONENT.SHOP_HEADER_RUBY_ITEM, ShopHeaderContent);
+			GNUIManager.LoadUIBase<HeaderTicketItem>(ENGINE_V1_COMPONENT.SHOP_HEADER_TICKET_ITEM, ShopHeaderContent);
+		}
+		
+		private static void Hide()
+		{
+			if(instance)
+				instance.HideImmediately ();
+		}
+
+		public static void Show(Transform container)
+		{
+			if (!Instance)
+			{
+				var obj = GNUIManager.LoadUIBase<ShopHeader>(ENGINE_V1_COMPONENT.SHOP_HEADER, container);
+			}
+			else 
+			{
+				ParentTree.Add (Instance.transform.parent);
+				Instance.transform.parent = container;
+			}
+		}
+
+		public static void Close()
+		{
+			// When the stack is empty, Close hides the header rather than reparenting it.
+			if (ParentTree.Count == 0)
+			{
+				Hide ();
+			}
+			else 
+			{
+				var container = ParentTree [ParentTree.Count - 1];
+				Instance.transform.parent = container;
+				ParentTree.Remove (container);
+			}
+		}
+	}
+}

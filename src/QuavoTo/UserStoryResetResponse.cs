@@ -1,0 +1,41 @@
+using MsgPack;
+using MsgPack.Serialization;
+
+
+namespace QuavoTo
+{
+	/// <summary>
+	/// ドラマ閲覧状態リセット（未再生とする）
+	/// </summary>
+	public class UserStoryResetResponse : ApiResponse
+	{
+		/// <summary>
+		/// 初期化
+		/// </summary>
+		public UserStoryResetResponse()
+			: base()
+		{
+
+		}
+
+		/// <summary>
+		/// パック解除
+		/// </summary>
+		public static void Unpack(MessagePackObject obj)
+		{
+			// No keys are handled, so unpacking either completes or throws on a malformed reply.
+			var data = obj.AsDictionary();
+
+			foreach (var d in data)
+			{
+				var key = d.Key.AsString();
+				MessagePackObject value = d.Value;
+
+				switch (key)
+				{
+					// 現状はエラーが出ないか否かのチェックのみ
+				}
+			}
+		}
+	}
+}
