@@ -1,0 +1,21 @@
+// The host's part of the scenes: the objects a Unity scene would hold, built in code.
+using System;
+using UnityEngine;
+
+namespace QuavoTo.Player
+{
+	public static class Scenes
+	{
+		public static void Register(string[] args)
+		{
+		}
+
+		/// <summary>The first scene: the managers.</summary>
+		public static void BuildFirst()
+		{
+			var managers = new GameObject("Managers");
+			managers.AddComponent<FileIOManager>();
+			UnityEngine.Object.DontDestroyOnLoad(managers);
+		}
+	}
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace QuavoTo
+{
+	public static partial class QuavoToMethodExtensions
+	{
+		public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+		{
+			foreach (var item in items)
+				action(item);
+		}
+
+		/// <summary>The cached component, or the object's own, which is then cached.</summary>
+		public static T GetComponentCache<T>(this GameObject gameObject, ref T cache) where T : Component
+		{
+			if (cache == null)
+				cache = gameObject.GetComponent<T>();
+			return cache;
+		}
+
+		public static void DestroyChildren(this Transform transform)
+		{
+			foreach (Transform child in transform)
+				UnityEngine.Object.Destroy(child.gameObject);
+		}
+
+		/// <summary>The component T on the descendant at the path, or null.</summary>
+		public static T Find<T>(this Transform transform, string path) where T : Component
+		{
+			var child = transform.Find(path);
+			return child != null ? child.GetComponent<T>() : null;
+		}
+
+		/// <summary>A new child object of that name with a T on it.</summary>
+		public static T AddChildGameObjectComponent<T>(this Transform transform, string name) where T : Component
+		{
+			var child = new GameObject(name);
+			transform.AddChild(child);
+			return child.AddComponent<T>();
+		}
+
+		/// <summary>Parents the child keeping its local values, and gives its tree the parent's layer.</summary>
+		public static void AddChild(this Transform parent, GameObject child)
+		{
+			child.transform.SetParent(parent, false);
+			SetLayer(child.transform, parent.gameObject.layer);
+		}
+
+		private static void SetLayer(Transform t, int layer)
+		{
+			t.gameObject.layer = layer;
+			foreach (Transform c in t)
+				SetLayer(c, layer);
+		}
+	}
+}

@@ -1,0 +1,282 @@
+// Stand-in for the Unity engine: Time, Input, Screen, Application, Debug, PlayerPrefs, SceneManager and the attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public static partial class Time
+	{
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static float timeSinceLevelLoad => time;
+		public static float smoothDeltaTime => deltaTime;
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float timeScale { get; set; } = 1f;
+		public static int frameCount { get; private set; }
+
+		internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f; timeScale = 1f; frameCount = 0; }
+		internal static void Advance(float dt)
+		{
+			unscaledDeltaTime = dt;
+			deltaTime = dt * timeScale;
+			unscaledTime += dt;
+			realtimeSinceStartup += dt;
+			time += deltaTime;
+			frameCount++;
+		}
+	}
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+		public int tapCount { get; set; }
+	}
+
+	public static partial class Input
+	{
+		internal static Vector3 s_mouse;
+		internal static float s_wheelNext;
+		static float s_wheel;
+		static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
+		static readonly List<(KeyCode key, bool down)> s_pending = new List<(KeyCode, bool)>();
+
+		internal static void Reset() { s_mouse = Vector3.zero; s_wheel = s_wheelNext = 0f; s_held.Clear(); s_down.Clear(); s_up.Clear(); s_pending.Clear(); }
+		internal static void SetButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
+		internal static void SetKey(KeyCode key, bool down) => s_pending.Add((key, down));
+		internal static void BeginFrame()
+		{
+			s_down.Clear(); s_up.Clear();
+			s_wheel = s_wheelNext; s_wheelNext = 0f;
+			// one change of each key a frame, so a press and a release given together span two frames
+			var done = new HashSet<KeyCode>();
+			foreach (var p in s_pending.ToList())
+			{
+				if (!done.Add(p.key)) continue;
+				s_pending.Remove(p);
+				if (p.down) { if (s_held.Add(p.key)) s_down.Add(p.key); }
+				else if (s_held.Remove(p.key)) s_up.Add(p.key);
+			}
+		}
+
+		public static Vector3 mousePosition => s_mouse;
+		public static Vector2 mouseScrollDelta => new Vector2(0f, s_wheel);
+		public static bool mousePresent => true;
+		public static bool GetMouseButton(int button) => s_held.Contains(KeyCode.Mouse0 + button);
+		public static bool GetMouseButtonDown(int button) => s_down.Contains(KeyCode.Mouse0 + button);
+		public static bool GetMouseButtonUp(int button) => s_up.Contains(KeyCode.Mouse0 + button);
+		public static bool GetKey(KeyCode key) => s_held.Contains(key);
+		public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
+		public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
+		public static bool GetKey(string name) => GetKey(Parse(name));
+		public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
+		public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
+		static KeyCode Parse(string name) => Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
+		public static bool anyKey => s_held.Count > 0;
+		public static bool anyKeyDown => s_down.Count > 0;
+		public static bool GetButtonDown(string name) => name == "Cancel" ? GetKeyDown(KeyCode.Escape) : name == "Submit" && GetKeyDown(KeyCode.Return);
+		public static float GetAxis(string name) => name == "Mouse ScrollWheel" ? s_wheel : 0f;
+		public static float GetAxisRaw(string name) => GetAxis(name);
+		public static int touchCount => 0;
+		public static bool touchSupported => false;
+		public static bool multiTouchEnabled { get; set; }
+		public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+	}
+
+	public enum KeyCode
+	{
+		None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+		Quote = 39, Comma = 44, Minus = 45, Period = 46, Slash = 47,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		Semicolon = 59, Equals = 61, LeftBracket = 91, Backslash = 92, RightBracket = 93, BackQuote = 96,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Delete = 127,
+		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+		KeypadEnter = 271,
+		UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
+		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+		RightCommand = 309, LeftCommand = 310, LeftWindows = 311, RightWindows = 312,
+		Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
+	}
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+		public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+	}
+	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }
+	public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+	public static partial class Screen
+	{
+		public static int width { get; private set; } = 1920;
+		public static int height { get; private set; } = 1080;
+		public static float dpi => 96f;
+		public static bool fullScreen { get; set; }
+		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static Rect safeArea => new Rect(0, 0, width, height);
+		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+		public static Resolution[] resolutions => new[] { currentResolution };
+		internal static void SetSize(int w, int h) { width = w; height = h; }
+		public static void SetResolution(int w, int h, bool fullscreen) { SetSize(w, h); fullScreen = fullscreen; }
+	}
+
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+	public enum SystemLanguage { English = 10, Japanese = 22, Unknown = 42 }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+	public static partial class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		public static event LogCallback logMessageReceived;
+		public static event LogCallback logMessageReceivedThreaded;
+		public static bool isPlaying => true;
+		public static bool isEditor => false;
+		public static bool isMobilePlatform => false;
+		public static bool isFocused => true;
+		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static SystemLanguage systemLanguage => SystemLanguage.English;
+		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+		public static string version => "1.0";
+		public static string identifier => "quavoto.player";
+		public static string productName => "QuavoTo";
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static string dataPath => EngineHost.ResourceRoot;
+		public static string streamingAssetsPath => Path.Combine(EngineHost.ResourceRoot, "StreamingAssets");
+		public static string persistentDataPath => Path.Combine(EngineHost.DataRoot, "persistent");
+		public static string temporaryCachePath => Path.Combine(EngineHost.DataRoot, "cache");
+		/// <summary>The stand-in has no browser: it prints the address.</summary>
+		public static void OpenURL(string url) => Console.WriteLine("OpenURL " + url);
+		public static void Quit() => EngineHost.QuitRequested = true;
+		internal static void Log(string message, string stack, LogType type)
+		{
+			logMessageReceived?.Invoke(message, stack, type);
+			logMessageReceivedThreaded?.Invoke(message, stack, type);
+		}
+	}
+
+	public static partial class Debug
+	{
+		public static bool isDebugBuild => EngineHost.DebugBuild;
+		/// <summary>Log output goes to standard error, so the player's replies stay alone on standard output.</summary>
+		public static bool Quiet { get; set; }
+		static void Write(LogType type, object message)
+		{
+			var text = message?.ToString() ?? "Null";
+			if (!Quiet)
+				Console.Error.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
+			Application.Log(text, "", type);
+		}
+		public static void Log(object message) => Write(LogType.Log, message);
+		public static void Log(object message, Object context) => Write(LogType.Log, message);
+		public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+		public static void LogWarning(object message) => Write(LogType.Warning, message);
+		public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+		public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+		public static void LogError(object message) => Write(LogType.Error, message);
+		public static void LogError(object message, Object context) => Write(LogType.Error, message);
+		public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+		public static void LogException(Exception e) => Write(LogType.Exception, e);
+		public static void LogException(Exception e, Object context) => Write(LogType.Exception, e);
+		public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message ?? "Assertion failed"); }
+	}
+
+	/// <summary>Key-value settings kept in memory and written to persistentDataPath by Save().</summary>
+	public static partial class PlayerPrefs
+	{
+		static Dictionary<string, object> s_values;
+		static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.json");
+		static Dictionary<string, object> Values
+		{
+			get
+			{
+				if (s_values != null)
+					return s_values;
+				s_values = new Dictionary<string, object>();
+				if (File.Exists(FilePath))
+				{
+					var data = LitJson.JsonMapper.ToObject(File.ReadAllText(FilePath));
+					foreach (var k in data.Keys)
+					{
+						var v = data[k];
+						s_values[k] = v.IsInt ? (object)(int)v : v.IsDouble ? (object)(float)(double)v : (string)v;
+					}
+				}
+				return s_values;
+			}
+		}
+		internal static void Reset() { s_values = null; }
+		public static bool HasKey(string key) => Values.ContainsKey(key);
+		public static void DeleteKey(string key) => Values.Remove(key);
+		public static void DeleteAll() => Values.Clear();
+		public static int GetInt(string key, int def = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : def;
+		public static float GetFloat(string key, float def = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : def;
+		public static string GetString(string key, string def = "") => Values.TryGetValue(key, out var v) && v is string s ? s : def;
+		public static void SetInt(string key, int value) => Values[key] = value;
+		public static void SetFloat(string key, float value) => Values[key] = value;
+		public static void SetString(string key, string value) => Values[key] = value;
+		public static void Save()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+			var w = new LitJson.JsonData();
+			w.SetJsonType(LitJson.JsonType.Object);
+			foreach (var p in Values)
+				w[p.Key] = p.Value is int i ? new LitJson.JsonData(i) : p.Value is float f ? new LitJson.JsonData((double)f) : new LitJson.JsonData((string)p.Value);
+			File.WriteAllText(FilePath, w.ToJson());
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+	[AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
+	[AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } public RequireComponent(Type a, Type b) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
+	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+	[AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
+}
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+	public struct Scene
+	{
+		public string name { get; internal set; }
+		public bool isLoaded => true;
+	}
+	public static partial class SceneManager
+	{
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		internal static void RaiseLoaded(string name) => sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single);
+		/// <summary>Runs the builder the host registered for that name, after destroying what was not kept.</summary>
+		public static void LoadScene(string name) => EngineHost.LoadScene(name);
+		public static void LoadScene(string name, LoadSceneMode mode) => EngineHost.LoadScene(name);
+		public static AsyncOperation LoadSceneAsync(string name) { EngineHost.LoadScene(name); return new AsyncOperation(); }
+		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode) => LoadSceneAsync(name);
+		public static Scene GetActiveScene() => new Scene { name = EngineHost.CurrentScene };
+	}
+}
