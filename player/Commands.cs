@@ -27,6 +27,37 @@ namespace QuavoTo.Player
 				case "dump":
 					Console.Write(Dump());
 					break;
+				case "click":
+					Click(rest);
+					EngineHost.RunFrame(Step);
+					break;
+				case "tap": {
+					var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					EngineHost.SetMousePosition(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+					EngineHost.SetMouseButton(0, true);
+					EngineHost.SetMouseButton(0, false);
+					EngineHost.RunFrames(2, Step);
+					break;
+				}
+				case "key": {
+					var key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
+					EngineHost.SetKey(key, true);
+					EngineHost.SetKey(key, false);
+					EngineHost.RunFrames(2, Step);
+					break;
+				}
+				case "type": {
+					int at = rest.IndexOf(' ');
+					var input = Find(at < 0 ? rest : rest.Substring(0, at)).GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException("no InputField at " + rest);
+					input.text = at < 0 ? "" : rest.Substring(at + 1);
+					input.onEndEdit.Invoke(input.text);
+					EngineHost.RunFrame(Step);
+					break;
+				}
+				case "wheel":
+					EngineHost.AddWheel(float.Parse(rest, CultureInfo.InvariantCulture));
+					EngineHost.RunFrame(Step);
+					break;
 				case "quit":
 					return false;
 				default:
@@ -34,6 +65,39 @@ namespace QuavoTo.Player
 					break;
 			}
 			return true;
+		}
+
+		static GameObject Find(string path) => GameObject.Find(path) ?? throw new ArgumentException("no active object " + path);
+
+		/// <summary>As a pointer click does: a Button calls onClick, a Toggle flips.</summary>
+		static void Click(string path)
+		{
+			var go = Find(path);
+			var button = go.GetComponent<UnityEngine.UI.Button>();
+			var toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+			if (button != null && button.enabled && button.interactable)
+				button.onClick.Invoke();
+			else if (toggle != null && toggle.enabled && toggle.interactable)
+				toggle.isOn = !toggle.isOn;
+			else
+				throw new ArgumentException("no Button or Toggle to click at " + path);
+		}
+
+		/// <summary>What a UI object shows: text, image, button label, toggle state, input text.</summary>
+		static string DescribeUI(GameObject go)
+		{
+			var parts = new System.Collections.Generic.List<string>();
+			var text = go.GetComponent<UnityEngine.UI.Text>();
+			if (text != null) parts.Add("text \"" + text.text + "\"");
+			var image = go.GetComponent<UnityEngine.UI.Image>();
+			if (image != null) parts.Add("image " + (image.sprite != null ? image.sprite.name : "none") + (image.color.a < 1f ? string.Format(CultureInfo.InvariantCulture, " alpha {0:0.##}", image.color.a) : ""));
+			var button = go.GetComponent<UnityEngine.UI.Button>();
+			if (button != null) parts.Add("button \"" + (go.GetComponentInChildren<UnityEngine.UI.Text>()?.text ?? "") + "\"");
+			var toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+			if (toggle != null) parts.Add("toggle " + (toggle.isOn ? "on" : "off"));
+			var input = go.GetComponent<UnityEngine.UI.InputField>();
+			if (input != null) parts.Add("input \"" + input.text + "\"");
+			return parts.Count > 0 ? "[" + string.Join(", ", parts) + "]" : null;
 		}
 
 		/// <summary>The active objects, indented by depth, with what they show.</summary>
@@ -63,6 +127,6 @@ namespace QuavoTo.Player
 		}
 
 		/// <summary>Each says what an object shows (its text, image, sound), or null.</summary>
-		public static readonly System.Collections.Generic.List<Func<GameObject, string>> Describers = new System.Collections.Generic.List<Func<GameObject, string>>();
+		public static readonly System.Collections.Generic.List<Func<GameObject, string>> Describers = new System.Collections.Generic.List<Func<GameObject, string>> { DescribeUI };
 	}
 }

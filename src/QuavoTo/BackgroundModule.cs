@@ -229,6 +229,7 @@ namespace QuavoTo
 			}
 			if (immediate.fade != null)
 			{
+				m_fadeToBackground = Clone<BackgroundState>(immediate.fade.to);
 				// With no old background there is nothing to fade out, so the fade starts from
 				// black on the new one.
 				if (string.IsNullOrEmpty(immediate.fade.from.type)) {
@@ -240,7 +241,6 @@ namespace QuavoTo
 					// 페이드 아웃 시작
 					m_fadeState = FadeState.FADE_OUT;
 					SetBackground(immediate.fade.from);
-					m_fadeToBackground = Clone<BackgroundState>(immediate.fade.to);
 				}
 				m_fadeTime = 1;
 				// A zero fade time is never queued, so this division only sees positive times.

@@ -9,7 +9,7 @@ namespace QuavoTo {
 /// Scene camera commands. Script commands only edit scene state; ApplyState turns that state into
 /// camera calls, so saved states can be replayed.
 /// </summary>
-public class CameraModule: ModuleBase<UIModule>
+public class CameraModule: ModuleBase<CameraModule>
 {
 	public CameraModule()
 		: base()

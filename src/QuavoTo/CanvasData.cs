@@ -755,7 +755,8 @@ namespace QuavoTo
 				foreach (XmlElement n in node.SelectNodes("include"))
 				{
 					// Include paths are resolved relative to the including file's folder with '/'.
-					var tmp = Path.GetDirectoryName(name) + '/' + n.GetAttribute("path");
+					var dir = Path.GetDirectoryName(name);
+					var tmp = string.IsNullOrEmpty(dir) ? n.GetAttribute("path") : dir + '/' + n.GetAttribute("path");
 
 					if (!load(tmp))
 						return false;

@@ -195,7 +195,7 @@ namespace QuavoTo
 			return true;
 		}
 
-		public static void Reorder(string back, string front)
+		public static void Reorder(string back, string front = null)
 		{
 			int b = GetIdx(back);
 			int f = GetIdx(front);

@@ -210,10 +210,12 @@ namespace QuavoTo
 								{
 									c.animation = arg.Value;
 									c.animationLoop = true;
+									continue;
 								}
 								else if (arg.Key == "flip")
 								{
 									c.flip = ParseBool(arg.Value);
+									continue;
 								}
 								else if (c.location.ParseKey(arg.Key, arg.Value))
 								{

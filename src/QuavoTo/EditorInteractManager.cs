@@ -413,11 +413,17 @@ namespace QuavoTo
 					{
 						string canvasURL = msg.GetArg("canvasURL", string.Empty);
 						// Without canvasURL, the held canvas is loaded into CanvasManager and null
-						// is passed so the engine does not load a canvas itself.
+						// is passed so the engine does not load a canvas itself. A canvas given by
+						// canvasURL is held for GetCanvasTypes and later starts.
 						if (string.IsNullOrEmpty(canvasURL))
 						{
 							CanvasManager.Load(m_canvas);
 							canvasURL = null;
+						}
+						else
+						{
+							m_canvas = new CanvasData();
+							m_canvas.Load(canvasURL);
 						}
 						SingletonMonoBehaviour<GameManager>.Instance.StartWithScript(script, canvasURL, msg.GetArg("command", 0), 1);
 					}
@@ -492,7 +498,7 @@ namespace QuavoTo
 				}
 				case "Ping":
 				{
-					return RequestResult(requestID, "Pong");
+					return RequestResult(requestID, "\"Pong\"");
 				}
 				case "Test":
 				{

@@ -423,12 +423,12 @@ namespace QuavoTo {
             return Single.TryParse(s, out v) ? v : def;
         }
 
-        protected static int ParseInt(string s, int def) {
+        protected static int ParseInt(string s, int def = 0) {
             int v;
             return Int32.TryParse(s, out v) ? v : def;
         }
 
-        protected static bool ParseBool(string s, bool def) {
+        protected static bool ParseBool(string s, bool def = false) {
             bool v;
             return Boolean.TryParse(s, out v) ? v : def;
         }

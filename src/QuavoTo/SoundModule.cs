@@ -168,11 +168,6 @@ namespace QuavoTo {
 
             var imCurrent = state_.Immediate<ImmediateState>();
             // Voice
-            if (imCurrent.voiceStop) {
-                // voice_stop also stops the music channel at once.
-                AudioManager.Stop(AudioGroup.GroupType.BGM, bgmChannel, 0);
-            }
-
             // A new voice cuts off the one before it.
             if (imCurrent.voices.Count > 0 || imCurrent.voiceStop) {
                 AudioManager.Stop(AudioGroup.GroupType.VOICE, voiceChannel, 0);

@@ -101,7 +101,7 @@ namespace QuavoTo {
                 {
                         quakeevent.duration = System.Convert.ToSingle(args[0]);
                         // Any "v" in the argument means vertical.
-                        quakeevent.type = args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.VERTICAL : CameraManager.QUAKE_TYPE.HORIZONTAL;
+                        quakeevent.type = args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL;
                         quakeevent.strength = System.Convert.ToSingle(args[2]);
                 }
                 state.Immediate<ImmediateState>().quake = quakeevent;

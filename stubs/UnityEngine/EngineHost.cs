@@ -450,6 +450,8 @@ namespace UnityEngine
 		{
 			if (v is Object o)
 				return map.TryGetValue(o, out var m) ? m : o;
+			if (v is Events.UnityEventBase ev)
+				return ev.CopyForInstance(g => g != null && map.TryGetValue(g, out var mg) ? (GameObject)mg : g);
 			if (v is Array arr && typeof(Object).IsAssignableFrom(type.GetElementType()))
 			{
 				var na = Array.CreateInstance(type.GetElementType(), arr.Length);

@@ -11,8 +11,19 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public int sortingLayerID { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public Material material { get => m_materials.Length > 0 ? m_materials[0] : null; set => m_materials = new[] { value }; }
-		public Material sharedMaterial { get => material; set => material = value; }
+		Material m_instance;
+		/// <summary>This renderer's own copy of its first material, made on the first read (as Unity does).</summary>
+		public Material material
+		{
+			get
+			{
+				if (m_materials.Length == 0 || ReferenceEquals(m_materials[0], null)) return null;
+				if (!ReferenceEquals(m_materials[0], m_instance)) m_materials[0] = m_instance = new Material(m_materials[0]);
+				return m_instance;
+			}
+			set => m_materials = new[] { value };
+		}
+		public Material sharedMaterial { get => m_materials.Length > 0 ? m_materials[0] : null; set => m_materials = new[] { value }; }
 		public Material[] materials { get => m_materials; set => m_materials = value ?? new Material[0]; }
 		public Material[] sharedMaterials { get => materials; set => materials = value; }
 		/// <summary>World bounds; renderers that know their size give them.</summary>

@@ -1,0 +1,36 @@
+using UnityEngine;
+
+namespace QuavoTo
+{
+	/// <summary>
+	/// Plain stand-in of the analytics service: an event the game reports.
+	/// </summary>
+	public class AnalyticsData
+	{
+	}
+
+	/// <summary>
+	/// A script's metrics command: its key and value with the chapter and episode it came from.
+	/// </summary>
+	public class MetricsAnalyticsData : AnalyticsData
+	{
+		public int chapter_id;
+		public int episode_id;
+		public string key;
+		public string value;
+	}
+
+	/// <summary>
+	/// Plain stand-in of the analytics service: each pushed event is kept in Pushed and printed as JSON.
+	/// </summary>
+	public static class AnalyticsHelper
+	{
+		public static readonly System.Collections.Generic.List<AnalyticsData> Pushed = new System.Collections.Generic.List<AnalyticsData>();
+
+		public static void PushData(AnalyticsData data, bool immediate = true)
+		{
+			Pushed.Add(data);
+			Debug.Log("analytics " + data.GetType().Name + " " + JsonHelper.ToJson(data));
+		}
+	}
+}

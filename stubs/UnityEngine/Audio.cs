@@ -1,0 +1,26 @@
+// Stand-in for the Unity engine: AudioSource, which plays a clip by game time (no sound is made).
+namespace UnityEngine
+{
+	public partial class AudioSource : Behaviour
+	{
+		float m_start;
+		bool m_playing;
+
+		public AudioClip clip { get; set; }
+		public bool loop { get; set; }
+		public float volume { get; set; } = 1f;
+		public bool mute { get; set; }
+
+		/// <summary>Playing until stopped when looping, else until the clip's length has passed.</summary>
+		public bool isPlaying => m_playing && clip != null && (loop || Time.time - m_start < clip.length);
+		public float time => isPlaying ? (loop && clip.length > 0 ? (Time.time - m_start) % clip.length : Time.time - m_start) : 0f;
+
+		public void Play()
+		{
+			m_start = Time.time;
+			m_playing = true;
+		}
+
+		public void Stop() => m_playing = false;
+	}
+}

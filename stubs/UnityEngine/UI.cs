@@ -1,0 +1,105 @@
+// Stand-in for the Unity engine: uGUI data holders with their events (UnityEngine.UI Graphic, Text, Image, Selectable,
+// Button, Toggle, InputField, ScrollRect) and Animator (parameters kept, no states played); nothing is drawn.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+	/// <summary>Keeps the parameters set on it: a trigger reads true from GetBool until it is reset.</summary>
+	public partial class Animator : Behaviour
+	{
+		Dictionary<string, bool> m_bools;	// made on first use, so a copy never shares its view's
+		public void SetBool(string name, bool value) => (m_bools ??= new Dictionary<string, bool>())[name] = value;
+		public bool GetBool(string name) => m_bools != null && m_bools.TryGetValue(name, out var v) && v;
+		public void SetTrigger(string name) => SetBool(name, true);
+		public void ResetTrigger(string name) => SetBool(name, false);
+	}
+}
+
+namespace UnityEngine.UI
+{
+	public partial class Graphic : MonoBehaviour
+	{
+		public Color color = Color.white;
+	}
+
+	public partial class Text : Graphic
+	{
+		public string text = "";
+		public int fontSize = 14;
+
+		/// <summary>The width the text takes: half the font size a narrow character, the whole for a wide one.</summary>
+		public float preferredWidth
+		{
+			get
+			{
+				float w = 0f;
+				foreach (var c in text ?? "")
+					w += (c < 0x1100 ? 0.5f : 1f) * fontSize;
+				return w;
+			}
+		}
+	}
+
+	public partial class Image : Graphic
+	{
+		public Sprite sprite;
+	}
+
+	public partial class Selectable : MonoBehaviour
+	{
+		public bool interactable = true;
+		public Graphic targetGraphic;
+		public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+	}
+
+	public partial class Button : Selectable
+	{
+		public class ButtonClickedEvent : UnityEvent { }
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+	}
+
+	public partial class Toggle : Selectable
+	{
+		public class ToggleEvent : UnityEvent<bool> { }
+		public ToggleEvent onValueChanged = new ToggleEvent();
+		bool m_IsOn;
+		/// <summary>Setting a new value calls onValueChanged.</summary>
+		public bool isOn
+		{
+			get => m_IsOn;
+			set
+			{
+				if (m_IsOn == value) return;
+				m_IsOn = value;
+				onValueChanged.Invoke(value);
+			}
+		}
+	}
+
+	public partial class InputField : Selectable
+	{
+		public class OnChangeEvent : UnityEvent<string> { }
+		public class SubmitEvent : UnityEvent<string> { }
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+		public SubmitEvent onEndEdit = new SubmitEvent();
+		string m_Text = "";
+		/// <summary>Setting a new value calls onValueChanged.</summary>
+		public string text
+		{
+			get => m_Text;
+			set
+			{
+				value = value ?? "";
+				if (m_Text == value) return;
+				m_Text = value;
+				onValueChanged.Invoke(value);
+			}
+		}
+	}
+
+	public partial class ScrollRect : MonoBehaviour
+	{
+		public Vector2 normalizedPosition;
+	}
+}
