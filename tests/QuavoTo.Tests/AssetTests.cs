@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using QuavoTo;
+using UnityEngine;
+using Xunit;
+
+namespace QuavoTo.Tests
+{
+	public class AssetTests : IDisposable
+	{
+		/// <summary>Serves resources from memory and counts the loads.</summary>
+		class MemoryProvider : ResourcesProvider
+		{
+			public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+			public int loads;
+			protected override byte[] LoadDataImplementation(string name) { loads++; return files.TryGetValue(name, out var d) ? d : null; }
+		}
+
+		class Textures : SharedTextures
+		{
+			public IEnumerable<string> Cached => m_lru;
+		}
+
+		readonly MemoryProvider m_files = new MemoryProvider();
+
+		public AssetTests()
+		{
+			EngineHost.Reset();
+			ResourcesProvider.provider = m_files;
+		}
+
+		public void Dispose() { ResourcesProvider.provider = null; }
+
+		static byte[] Bytes(Action<BinaryWriter> write)
+		{
+			var ms = new MemoryStream();
+			using (var w = new BinaryWriter(ms)) write(w);
+			return ms.ToArray();
+		}
+
+		static byte[] Dds(int w, int h, uint pfFlags, string fourCC, uint bits, uint[] masks, byte[] pixels) => Bytes(b =>
+		{
+			b.Write(Encoding.ASCII.GetBytes("DDS ")); b.Write(124u); b.Write(0x1007u); b.Write(h); b.Write(w);
+			for (int i = 0; i < 14; i++) b.Write(0u);
+			b.Write(32u); b.Write(pfFlags); b.Write(Encoding.ASCII.GetBytes(fourCC ?? "\0\0\0\0")); b.Write(bits);
+			foreach (var m in masks) b.Write(m);
+			for (int i = 0; i < 5; i++) b.Write(0u);
+			b.Write(pixels);
+		});
+
+		static byte[] Ktx(uint glFormat, int w, int h, byte[] pixels) => Bytes(b =>
+		{
+			b.Write(new byte[] { 0xAB, 0x4B, 0x54, 0x58, 0x20, 0x31, 0x31, 0xBB, 0x0D, 0x0A, 0x1A, 0x0A });
+			foreach (var v in new uint[] { 0x04030201, 0, 1, 0, glFormat, 0, (uint)w, (uint)h, 0, 0, 1, 1, 0 }) b.Write(v);
+			b.Write(pixels.Length); b.Write(pixels);
+		});
+
+		static Color32 Px(Texture2D t, int x, int y) => t.GetPixel(x, y);
+
+		[Fact]
+		public void SharedTexturesDecodeEveryFormat()
+		{
+			// DDS BGRA8 with alpha, swapped to RGBA
+			m_files.files["a.dds"] = Dds(2, 1, 0x41, null, 32, new uint[] { 0xff0000, 0xff00, 0xff, 0xff000000 }, new byte[] { 10, 20, 30, 40, 1, 2, 3, 4 });
+			// DDS DXT1: one block, red and blue, pixel 0 takes colour 1
+			m_files.files["b.dds"] = Dds(4, 4, 0x4, "DXT1", 0, new uint[4], new byte[] { 0x00, 0xF8, 0x1F, 0x00, 1, 0, 0, 0 });
+			m_files.files["c.ktx"] = Ktx(0x1908, 1, 1, new byte[] { 5, 6, 7, 8 });
+			// BMP 24 bits 2x2, rows bottom up padded to 8 bytes
+			m_files.files["d.bmp"] = Bytes(b =>
+			{
+				b.Write((ushort)0x4D42); b.Write(70); b.Write(0); b.Write(54);
+				b.Write(40); b.Write(2); b.Write(2); b.Write((ushort)1); b.Write((ushort)24); b.Write(0); b.Write(16); b.Write(0); b.Write(0); b.Write(0); b.Write(0);
+				b.Write(new byte[] { 0, 0, 255, 0, 255, 0, 0, 0, 255, 0, 0, 255, 255, 0, 0, 0 });
+			});
+			// TGA run-length 32 bits, 2x1 of one repeated pixel
+			m_files.files["e.tga"] = new byte[] { 0, 0, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 1, 0, 32, 8, 0x81, 30, 20, 10, 99 };
+			m_files.files["f.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
+
+			var textures = new SharedTextures();
+			var dds = textures.Load("a.dds");
+			Assert.Equal(TextureFormat.RGBA32, dds.format);
+			Assert.Equal(new Color32(30, 20, 10, 40).ToString(), Px(dds, 0, 0).ToString());
+			var dxt = textures.Load("b.dds");
+			Assert.Equal(TextureFormat.DXT1, dxt.format);
+			Assert.Equal("RGBA(0, 0, 255, 255)", Px(dxt, 0, 0).ToString());
+			Assert.Equal("RGBA(255, 0, 0, 255)", Px(dxt, 3, 3).ToString());
+			Assert.Equal("RGBA(5, 6, 7, 8)", Px(textures.Load("c.ktx"), 0, 0).ToString());
+			var bmp = textures.Load("d.bmp");
+			Assert.Equal("RGBA(255, 0, 0, 255)", Px(bmp, 0, 0).ToString());
+			Assert.Equal("RGBA(0, 255, 255, 255)", Px(bmp, 1, 1).ToString());
+			var tga = textures.Load("e.tga");
+			Assert.Equal("RGBA(10, 20, 30, 99)", Px(tga, 1, 0).ToString());
+			var png = textures.Load("f.png");
+			Assert.Equal("RGBA(0, 0, 255, 255)", Px(png, 1, 0).ToString());
+			Assert.Equal("f.png", png.name);
+			Assert.Null(textures.Load("missing.png"));
+		}
+
+		[Fact]
+		public void UnknownDdsAndKtxFormatsGiveNoTexture()
+		{
+			Assert.Null(DDSLoader.Load(Dds(1, 1, 0, null, 0, new uint[4], new byte[4])));
+			Assert.Null(DDSLoader.Load(Dds(1, 1, 0x40, null, 24, new uint[] { 1, 2, 4, 0 }, new byte[4])));
+			Assert.Null(KTXLoader.Load(Ktx(0x1234, 1, 1, new byte[4])));
+			Assert.Null(DDSLoader.Load(new byte[200]));
+		}
+
+		[Fact]
+		public void TextureCacheEvictsLeastUsedAndReusesLiveOnes()
+		{
+			foreach (var n in new[] { "a", "b", "c" })
+				m_files.files[n] = Ktx(0x1908, 4, 4, new byte[64]);
+			var textures = new Textures { LimitCount = 2 };
+			var a = textures.Load("a");
+			textures.Load("b");
+			textures.Load("a");
+			textures.Load("c");
+			Assert.Equal(new[] { "a", "c" }, textures.Cached);
+			Assert.Equal(3, m_files.loads);
+
+			// 64 bytes each: the third load finds 128 >= 100 and drops the least used
+			textures.LimitCount = 0;
+			textures.MemLimitCount = 100;
+			Assert.Equal(new[] { "c" }, textures.Cached);
+			Assert.Same(a, textures.Load("a"));
+			Assert.Equal(3, m_files.loads);
+			Assert.Equal(64, SharedTextures.GetMemSize(a));
+		}
+
+		[Fact]
+		public void AnimationCurvesAreSampledByTime()
+		{
+			m_files.files["anim.xml"] = Encoding.UTF8.GetBytes("\uFEFF<animation loop=\"true\"><curve name=\"pos\" type=\"vec2\">" +
+				"<f t=\"0.2\" x=\"0\" y=\"10\"/><f t=\"0.6\" x=\"4\" y=\"30\"/></curve>" +
+				"<curve name=\"alpha\" type=\"float\"><f t=\"0\" v=\"1\"/><f t=\"1\" v=\"0\"/></curve></animation>");
+			var anim = new SharedAnimations().Load("anim.xml");
+			Assert.Equal(1000, anim.Length);
+			var pos = anim.GetCurve<Vector2>("pos");
+			Assert.Equal(new Vector2(1, 15), pos.Get(300));
+			Assert.Equal(new Vector2(0, 10), pos.Get(100));
+			Assert.Equal(new Vector2(4, 30), pos.Get(800));
+			var alpha = anim.GetCurve<float>("alpha");
+			Assert.Equal(0.75f, alpha.Get(2250), 3);
+			Assert.Null(anim.GetCurve<float>("pos"));
+			Assert.Null(new SharedAnimations().Load("missing.xml"));
+		}
+
+		static byte[] Wav(int channels, int rate, int bits, int dataBytes) => Bytes(b =>
+		{
+			b.Write(Encoding.ASCII.GetBytes("RIFF")); b.Write(36 + 8 + dataBytes); b.Write(Encoding.ASCII.GetBytes("WAVE"));
+			b.Write(Encoding.ASCII.GetBytes("LIST")); b.Write(4); b.Write(Encoding.ASCII.GetBytes("INFO"));
+			b.Write(Encoding.ASCII.GetBytes("fmt ")); b.Write(16); b.Write((short)1); b.Write((short)channels); b.Write(rate);
+			b.Write(rate * channels * bits / 8); b.Write((short)(channels * bits / 8)); b.Write((short)bits);
+			b.Write(Encoding.ASCII.GetBytes("data")); b.Write(dataBytes); b.Write(new byte[dataBytes]);
+		});
+
+		[Fact]
+		public void SoundsGetTheirLengthFromTheData()
+		{
+			m_files.files["a.wav"] = Wav(2, 8000, 16, 32000);
+			m_files.files["bad.wav"] = Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVE");
+			m_files.files["c.mp3"] = new byte[32000];
+			var sounds = new SharedSounds();
+			var wav = sounds.Load("a.wav");
+			Assert.Equal(2, wav.channels);
+			Assert.Equal(1f, wav.length, 3);
+			Assert.Null(sounds.Load("bad.wav"));
+			Assert.Equal(2f, sounds.Load("c.mp3").length, 1);
+		}
+	}
+}
