@@ -425,8 +425,9 @@ namespace QuavoTo {
         }
 
         static void WriteString(BinaryWriter bw, string s) {
-            bw.Write((ushort)s.Length);
-            bw.Write(System.Text.Encoding.UTF8.GetBytes(s));
+            var bytes = System.Text.Encoding.UTF8.GetBytes(s);
+            bw.Write((ushort)bytes.Length);
+            bw.Write(bytes);
         }
 
         static string ReadString(BinaryReader br) {
@@ -477,7 +478,7 @@ namespace QuavoTo {
             x *= x; x += w = w + 0xb5ad4eceda1ce2a9; return x >> 32 | x << 32;
         }
 
-        static private Random m_random = new Random();
+        static private System.Random m_random = new System.Random();
 
         /// <summary>
         /// Masks data in place with a repeating 68-byte sequence that depends only on seed, so

@@ -169,5 +169,120 @@ namespace QuavoTo.Tests
 			Assert.Null(sounds.Load("bad.wav"));
 			Assert.Equal(2f, sounds.Load("c.mp3").length, 1);
 		}
+
+		static byte[] Pack(string name, byte[] data, Dictionary<string, string> meta, AssetPack.CompressionType comp, uint split = 0, bool crc = true)
+		{
+			var ms = new MemoryStream();
+			Assert.True(AssetPack.Write(new BinaryWriter(ms), name, data, meta, comp, AssetPack.EncryptionType.SIMPLE_XOR, dataSplitSize: split, calculateCRC32: crc));
+			return ms.ToArray();
+		}
+
+		[Fact]
+		public void AssetPackWritesAndReadsBack()
+		{
+			var data = Encoding.UTF8.GetBytes("0123456789 story data");
+			var meta = new Dictionary<string, string> { { "名前", "アリス" }, { "w", "64" } };
+			foreach (var (comp, split) in new[] { (AssetPack.CompressionType.RAW, 0u), (AssetPack.CompressionType.RAW, 4u), (AssetPack.CompressionType.DEFLATE, 0u) })
+			{
+				var pack = new AssetPack();
+				Assert.True(pack.Open(Pack("背景/部屋.png", data, meta, comp, split)));
+				var header = pack.ReadHeader();
+				Assert.Equal("背景/部屋.png", header.name);
+				Assert.Equal("アリス", header.meta["名前"]);
+				Assert.Equal(comp, header.dataCompression);
+				var read = pack.ReadData();
+				Assert.Equal(data, read);
+				Assert.True(header.CheckCRC32(read));
+				Assert.False(header.CheckCRC32(new byte[] { 1 }));
+			}
+			// DEFLATE takes a single piece only
+			Assert.False(AssetPack.Write(new BinaryWriter(new MemoryStream()), "a", data, null, AssetPack.CompressionType.DEFLATE, dataSplitSize: 4));
+			Assert.Equal(0xCBF43926u, AssetPack.GetCRC32(Encoding.ASCII.GetBytes("123456789"), 0, 9));
+		}
+
+		[Fact]
+		public void AssetPackRejectsBadMagicVersionAndHeaderSize()
+		{
+			var good = Pack("a", new byte[] { 1, 2, 3 }, null, AssetPack.CompressionType.RAW);
+			var pack = new AssetPack();
+
+			var bad = (byte[])good.Clone(); bad[0] = (byte)'X';
+			Assert.False(pack.Open(bad));
+			Assert.Equal("not a gadp pack", pack.error);
+
+			bad = (byte[])good.Clone(); bad[4] = 2;
+			Assert.False(pack.Open(bad));
+			Assert.Equal("incompatible version", pack.error);
+
+			bad = (byte[])good.Clone(); BitConverter.GetBytes(10000).CopyTo(bad, 8);
+			Assert.True(pack.Open(bad));
+			Assert.Null(pack.ReadHeader());
+			Assert.Equal("invalid header size", pack.error);
+
+			Assert.False(pack.Open(new byte[2]));
+		}
+
+		[Fact]
+		public void ZipProviderServesEntriesAndUnwrapsPacks()
+		{
+			var ms = new MemoryStream();
+			using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+			{
+				using (var s = zip.CreateEntry("Images/bg.txt").Open()) s.Write(Encoding.UTF8.GetBytes("plain"));
+				using (var s = zip.CreateEntry("画像.gadp").Open()) s.Write(Pack("x", Encoding.UTF8.GetBytes("packed"), null, AssetPack.CompressionType.DEFLATE));
+			}
+			ms.Position = 0;
+			var zipProvider = new ZipResProvider(ms);
+			Assert.True(zipProvider.IsValid());
+			ResourcesProvider.provider = zipProvider;
+			Assert.Equal("plain", ResourcesProvider.LoadText("images/BG.txt"));
+			Assert.Equal("packed", ResourcesProvider.LoadText("画像.gadp"));
+			Assert.Null(ResourcesProvider.LoadData("none.txt"));
+		}
+
+		[Fact]
+		public void EditorProviderFallsBackToThePackAndKeepsItsMeta()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "quavoto-assets-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				File.WriteAllBytes(Path.Combine(dir, "face.gadp"), Pack("face.png", new byte[] { 7, 8 }, new Dictionary<string, string> { { "scale", "0.5" } }, AssetPack.CompressionType.RAW));
+				File.WriteAllText(Path.Combine(dir, "note.txt"), "hello");
+				EditorResProvider.m_urlPrefix = dir + "/";
+				var editor = new EditorResProvider();
+				ResourcesProvider.provider = editor;
+				ResourceMeta.SetProvider(editor);
+
+				Assert.Equal(new byte[] { 7, 8 }, ResourcesProvider.LoadData("face.png"));
+				Assert.Equal(0.5f, ResourceMeta.GetMeta("face.png").GetFloat("scale"));
+				Assert.Equal(3, ResourceMeta.GetMeta("face.png").GetInt("missing", 3));
+				Assert.Equal("hello", ResourcesProvider.LoadText("note.txt"));
+				Assert.Null(ResourceMeta.GetMeta("note.txt"));
+				Assert.Null(ResourcesProvider.LoadData("none.png"));
+			}
+			finally
+			{
+				EditorResProvider.m_urlPrefix = null;
+				ResourceMeta.SetProvider(null);
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void ManifestLooksUpAssetsByPath()
+		{
+			const string xml = "<manifest name=\"d\" package=\"pkg\"><episodes><episode id=\"1\"><chapters>" +
+				"<chapter id=\"1\"><assets><asset hash=\"h1\" path=\"bg/room.png\"/><asset hash=\"h2\" path=\"se/door.ogg\"/></assets></chapter>" +
+				"<chapter id=\"2\"><assets><asset hash=\"h3\" path=\"bg/room.png\"/></assets></chapter>" +
+				"</chapters></episode></episodes></manifest>";
+			var manifest = (QuavoToManifest)new System.Xml.Serialization.XmlSerializer(typeof(QuavoToManifest)).Deserialize(new StringReader(xml));
+			Assert.Equal("pkg", manifest.PackageName);
+			Assert.Equal(2, manifest.GetAssets().Count);
+			Assert.Equal("h3", manifest.GetHash("bg/room.png"));
+			Assert.Equal("h2", manifest.GetAsset("se/door.ogg").Hash);
+			Assert.Equal(string.Empty, manifest.GetHash("none"));
+			Assert.Null(manifest.GetAsset("none"));
+		}
 	}
 }
