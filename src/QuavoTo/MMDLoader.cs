@@ -544,7 +544,7 @@ public class MMDLoader
                 anim.SetParent(ikState);
                 for( int j = 0; j < ik.links.Length; ++j ) {
                     var link = ik.links[j];
-                    var limit = link.hasLimit ? MMDModel.ikLink.LimitMode.Euler : MMDModel.ikLink.LimitMode.Free;
+                    var limit = link.hasLimit ? MMDModel.ikLink.LimitMode.XYZ : MMDModel.ikLink.LimitMode.No;
                     // A limited link whose Y and Z ranges are both within 0.001 of zero is treated
                     // as an X-only hinge.
                     if( link.hasLimit && Mathf.Abs(link.limitFrom.y) < 0.001f

@@ -284,5 +284,68 @@ namespace QuavoTo.Tests
 			Assert.Equal(string.Empty, manifest.GetHash("none"));
 			Assert.Null(manifest.GetAsset("none"));
 		}
+
+		static byte[] Pmx() => Bytes(b =>
+		{
+			void Str(string v) { var d = Encoding.Unicode.GetBytes(v); b.Write(d.Length); b.Write(d); }
+			void V(params float[] f) { foreach (var x in f) b.Write(x); }
+			b.Write(Encoding.ASCII.GetBytes("PMX ")); b.Write(2.0f); b.Write((byte)8);
+			b.Write(new byte[] { 0, 0, 1, 1, 1, 1, 1, 1 });
+			Str("テスト"); Str(""); Str(""); Str("");
+			b.Write(3);
+			for (int i = 0; i < 3; i++) { V(i, i * 2, 0, 0, 0, -1, 0.5f, 0.25f); b.Write((byte)0); b.Write((sbyte)(i == 0 ? 0 : 1)); V(1); }
+			b.Write(3); b.Write(new byte[] { 0, 1, 2 });
+			b.Write(1); Str("tex.png");
+			b.Write(1); Str("skin"); Str(""); V(1, 0.5f, 0.5f, 1, 0, 0, 0, 5, 0.2f, 0.2f, 0.2f);
+			b.Write((byte)1); V(0, 0, 0, 1, 1);
+			b.Write((sbyte)0); b.Write((sbyte)-1); b.Write((byte)0); b.Write((byte)1); b.Write((sbyte)0); Str(""); b.Write(3);
+			b.Write(3);
+			Str("root"); Str(""); V(0, 0, 0); b.Write((sbyte)-1); b.Write(0); b.Write((ushort)1); b.Write((sbyte)-1);
+			Str("arm"); Str(""); V(0, 1, 0); b.Write((sbyte)0); b.Write(0); b.Write((ushort)1); b.Write((sbyte)-1);
+			Str("armIK"); Str(""); V(1, 1, 0); b.Write((sbyte)0); b.Write(0); b.Write((ushort)0x21); b.Write((sbyte)-1);
+			b.Write((sbyte)1); b.Write(4); V(0.5f); b.Write(1); b.Write((sbyte)0); b.Write((byte)1); V(-1, 0, 0, 1, 0, 0);
+			b.Write(1); Str("smile"); Str(""); b.Write((byte)1); b.Write((byte)1); b.Write(1); b.Write((byte)2); V(0, 0.5f, 0);
+			b.Write(0); b.Write(0); b.Write(0);
+		});
+
+		[Fact]
+		public void PmxModelLoadsAndMorphs()
+		{
+			m_files.files["model/m.pmx"] = Pmx();
+			m_files.files["model/tex.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
+			var model = MMDLoader.LoadPmx("model/m.pmx");
+			Assert.Equal("mmd テスト", model.name);
+			var mesh = model.GetComponent<MeshFilter>().mesh;
+			Assert.Equal(new Vector3(2, 4, 0), mesh.vertices[2]);
+			Assert.Equal(new Vector2(0.5f, 0.75f), mesh.uv[0]);
+			Assert.Equal(new[] { 0, 1, 2 }, mesh.GetTriangles(0));
+			var mat = model.GetComponent<MeshRenderer>().materials[0];
+			Assert.Equal("skin", mat.name);
+			Assert.Equal("model/tex.png", mat.GetTexture("_MainTex").name);
+			Assert.Equal(0, mat.GetInt("_Cull"));
+			Assert.Equal(MMDModel.ikLink.LimitMode.X, model.m_iks[0].links[0].limitMode);
+			Assert.Equal(new Vector3(0, 1, 0), model.transform.Find("root__pivot/root/arm__pivot/arm").position);
+
+			Assert.True(model.SetMorph("smile", 0.8f));
+			Assert.False(model.SetMorph("frown", 1f));
+			EngineHost.RunFrame(1 / 60f);
+			Assert.Equal(new Vector4(1, 512, 1, 0), mat.GetVector("_VMorphsCount"));
+			Assert.Equal(0.8f, model.m_vmorphBuf[0].x, 3);
+			Assert.Equal(2, model.m_bonePos.Length);
+		}
+
+		[Fact]
+		public void TruncatedOrForeignPmxGivesNoModel()
+		{
+			var pmx = Pmx();
+			m_files.files["cut.pmx"] = pmx.AsSpan(0, 100).ToArray();
+			Assert.Null(MMDLoader.LoadPmx("cut.pmx"));
+			var v21 = (byte[])pmx.Clone(); BitConverter.GetBytes(2.1f).CopyTo(v21, 4);
+			m_files.files["v21.pmx"] = v21;
+			Assert.Null(MMDLoader.LoadPmx("v21.pmx"));
+			var utf8 = (byte[])pmx.Clone(); utf8[9] = 1;
+			m_files.files["utf8.pmx"] = utf8;
+			Assert.Null(MMDLoader.LoadPmx("utf8.pmx"));
+		}
 	}
 }
