@@ -347,5 +347,41 @@ namespace QuavoTo.Tests
 			m_files.files["utf8.pmx"] = utf8;
 			Assert.Null(MMDLoader.LoadPmx("utf8.pmx"));
 		}
+
+		[Fact]
+		public void PlistTablesBecomeImportData()
+		{
+			var character = OtomeBuilder.ImportCharacterMasterData.LoadFromPlistHash(new System.Collections.Hashtable
+			{
+				{ "characterId", 3 }, { "nickName", " Blue Rose　" }, { "myself", true }, { "unknown", 1L },
+				{ "characterImages", new System.Collections.ArrayList { new System.Collections.Hashtable { { "imagePath", "a.png" }, { "expression", 2 }, { "x", 1.5f }, { "layer", 4 } } } },
+				{ "expressions", new System.Collections.Hashtable { { "1", "smile" } } },
+				{ "styles", new System.Collections.Hashtable { { "2", "casual" } } },
+				{ "positions", new System.Collections.Hashtable { { "7", new System.Collections.Hashtable { { "x-pt", 0.25f }, { "name", "left" } } } } },
+			});
+			Assert.Equal(3, character.Id);
+			Assert.True(character.IsMySelf);
+			Assert.Equal("Blue_Rose", character.GetCharacterKey());
+			Assert.Equal(2, character.ImageList[0].expression_id);
+			Assert.Equal(1.5f, character.ImageList[0].x);
+			Assert.Equal("smile", character.Expressions[0].Name);
+			Assert.Equal("casual", character.Styles[0].Name);
+			Assert.Equal(7, character.PositionList[0].position_id);
+			Assert.Equal(0.25f, character.PositionList[0].x_pt);
+
+			var episode = OtomeBuilder.ImportEpisodeMasterData.LoadFromPlistHash(new System.Collections.Hashtable { { "name", "Ep1" }, { "episode_id", 5 } });
+			Assert.Equal(5, episode.EpisodeId);
+			Assert.Empty(episode.ChapterList);
+
+			var scene = OtomeBuilder.ImportSceneMasterData.LoadFromPlistHash(new System.Collections.Hashtable
+			{
+				{ "background", "room" }, { "duration", 0.5f }, { "speaker", 2 },
+				{ "character_list", new System.Collections.ArrayList { new System.Collections.Hashtable { { "id", 3 }, { "pos", 7 }, { "duration", 1f } } } },
+			});
+			Assert.True(scene.EditorMode);
+			Assert.Equal("room", scene.Background);
+			Assert.Equal(2, scene.SpeakerId);
+			Assert.Equal(new OtomeBuilder.ImportCharacterStatus { character_id = 3, position_id = 7, duration = 1f }, scene.CharacterList[0]);
+		}
 	}
 }
