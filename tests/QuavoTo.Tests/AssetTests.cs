@@ -383,5 +383,40 @@ namespace QuavoTo.Tests
 			Assert.Equal(2, scene.SpeakerId);
 			Assert.Equal(new OtomeBuilder.ImportCharacterStatus { character_id = 3, position_id = 7, duration = 1f }, scene.CharacterList[0]);
 		}
+
+		[Fact]
+		public void EditorProviderFetchesHttpAddressesWithThePackFallback()
+		{
+			var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			var pack = Pack("bg.png", new byte[] { 4, 5, 6 }, null, AssetPack.CompressionType.DEFLATE);
+			var asked = new List<string>();
+			using (var server = new System.Net.HttpListener())
+			{
+				server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+				server.Start();
+				System.Threading.Tasks.Task.Run(async () =>
+				{
+					while (server.IsListening)
+					{
+						var ctx = await server.GetContextAsync();
+						asked.Add(ctx.Request.Url.AbsolutePath);
+						ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/bg.gadp" ? 200 : 404;
+						if (ctx.Response.StatusCode == 200) ctx.Response.OutputStream.Write(pack);
+						ctx.Response.Close();
+					}
+				});
+				EditorResProvider.m_urlPrefix = "http://127.0.0.1:" + port + "/";
+				try
+				{
+					Assert.Equal(new byte[] { 4, 5, 6 }, EditorResProvider.LoadAssetFromURL("bg.png"));
+					Assert.Equal(new[] { "/bg.png", "/bg.gadp" }, asked);
+					Assert.Null(EditorResProvider.LoadAssetFromURL("none.png"));
+				}
+				finally { EditorResProvider.m_urlPrefix = null; }
+			}
+		}
 	}
 }
