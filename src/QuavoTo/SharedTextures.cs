@@ -85,7 +85,9 @@ namespace QuavoTo
 			int sum = 0;
 			foreach (var tex in m_resources.Values)
 			{
-				sum += GetMemSize(tex);
+				// A failed load is cached as null and takes no memory.
+				if (tex != null)
+					sum += GetMemSize(tex);
 			}
 			return sum;
 		}

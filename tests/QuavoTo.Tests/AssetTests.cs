@@ -124,8 +124,9 @@ namespace QuavoTo.Tests
 			textures.LimitCount = 0;
 			textures.MemLimitCount = 100;
 			Assert.Equal(new[] { "c" }, textures.Cached);
+			Assert.Null(textures.Load("missing"));
 			Assert.Same(a, textures.Load("a"));
-			Assert.Equal(3, m_files.loads);
+			Assert.Equal(4, m_files.loads);
 			Assert.Equal(64, SharedTextures.GetMemSize(a));
 		}
 
