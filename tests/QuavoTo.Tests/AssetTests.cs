@@ -57,6 +57,13 @@ namespace QuavoTo.Tests
 			b.Write(pixels.Length); b.Write(pixels);
 		});
 
+		static byte[] Bmp(int bits, byte[] pixels) => Bytes(b =>
+		{
+			b.Write((ushort)0x4D42); b.Write(54 + pixels.Length); b.Write(0); b.Write(54);
+			b.Write(40); b.Write(2); b.Write(2); b.Write((ushort)1); b.Write((ushort)bits); b.Write(0); b.Write(pixels.Length); b.Write(0); b.Write(0); b.Write(0); b.Write(0);
+			b.Write(pixels);
+		});
+
 		static Color32 Px(Texture2D t, int x, int y) => t.GetPixel(x, y);
 
 		[Fact]
@@ -68,12 +75,11 @@ namespace QuavoTo.Tests
 			m_files.files["b.dds"] = Dds(4, 4, 0x4, "DXT1", 0, new uint[4], new byte[] { 0x00, 0xF8, 0x1F, 0x00, 1, 0, 0, 0 });
 			m_files.files["c.ktx"] = Ktx(0x1908, 1, 1, new byte[] { 5, 6, 7, 8 });
 			// BMP 24 bits 2x2, rows bottom up padded to 8 bytes
-			m_files.files["d.bmp"] = Bytes(b =>
-			{
-				b.Write((ushort)0x4D42); b.Write(70); b.Write(0); b.Write(54);
-				b.Write(40); b.Write(2); b.Write(2); b.Write((ushort)1); b.Write((ushort)24); b.Write(0); b.Write(16); b.Write(0); b.Write(0); b.Write(0); b.Write(0);
-				b.Write(new byte[] { 0, 0, 255, 0, 255, 0, 0, 0, 255, 0, 0, 255, 255, 0, 0, 0 });
-			});
+			m_files.files["d.bmp"] = Bmp(24, new byte[] { 0, 0, 255, 0, 255, 0, 0, 0, 255, 0, 0, 255, 255, 0, 0, 0 });
+			// 32 bits without bit fields, as the desktop editor writes them: the fourth byte is alpha
+			m_files.files["g.bmp"] = Bmp(32, new byte[] { 1, 2, 3, 128, 1, 2, 3, 0, 1, 2, 3, 0, 1, 2, 3, 0 });
+			// KTX RGB rows are padded to 4 bytes
+			m_files.files["h.ktx"] = Ktx(0x1907, 1, 2, new byte[] { 1, 2, 3, 0, 4, 5, 6, 0 });
 			// TGA run-length 32 bits, 2x1 of one repeated pixel
 			m_files.files["e.tga"] = new byte[] { 0, 0, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 1, 0, 32, 8, 0x81, 30, 20, 10, 99 };
 			m_files.files["f.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
@@ -92,6 +98,8 @@ namespace QuavoTo.Tests
 			Assert.Equal("RGBA(0, 255, 255, 255)", Px(bmp, 1, 1).ToString());
 			var tga = textures.Load("e.tga");
 			Assert.Equal("RGBA(10, 20, 30, 99)", Px(tga, 1, 0).ToString());
+			Assert.Equal("RGBA(3, 2, 1, 128)", Px(textures.Load("g.bmp"), 0, 0).ToString());
+			Assert.Equal("RGBA(4, 5, 6, 255)", Px(textures.Load("h.ktx"), 0, 1).ToString());
 			var png = textures.Load("f.png");
 			Assert.Equal("RGBA(0, 0, 255, 255)", Px(png, 1, 0).ToString());
 			Assert.Equal("f.png", png.name);
