@@ -12,6 +12,9 @@ namespace QuavoTo.Player
 		{
 			EngineHost.ResourceRoot = FindResourceRoot();
 			EngineHost.SetScreenSize(1920, 1080);
+			// The game's server: its stand-in on loopback, at the port the server setting names.
+			var server = new QuavoTo.Server.GameServer(new Uri(NetworkManager.ServerUrl).Port).Start();
+			NetworkManager.ServerUrl = server.Url;
 			Scenes.Register(args);
 			Scenes.BuildFirst();
 			EngineHost.RunFrame(1f / 60f);

@@ -15,6 +15,10 @@ namespace QuavoTo.Player
 		{
 			var managers = new GameObject("Managers");
 			managers.AddComponent<FileIOManager>();
+			managers.AddComponent<NetworkManager>();
+			managers.AddComponent<ApiManager>();
+			managers.AddComponent<MasterDataManager>();
+			managers.AddComponent<UserDataManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
 		}
 	}
