@@ -162,10 +162,10 @@ namespace QuavoTo.Tests
 			var data = new CanvasData();
 			Assert.True(data.Load("canvas.xml"));
 			Assert.Equal(new[] { "parts/more/deep.xml", "parts/common.xml" }, data.Includes);
-			Assert.Equal(new[] { "deep", "box", "room", "card", "hero", "doll", "fx" }, data.Nodes.Select(n => n.id).Where(id => !id.StartsWith("_ID#")));
+			Assert.Equal(new[] { "room", "card", "hero", "doll", "fx", "box", "deep" }, data.Nodes.Select(n => n.id).Where(id => !id.StartsWith("_ID#")));
 			Assert.Equal(1920, data.Width);
-			Assert.Equal(new[] { "front", "chara", "bg" }, data.Layers.Select(l => l.name));
-			Assert.Equal(0.5f, data.Layers[2].influence);
+			Assert.Equal(new[] { "chara", "bg", "front" }, data.Layers.Select(l => l.name));
+			Assert.Equal(0.5f, data.Layers[1].influence);
 			Assert.IsType<CanvasData.Variants>(data.GetNode("hero").children[1]);
 			Assert.Equal(new[] { "layer<bg>", "layer<chara>", "layer<front>" },
 				GameObject.Find("CanvasManager").transform.Cast<Transform>().Select(t => t.name));
@@ -223,16 +223,18 @@ namespace QuavoTo.Tests
 			foreach (var n in new[] { "a", "b", "c" })
 				Run("canvas_add", n, "card", "960", "540");
 			Run("canvas_reorder", "a", "c");
+			Assert.Equal(new[] { "a", "b", "c" }, Order("front"));
+			Run("canvas_reorder", "before:b", "after:a");
+			Assert.Equal(new[] { "b", "a", "c" }, Order("front"));
+			Run("canvas_reorder", "front:b");
 			Assert.Equal(new[] { "a", "c", "b" }, Order("front"));
-			Run("canvas_reorder", "front:a");
-			Assert.Equal(new[] { "c", "b", "a" }, Order("front"));
-			Run("canvas_reorder", "back:b");
-			Assert.Equal(new[] { "b", "c", "a" }, Order("front"));
+			Run("canvas_reorder", "back:c");
+			Assert.Equal(new[] { "c", "a", "b" }, Order("front"));
 			EngineHost.SetMousePosition(900, 540);
+			Assert.Equal("b", CanvasManager.HitTest());
+			CanvasManager.Reorder("b");
 			Assert.Equal("a", CanvasManager.HitTest());
-			CanvasManager.Reorder("a");
-			Assert.Equal("c", CanvasManager.HitTest());
-			CanvasManager.Reorder("c", "a");
+			CanvasManager.Reorder("a", "c");
 			Assert.Equal("c", CanvasManager.HitTest());
 			CanvasManager.Reorder(null, "b");
 			Assert.Equal("b", CanvasManager.HitTest());
@@ -404,7 +406,9 @@ namespace QuavoTo.Tests
 			Assert.Equal(Color.white, room.material.color);
 
 			Run("background", "hero");
-			EngineHost.RunFrames(3, 0.25f);
+			EngineHost.RunFrames(2, 0.25f);
+			Assert.Equal(new[] { "room" }, Shown("background"));
+			EngineHost.RunFrames(2, 0.25f);
 			Assert.Equal(new[] { "label", "uniform" }, Shown("background"));
 			Run("background_set_var", "cloth", "casual");
 			EngineHost.RunFrames(2, 0.25f);

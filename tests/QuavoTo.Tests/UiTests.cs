@@ -203,7 +203,6 @@ namespace QuavoTo.Tests
 		[Fact]
 		public void NicknamePromptWaitsForAValidName()
 		{
-			var host = new GameObject("host").AddComponent<GameTextUI>();
 			bool ended = false;
 			IEnumerator Prompt() { yield return GameUIManager.OpenInputNickName(false); ended = true; }
 			GameUIManager.Instance.StartCoroutine(Prompt());
@@ -240,7 +239,6 @@ namespace QuavoTo.Tests
 			public List<string> log = new List<string>();
 			public override void Init() { log.Add("Init " + Data.Count); }
 			public override void ExecuteAfterOneFrame() { log.Add("After " + Data.Count); }
-			public override void Resume() { log.Add("Resume"); }
 			public override void Remap() { log.Add("Remap"); }
 		}
 
