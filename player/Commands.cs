@@ -58,6 +58,17 @@ namespace QuavoTo.Player
 					EngineHost.AddWheel(float.Parse(rest, CultureInfo.InvariantCulture));
 					EngineHost.RunFrame(Step);
 					break;
+				case "editor":
+					// As the external editor sends it to the game scene (loaded first if need be): the reply (empty
+					// without a requestID, none for a dropped message).
+					if (EngineHost.CurrentScene != GlobalSceneManager.GAME_SCENE)
+					{
+						UnityEngine.SceneManagement.SceneManager.LoadScene(GlobalSceneManager.GAME_SCENE);
+						EngineHost.RunFrame(Step);
+					}
+					Console.WriteLine(EditorInteractManager.Instance.InstantMessage(rest) ?? "(no reply)");
+					EngineHost.RunFrame(Step);
+					break;
 				case "quit":
 					return false;
 				default:
@@ -90,7 +101,7 @@ namespace QuavoTo.Player
 			var text = go.GetComponent<UnityEngine.UI.Text>();
 			if (text != null) parts.Add("text \"" + text.text + "\"");
 			var image = go.GetComponent<UnityEngine.UI.Image>();
-			if (image != null) parts.Add("image " + (image.sprite != null ? image.sprite.name : "none") + (image.color.a < 1f ? string.Format(CultureInfo.InvariantCulture, " alpha {0:0.##}", image.color.a) : ""));
+			if (image != null) parts.Add("image " + (image.sprite != null ? image.sprite.name : "none") + (image.color != Color.white ? " #" + Hex(image.color) : ""));
 			var button = go.GetComponent<UnityEngine.UI.Button>();
 			if (button != null) parts.Add("button \"" + (go.GetComponentInChildren<UnityEngine.UI.Text>()?.text ?? "") + "\"");
 			var toggle = go.GetComponent<UnityEngine.UI.Toggle>();
@@ -99,6 +110,31 @@ namespace QuavoTo.Player
 			if (input != null) parts.Add("input \"" + input.text + "\"");
 			return parts.Count > 0 ? "[" + string.Join(", ", parts) + "]" : null;
 		}
+
+		/// <summary>What a canvas object shows: an object's place on the canvas, a sprite (texture, size in canvas pixels, tint, effect), a text.</summary>
+		static string DescribeCanvas(GameObject go)
+		{
+			var t = go.transform;
+			if (t.parent != null && t.parent.name == "camera" && t.parent.parent != null && t.parent.parent.name.StartsWith("layer<"))
+			{
+				var ps = CanvasManager.GetObjectPosScale(go.name);
+				return string.Format(CultureInfo.InvariantCulture, "[canvas object at ({0:0.##}, {1:0.##}) scale {2:0.##}]", ps.Pos.x, ps.Pos.y, ps.Scale);
+			}
+			var sprite = go.GetComponent<SpriteRenderer>();
+			if (sprite != null && sprite.sprite != null)
+			{
+				var m = sprite.sharedMaterial;
+				var tint = m.color * sprite.color;
+				return string.Format(CultureInfo.InvariantCulture, "[sprite {0} {1:0.##}x{2:0.##}{3}{4}]", sprite.sprite.texture.name,
+					sprite.size.x * t.localScale.x, sprite.size.y * t.localScale.y,
+					tint == Color.white ? "" : string.Format(CultureInfo.InvariantCulture, " color ({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", tint.r, tint.g, tint.b, tint.a),
+					m.shader.name.EndsWith("Default") ? "" : " material " + m.shader.name);
+			}
+			var text = go.GetComponent<TextMesh>();
+			return text != null ? "[text \"" + text.text + "\"]" : null;
+		}
+
+		static string Hex(Color32 c) => string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
 
 		/// <summary>The active objects, indented by depth, with what they show.</summary>
 		public static string Dump()
@@ -127,6 +163,6 @@ namespace QuavoTo.Player
 		}
 
 		/// <summary>Each says what an object shows (its text, image, sound), or null.</summary>
-		public static readonly System.Collections.Generic.List<Func<GameObject, string>> Describers = new System.Collections.Generic.List<Func<GameObject, string>> { DescribeUI };
+		public static readonly System.Collections.Generic.List<Func<GameObject, string>> Describers = new System.Collections.Generic.List<Func<GameObject, string>> { DescribeUI, DescribeCanvas };
 	}
 }

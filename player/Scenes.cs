@@ -8,6 +8,7 @@ namespace QuavoTo.Player
 	{
 		public static void Register(string[] args)
 		{
+			GameScene.Register(args);
 		}
 
 		/// <summary>The first scene: the managers.</summary>
@@ -20,6 +21,7 @@ namespace QuavoTo.Player
 			managers.AddComponent<MasterDataManager>();
 			managers.AddComponent<UserDataManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
+			GameScene.PlayScript();
 		}
 	}
 }

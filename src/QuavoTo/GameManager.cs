@@ -79,18 +79,26 @@ namespace QuavoTo
 				Debug.LogError("StartWithManifest: no chapter " + episode + "/" + chapter);
 				return;
 			}
-			if (!CanvasManager.Load(ch.Canvas))
-			{
-				Debug.LogError("StartWithManifest: unable to load canvas " + ch.Canvas);
-				return;
-			}
-			// The chapter is known before its first command runs (metrics read it).
+			// The drama and the chapter are known before anything loads or runs (resource overrides and metrics read them).
+			LoadedDramaData = new DramaMasterData { PackageName = manifest.PackageName };
 			if (LoadedSaveData == null)
 				LoadedSaveData = new UserSaveData();
 			LoadedSaveData.EpisodeId = episode;
 			LoadedSaveData.ChapterId = chapter;
-			LoadedDramaData = new DramaMasterData { PackageName = manifest.PackageName };
-			Begin(manifest, ResourcesProvider.LoadText(ch.Path), commandId);
+			// The canvas and the script are assets of the manifest: an engine holds it while they load, so a provider
+			// that maps asset names to files (GameResProvider) finds them.
+			Engine = transform.AddChildGameObjectComponent<CommandEngine>("engine");
+			Engine.Manifest = manifest;
+			bool canvasLoaded = CanvasManager.Load(ch.Canvas);
+			string script = ResourcesProvider.LoadText(ch.Path);
+			DestroyImmediate(Engine.gameObject);
+			Engine = null;
+			if (!canvasLoaded)
+			{
+				Debug.LogError("StartWithManifest: unable to load canvas " + ch.Canvas);
+				return;
+			}
+			Begin(manifest, script, commandId);
 		}
 
 		void Begin(QuavoToManifest manifest, string script, int commandId)
@@ -186,6 +194,9 @@ namespace QuavoTo
 			CommandThread thread = Engine.Thread;
 			if (thread.IsReadyToPlay)
 				thread.Run();
+			// A click or the Enter key goes on (finishes the typing, or leaves a wait, or resumes a pause).
+			if (Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.Return))
+				thread.Next();
 			if (thread.STATUS != CommandThread.COMMAND_STATUS.WAITING || thread.IsPaused)
 			{
 				m_waitingSince = Time.time;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LitJson;
 
 namespace QuavoTo
@@ -39,13 +40,17 @@ namespace QuavoTo
 				return (T)part;
 			}
 
-			/// <summary>Reads this part's object from the state JSON (the object under its state name).</summary>
+			/// <summary>
+			/// Reads this part's object from the state JSON: the object under its state name, when it holds a field
+			/// of this part (the permanent and immediate parts of a module share the object).
+			/// </summary>
 			public void FromJson<T>(string json) where T : StatePrototype, new()
 			{
 				m_parts.Remove(typeof(T));
 				JsonData data = JsonHelper.FromJson(json);
 				string name = new T().GetName();
-				if (data != null && data.IsObject && data.Keys.Contains(name))
+				if (data != null && data.IsObject && data.Keys.Contains(name) && data[name].IsObject
+					&& data[name].Keys.Any(key => typeof(T).GetField(key) != null))
 					m_parts[typeof(T)] = JsonHelper.FromJson<T>(data[name].ToJson());
 			}
 
@@ -75,14 +80,14 @@ namespace QuavoTo
 				immediate.Clear();
 			}
 
-			/// <summary>{ "name": { permanent fields..., immediate fields... }, ... }</summary>
+			/// <summary>{ "name": { permanent fields..., immediate fields... }, ... } with the names in order.</summary>
 			public string ToJson()
 			{
 				JsonData root = new JsonData();
 				root.SetJsonType(JsonType.Object);
 				foreach (Parts parts in new[] { permanent, immediate })
 				{
-					foreach (StatePrototype part in parts.m_parts.Values)
+					foreach (StatePrototype part in parts.m_parts.Values.OrderBy(p => p.GetName(), StringComparer.Ordinal))
 					{
 						string name = part.GetName();
 						if (!root.Keys.Contains(name))

@@ -37,7 +37,6 @@ namespace DragonBones
 
 	public class DragonBonesData
 	{
-		public string name;
 		public readonly List<ArmatureData> armatures = new List<ArmatureData>();
 	}
 
@@ -82,7 +81,6 @@ namespace DragonBones
 
 	public class TextureAtlasData
 	{
-		public string name;
 		public string imagePath;
 		public uint width, height;
 	}
@@ -253,7 +251,7 @@ namespace DragonBones
 		{
 			if (rawData == null)
 				return null;
-			var data = new DragonBonesData { name = Str(rawData, "name") ?? name };
+			var data = new DragonBonesData();
 			float frameRate = Num(rawData, "frameRate", 24);
 			foreach (var a in List(rawData, "armature"))
 			{
@@ -280,14 +278,14 @@ namespace DragonBones
 
 		public void AddDragonBonesData(DragonBonesData data, string name)
 		{
-			m_data[name ?? data.name] = data;
+			m_data[name] = data;
 		}
 
 		public TextureAtlasData ParseTextureAtlasData(Dictionary<string, object> rawData, object textureAtlas, string name)
 		{
 			if (rawData == null)
 				return null;
-			return new UnityTextureAtlasData { name = Str(rawData, "name") ?? name, imagePath = Str(rawData, "imagePath"), width = (uint)Num(rawData, "width", 0), height = (uint)Num(rawData, "height", 0) };
+			return new UnityTextureAtlasData { imagePath = Str(rawData, "imagePath"), width = (uint)Num(rawData, "width", 0), height = (uint)Num(rawData, "height", 0) };
 		}
 
 		/// <summary>A new game object with the named armature (the first one when no name is given); null when the data has none.</summary>

@@ -396,9 +396,11 @@ namespace UnityEngine
 			map[src] = go;
 			go.layer = src.layer; go.tag = src.tag; go.m_activeSelf = src.m_activeSelf;
 			if (src.transform is RectTransform) go.ReplaceTransform(new RectTransform());
-			go.transform.CopyFrom(src.transform);
-			go.transform.m_parent = null;
-			go.transform.m_children.Clear();
+			// values only: CopyFrom would also hand the source's place under its parent and its children to the copy
+			var st = src.transform; var sp = st.m_parent; var sc = st.m_children.ToList();
+			st.m_parent = null; st.m_children.Clear();
+			go.transform.CopyFrom(st);
+			st.m_parent = sp; st.m_children.AddRange(sc);
 			map[src.transform] = go.transform;
 			foreach (var c in src.m_components)
 			{

@@ -6,12 +6,12 @@ namespace UnityEngine
 	public partial class Renderer : Component
 	{
 		Material[] m_materials = new Material[0];
+		Material m_instance;
 		public bool enabled { get; set; } = true;
 		public bool isVisible => enabled && gameObject.activeInHierarchy;
 		public int sortingOrder { get; set; }
 		public int sortingLayerID { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		Material m_instance;
 		/// <summary>This renderer's own copy of its first material, made on the first read (as Unity does).</summary>
 		public Material material
 		{

@@ -49,8 +49,6 @@ namespace UnityEngine.UI
 	public partial class Selectable : MonoBehaviour
 	{
 		public bool interactable = true;
-		public Graphic targetGraphic;
-		public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 	}
 
 	public partial class Button : Selectable

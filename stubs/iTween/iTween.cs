@@ -120,7 +120,7 @@ public class iTween : MonoBehaviour
 				transform.localPosition = p < 1f ? m_start + Vector3.Scale(m_amount, new Vector3(Rand(), Rand(), Rand())) * (1f - p) : m_start;
 				break;
 			case Kind.Punch:
-				transform.localScale = m_start + m_amount * (Mathf.Sin(p * Mathf.PI * 4f) * (1f - p));
+				transform.localScale = m_start + m_amount * (Mathf.Sin(p * Mathf.PI * 3f) * (1f - p));
 				break;
 		}
 		if (p < 1f)

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using QuavoTo;
 using QuavoToPlay;
 using UnityEngine;
@@ -17,13 +18,16 @@ namespace QuavoTo.Tests
 		{
 			EngineHost.Reset();
 			EngineHost.DebugBuild = false;
-			for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+			for (var dir = new DirectoryInfo(SourceFolder()); dir != null; dir = dir.Parent)
 				if (Directory.Exists(Path.Combine(dir.FullName, "src", "Resources")))
 				{
 					EngineHost.ResourceRoot = Path.Combine(dir.FullName, "src", "Resources");
 					break;
 				}
 		}
+
+		/// <summary>This file's folder: the views are in the source tree's src/Resources.</summary>
+		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		const string Ui = "GameUIManager/Root/";
 

@@ -5,17 +5,20 @@ using UnityEngine.UI;
 namespace QuavoTo
 {
     /// <summary>
-    /// Text input modal. Data: "cbOk" (Action&lt;string&gt;) gets the text on OK, "validateFunc" (Func&lt;string,bool&gt;)
-    /// keeps the modal open while it says no, "cancelable" (bool, default true) shows the cancel button.
+    /// Text input modal. Data: "title", "cbOk" (Action&lt;string&gt;) gets the text on OK, "validateFunc"
+    /// (Func&lt;string,bool&gt;) keeps the modal open while it says no, "cancelable" (bool, default true) shows the cancel
+    /// button.
     /// </summary>
     public class ModalInput : GNUIModal
     {
+        [SerializeField] private Text m_Title;
         [SerializeField] private InputField m_Input;
         [SerializeField] private GameObject m_CancelButton;
 
         public override void Init()
         {
             base.Init();
+            m_Title.text = Data.ContainsKey("title") ? (string)Data["title"] : string.Empty;
             m_Input.text = string.Empty;
             m_CancelButton.SetActive(!Data.ContainsKey("cancelable") || (bool)Data["cancelable"]);
         }

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuavoTo
+{
+	/// <summary>
+	/// The app's screens and modals outside the game; this part holds what the debug tools call.
+	/// </summary>
+	public partial class UIManager
+	{
+		/// <summary>The text input modal: cbOk gets the text once validateFunc accepts it.</summary>
+		public static void ShowInputModal(string title, Action<string> cbOk, Func<string, bool> validateFunc)
+		{
+			var data = new Dictionary<string, object> { { "title", title }, { "cbOk", cbOk }, { "validateFunc", validateFunc } };
+			GameUIManager.ShowModal<ModalInput>(ModalName.MODAL_INPUT, data, null, true);
+		}
+	}
+}

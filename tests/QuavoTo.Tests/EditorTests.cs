@@ -1,0 +1,354 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.CompilerServices;
+using System.Text;
+using QuavoTo;
+using QuavoTo.Server;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace QuavoTo.Tests
+{
+	/// <summary>The editor bridge (EditorInteractManager.InstantMessage, as the external editor sends it) and the preview.</summary>
+	public class EditorTests
+	{
+		const string Script = "background(room)\ncanvas_add(door, door)\nAlice: Hello.\n: The door creaks.\nAlice: Bye.\n";
+		const string Canvas = "<canvas w=\"1920\" h=\"1080\">"
+			+ "<layer name=\"bg\" camera=\"background\"/><layer name=\"chara\" camera=\"character\"/>"
+			+ "<image name=\"room\" path=\"room.png\" layer=\"bg\" w=\"1920\" h=\"1080\" px=\"0\" py=\"0\"/>"
+			+ "<image name=\"door\" path=\"door.png\" layer=\"chara\" x=\"960\" y=\"540\" w=\"200\" h=\"400\"/></canvas>";
+		const string Manifest = "<manifest name=\"Test\" package=\"test.pkg\"><episodes><episode id=\"1\"><chapters>"
+			+ "<chapter id=\"1\" path=\"ep1/ch1.txt\" canvas=\"canvas.xml\"><assets><asset hash=\"h1\" path=\"ep1/ch1.txt\"/></assets></chapter>"
+			+ "<chapter id=\"2\" path=\"ep1/ch2.txt\" canvas=\"canvas.xml\"><assets><asset hash=\"h2\" path=\"ep1/ch2.txt\"/></assets></chapter>"
+			+ "</chapters></episode></episodes></manifest>";
+
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "quavoto-editor-tests");
+		EditorInteractManager m_eim;
+
+		public EditorTests()
+		{
+			EngineHost.Reset();
+			EngineHost.ResourceRoot = SourceResources();
+			Directory.CreateDirectory(m_dir);
+			EngineHost.RegisterScene(GlobalSceneManager.GAME_SCENE, QuavoTo.Player.GameScene.Build);
+			SceneManager.LoadScene(GlobalSceneManager.GAME_SCENE);
+			EngineHost.RunFrame(1f / 60f);
+			GameManager.Instance.PlayerName = "P";
+			m_eim = EditorInteractManager.Instance;
+		}
+
+		static string SourceResources([CallerFilePath] string file = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", "..", "src", "Resources"));
+		}
+
+		string Send(string json)
+		{
+			return m_eim.InstantMessage(json);
+		}
+
+		static string B64(string text)
+		{
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+		}
+
+		/// <summary>A one-colour PNG (opaque), enough for the canvas to draw and hit test.</summary>
+		static byte[] Png(int w, int h)
+		{
+			var raw = new MemoryStream();
+			for (int y = 0; y < h; y++)
+			{
+				raw.WriteByte(0);
+				for (int x = 0; x < w; x++)
+					raw.Write(new byte[] { 200, 100, 50, 255 }, 0, 4);
+			}
+			var idat = new MemoryStream();
+			using (var z = new ZLibStream(idat, CompressionLevel.Fastest, true))
+				raw.WriteTo(z);
+			var png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			Action<string, byte[]> chunk = (type, data) =>
+			{
+				png.Write(BigEndian(data.Length), 0, 4);
+				png.Write(Encoding.ASCII.GetBytes(type), 0, 4);
+				png.Write(data, 0, data.Length);
+				png.Write(new byte[4], 0, 4);	// the decoder skips the CRC
+			};
+			var ihdr = new MemoryStream();
+			ihdr.Write(BigEndian(w), 0, 4);
+			ihdr.Write(BigEndian(h), 0, 4);
+			ihdr.Write(new byte[] { 8, 6, 0, 0, 0 }, 0, 5);
+			chunk("IHDR", ihdr.ToArray());
+			chunk("IDAT", idat.ToArray());
+			chunk("IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		static byte[] BigEndian(int v)
+		{
+			return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+		}
+
+		static byte[] Gadp(string name, string text)
+		{
+			var ms = new MemoryStream();
+			AssetPack.Write(new BinaryWriter(ms), name, Encoding.UTF8.GetBytes(text));
+			return ms.ToArray();
+		}
+
+		/// <summary>A zip pack as a user makes one: the manifest under the given name, chapter scripts, the canvas, its images.</summary>
+		string Pack(string manifestName, bool gadp)
+		{
+			var files = new Dictionary<string, byte[]>
+			{
+				{ "ep1/ch1.txt", Encoding.UTF8.GetBytes(Script) },
+				{ "ep1/ch2.txt", Encoding.UTF8.GetBytes("Bob: Chapter two.\n") },
+				{ "canvas.xml", Encoding.UTF8.GetBytes(Canvas) },
+				{ "room.png", Png(32, 18) },
+				{ "door.png", Png(20, 40) },
+			};
+			if (manifestName != null)
+				files[manifestName] = gadp ? Gadp(manifestName, Manifest) : Encoding.UTF8.GetBytes(Manifest);
+			if (gadp)
+				files["ep1/ch1.txt"] = Gadp("ep1/ch1.txt", Script);
+			string path = Path.Combine(m_dir, Guid.NewGuid().ToString("N") + ".zip");
+			using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+			{
+				foreach (var f in files)
+				{
+					using (var s = zip.CreateEntry(f.Key).Open())
+						s.Write(f.Value, 0, f.Value.Length);
+				}
+			}
+			return path;
+		}
+
+		string StartPack(string extra = "")
+		{
+			return Send("{\"cmd_\":\"Start\",\"pack\":\"" + Pack("manifest.xml", false).Replace("\\", "\\\\") + "\"" + extra + "}");
+		}
+
+		static CommandThread Thread
+		{
+			get { return GameManager.Instance.Engine.Thread; }
+		}
+
+		[Fact]
+		public void RepliesCarryTheRequestIdOrNothing()
+		{
+			Assert.Equal("{ \"requestID\" : \"7\", \"success\" : true, \"result\" : \"Pong\" }", Send("{\"cmd_\":\"Ping\",\"requestID\":\"7\"}"));
+			Assert.Equal(string.Empty, Send("{\"cmd_\":\"Ping\"}"));
+			Assert.Equal("{ \"requestID\" : \"8\", \"success\" : false, \"error\" : \"Canvas not loaded\" }",
+				Send("{\"cmd_\":\"GetCanvasTypes\",\"requestID\":\"8\"}"));
+			Assert.Null(Send("{\"requestID\":\"9\"}"));
+			Assert.Null(Send("not json"));
+		}
+
+		[Theory]
+		[InlineData("manifest.xml", false)]
+		[InlineData("manifest.gadp", true)]
+		[InlineData("manifest", false)]
+		public void StartFromAZipPackPlaysTheManifestChapter(string manifestName, bool gadp)
+		{
+			Send("{\"cmd_\":\"Start\",\"pack\":\"" + Pack(manifestName, gadp).Replace("\\", "\\\\") + "\",\"episode\":1,\"chapter\":1}");
+			Assert.True(GameManager.Instance.IsInGame);
+			EngineHost.RunFrames(3);
+			Assert.Equal(3, Thread.CommandId);
+			Assert.Equal("Hello.", GameUIManager.Instance.GameText.context.text);
+			Assert.NotNull(GameObject.Find("door"));
+			Assert.Equal(1, GameManager.Instance.LoadedSaveData.EpisodeId);
+		}
+
+		[Fact]
+		public void StartPicksTheManifestChapterAndCommand()
+		{
+			StartPack(",\"episode\":1,\"chapter\":2");
+			EngineHost.RunFrames(2);
+			Assert.Equal("Chapter two.", GameUIManager.Instance.GameText.context.text);
+			Send("{\"cmd_\":\"Start\",\"chapter\":1,\"command\":5}");
+			EngineHost.RunFrames(2);
+			Assert.Equal(5, Thread.CommandId);
+			Assert.NotNull(GameObject.Find("door"));
+		}
+
+		[Fact]
+		public void LoadManifestBase64IsPlayedByTheNextStart()
+		{
+			Send("{\"cmd_\":\"Start\",\"pack\":\"" + Pack(null, false).Replace("\\", "\\\\") + "\"}");
+			Assert.False(GameManager.Instance.IsInGame);
+			Send("{\"cmd_\":\"LoadManifestBase64\",\"manifest\":\"" + B64(Manifest) + "\"}");
+			Send("{\"cmd_\":\"Start\",\"chapter\":2}");
+			EngineHost.RunFrames(2);
+			Assert.Equal("Chapter two.", GameUIManager.Instance.GameText.context.text);
+		}
+
+		[Fact]
+		public void StartWithAScriptKeepsItsCanvasForLaterStarts()
+		{
+			StartPack();
+			Send("{\"cmd_\":\"Start\",\"scriptURL\":\"ep1/ch2.txt\",\"canvasURL\":\"canvas.xml\"}");
+			EngineHost.RunFrames(2);
+			Assert.Equal("Chapter two.", GameUIManager.Instance.GameText.context.text);
+			Send("{\"cmd_\":\"Start\",\"scriptBase64\":\"" + B64(Script) + "\",\"command\":4}");
+			EngineHost.RunFrames(2);
+			Assert.Equal(4, Thread.CommandId);
+			Assert.Equal("The door creaks.", GameUIManager.Instance.GameText.context.text);
+			Assert.NotNull(GameObject.Find("room"));
+
+			string types = Send("{\"cmd_\":\"GetCanvasTypes\",\"requestID\":\"1\",\"type\":\"image\"}");
+			Assert.Contains("\"id\":\"door\"", types);
+			Assert.Contains("\"variables\":[", types);
+			Assert.Contains("\"variables\":null", Send("{\"cmd_\":\"GetCanvasTypes\",\"requestID\":\"1\",\"namesOnly\":true}"));
+		}
+
+		[Fact]
+		public void StopPauseKeysAndUrlPrefix()
+		{
+			StartPack(",\"chapter\":1");
+			Send("{\"cmd_\":\"Stop\"}");
+			Assert.False(GameManager.Instance.IsInGame);
+			Assert.Null(GameManager.Instance.Engine);
+
+			Send("{\"cmd_\":\"Pause\"}");
+			Assert.Equal(0f, Time.timeScale);
+			Send("{\"cmd_\":\"Pause\",\"paused\":false}");
+			Assert.Equal(1f, Time.timeScale);
+
+			Send("{\"cmd_\":\"OnKey\",\"shift\":true,\"ctrl\":false}");
+			Assert.True(EditorInteractManager.ShiftButton);
+			Assert.False(EditorInteractManager.CtrlButton);
+			Send("{\"cmd_\":\"OnKey\",\"shift\":false}");
+			Assert.False(EditorInteractManager.ShiftButton);
+
+			Send("{\"cmd_\":\"SetURLPrefix\",\"prefix\":\"http://127.0.0.1:8080/\"}");
+			Assert.Equal("http://127.0.0.1:8080/", EditorResProvider.GetURLPrefix());
+		}
+
+		[Fact]
+		public void AuthSignsInThroughNetworkManager()
+		{
+			using (var server = new GameServer().Start())
+			{
+				NetworkManager.ServerUrl = server.Url;
+				Assert.Null(Send("{\"cmd_\":\"Auth\",\"requestID\":\"1\"}"));
+				var watch = Stopwatch.StartNew();
+				while (string.IsNullOrEmpty(NetworkManager.Instance.AccessToken) && watch.ElapsedMilliseconds < 10000)
+				{
+					EngineHost.RunFrame(1f / 60f);
+					System.Threading.Thread.Sleep(2);
+				}
+				Assert.False(string.IsNullOrEmpty(NetworkManager.Instance.AccessToken));
+			}
+		}
+
+		[Fact]
+		public void SceneStateIsReadAndApplied()
+		{
+			StartPack();
+			Send("{\"cmd_\":\"Start\",\"scriptURL\":\"ep1/ch1.txt\",\"canvasURL\":\"canvas.xml\"}");
+			EngineHost.RunFrames(2);
+			string state = Send("{\"cmd_\":\"GetSceneState\",\"requestID\":\"s\"}");
+			Assert.StartsWith("{ \"requestID\" : \"s\", \"success\" : true, \"result\" : {", state);
+			Assert.Contains("door", state);
+			string applied = Send("{\"cmd_\":\"GetAppliedSceneState\",\"requestID\":\"s\"}");
+			Assert.Contains("door", applied);
+			int at = state.IndexOf("\"result\" : ") + 11;
+			string json = state.Substring(at, state.Length - at - 2);
+
+			Send("{\"cmd_\":\"Start\",\"scriptBase64\":\"" + B64("clear()\n: Empty.\n") + "\"}");
+			EngineHost.RunFrames(2);
+			Assert.Null(GameObject.Find("door"));
+			Send("{\"cmd_\":\"ApplySceneState\",\"state\":" + json + "}");
+			EngineHost.RunFrames(2);
+			Assert.NotNull(GameObject.Find("door"));
+			Send("{\"cmd_\":\"ApplySceneState\",\"force\":true,\"state\":" + json.Replace("door", "nodoor") + "}");
+			EngineHost.RunFrames(2);
+			Assert.Null(GameObject.Find("door"));
+		}
+
+		[Fact]
+		public void ParseScriptFromTextAssetOrUrl()
+		{
+			StartPack(",\"chapter\":1");
+			string fromText = Send("{\"cmd_\":\"ParseScript\",\"requestID\":\"p\",\"textBase64\":\"" + B64(Script) + "\"}");
+			Assert.Contains("[{\"FuncCommand\":{", fromText);
+			Assert.Contains("{\"ContentCommand\":{", fromText);
+			Assert.Contains("\"Text\":\"The door creaks.\"", fromText);
+			Assert.Equal(fromText, Send("{\"cmd_\":\"ParseScript\",\"requestID\":\"p\",\"asset\":\"ep1/ch1.txt\"}"));
+			Assert.Equal(fromText, Send("{\"cmd_\":\"ParseScript\",\"requestID\":\"p\",\"url\":\"ep1/ch1.txt\"}"));
+
+			Assert.EndsWith("\"error\" : \"unable to read file\" }", Send("{\"cmd_\":\"ParseScript\",\"requestID\":\"p\",\"url\":\"nothing.txt\"}"));
+			Assert.EndsWith("\"error\" : \"unable to read file\" }",
+				Send("{\"cmd_\":\"ParseScript\",\"requestID\":\"p\",\"asset\":\"unknown.txt\",\"url\":\"nothing.txt\"}"));
+			Assert.EndsWith("\"error\" : \"unable to parse script\" }",
+				Send("{\"cmd_\":\"ParseScript\",\"requestID\":\"p\",\"textBase64\":\"" + B64("choice()\noption(A)\n: a\n") + "\"}"));
+		}
+
+		[Fact]
+		public void GetAssetsListNamesWhatTheScriptAndCanvasUse()
+		{
+			StartPack();
+			string script = "background(room)\ncanvas_add(d, door)\nbgm(music.ogg)\nse(knock.wav)\nAlice.speak(v1.ogg)\n";
+			string list = Send("{\"cmd_\":\"GetAssetsList\",\"requestID\":\"a\",\"scriptBase64\":\"" + B64(script) + "\",\"canvasURL\":\"canvas.xml\"}");
+			Assert.Equal("{ \"requestID\" : \"a\", \"success\" : true, \"result\" : [\"music.ogg\",\"knock.wav\",\"v1.ogg\",\"room.png\",\"door.png\",\"canvas.xml\"] }", list);
+			Assert.EndsWith("\"error\" : \"Canvas not found\" }", Send("{\"cmd_\":\"GetAssetsList\",\"requestID\":\"a\",\"scriptBase64\":\"" + B64(script) + "\"}"));
+		}
+
+		[Fact]
+		public void PreviewJumpsToACommandAndMovesObjectsAndCamera()
+		{
+			StartPack();
+			var canvas = new CanvasData();
+			Assert.True(canvas.Load("canvas.xml"));
+			var preview = new EditorPreview();
+			preview.SetScript(Script);
+			preview.Init(canvas);
+			preview.Jump(4);
+			EngineHost.RunFrames(2);
+			Assert.Equal("The door creaks.", GameUIManager.Instance.GameText.context.text);
+			Assert.NotNull(GameObject.Find("door"));
+
+			// drag the door 100 px right, then with Shift 50 px up: it moves, then grows
+			var start = CanvasManager.GetObjectPosScale("door");
+			Drag(preview, new Vector2(960, 540), new Vector2(1060, 540));
+			var moved = CanvasManager.GetObjectPosScale("door");
+			Assert.True(moved.Pos.x > start.Pos.x + 50);
+			Send("{\"cmd_\":\"OnKey\",\"shift\":true}");
+			Drag(preview, new Vector2(1060, 540), new Vector2(1060, 590));
+			Send("{\"cmd_\":\"OnKey\",\"shift\":false}");
+			Assert.True(CanvasManager.GetObjectPosScale("door").Scale > moved.Scale);
+			Assert.Equal(moved.Pos, CanvasManager.GetObjectPosScale("door").Pos);
+
+			// dragging empty space pans the camera, the wheel zooms it
+			Drag(preview, new Vector2(100, 100), new Vector2(200, 100));
+			Assert.NotEqual(0f, CanvasManager.CameraPos.x);
+			EngineHost.AddWheel(1f);
+			EngineHost.RunFrame(1f / 60f);
+			preview.Update();
+			Assert.Equal(1.25f, CanvasManager.CameraScale, 3);
+
+			preview.SetText("Alice", "Edited.");
+			Assert.Equal("Edited.", GameUIManager.Instance.GameText.context.text);
+			preview.Finish();
+			Assert.Null(GameObject.Find("door"));
+		}
+
+		static void Drag(EditorPreview preview, Vector2 from, Vector2 to)
+		{
+			EngineHost.SetMousePosition(from.x, from.y);
+			EngineHost.SetMouseButton(0, true);
+			EngineHost.RunFrame(1f / 60f);
+			preview.Update();
+			EngineHost.SetMousePosition(to.x, to.y);
+			EngineHost.RunFrame(1f / 60f);
+			preview.Update();
+			EngineHost.SetMouseButton(0, false);
+			EngineHost.RunFrame(1f / 60f);
+			preview.Update();
+		}
+	}
+}
