@@ -1,3 +1,4 @@
+// Plain stand-in of the analytics service the game reports to: events are kept and printed, nothing is sent.
 using UnityEngine;
 
 namespace QuavoTo

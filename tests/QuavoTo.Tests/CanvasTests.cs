@@ -24,7 +24,6 @@ namespace QuavoTo.Tests
 		}
 
 		readonly Files m_files = new Files();
-		readonly Dictionary<string, Material> m_materials = new Dictionary<string, Material>();
 
 		const string Canvas = @"<canvas w='1920' h='1080'>
   <include path='parts/common.xml'/>
@@ -71,36 +70,9 @@ namespace QuavoTo.Tests
 			m_files.Add("chr/doll_ske.json", "{\"frameRate\":10,\"name\":\"doll\",\"armature\":[{\"name\":\"Armature\",\"slot\":[{\"name\":\"face\"},{\"name\":\"hair\"}],"
 				+ "\"skin\":[{\"name\":\"\",\"slot\":[{\"name\":\"face\",\"display\":[{\"name\":\"face_smile\"},{\"name\":\"face_angry\"}]},{\"name\":\"hair\",\"display\":[{\"name\":\"hair_long\"},{\"name\":\"hair_short\"}]}]}],"
 				+ "\"animation\":[{\"name\":\"idle\",\"duration\":10,\"playTimes\":0},{\"name\":\"wave\",\"duration\":5},{\"name\":\"speak_min\",\"playTimes\":0},{\"name\":\"speak_max\",\"playTimes\":0},{\"name\":\"speak_stop\"}]}]}");
-			BuildScene();
+			QuavoTo.Player.GameScene.Build();
 			Assert.True(CanvasManager.Load("canvas.xml"));
 			EngineHost.RunFrame(0.25f);
-		}
-
-		/// <summary>The game scene's canvas part, as the player builds it.</summary>
-		void BuildScene()
-		{
-			var rig = new GameObject("CameraManager");
-			var manager = rig.AddComponent<CameraManager>();
-			string[] cameras = { "BackgroundCamera", "CharacterCamera", "ForegroundCamera", "OverallCamera" };
-			for (int i = 0; i < cameras.Length; i++)
-			{
-				var go = new GameObject(cameras[i]) { layer = 8 + i };
-				go.transform.SetParent(rig.transform, false);
-				go.transform.localPosition = new Vector3(0, 0, -10);
-				var cam = go.AddComponent<Camera>();
-				cam.orthographicSize = 5.4f;
-				go.AddComponent<Grayscale>().enabled = false;
-				go.AddComponent<SepiaTone>().enabled = false;
-				typeof(CameraManager).GetField(cameras[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, cam);
-			}
-			rig.transform.GetChild(0).gameObject.tag = "MainCamera";
-			var canvas = new GameObject("CanvasManager").AddComponent<CanvasManager>();
-			foreach (var m in new[] { "Sepia", "GrayScale", "SpriteDefault", "ColorOnly", "Scroll", "Displace" })
-				typeof(CanvasManager).GetField(m + "Material", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(canvas, m_materials[m] = new Material(Shader.Find("Sprites/" + m)));
-			var modules = new GameObject("Modules");
-			modules.AddComponent<CanvasModule>();
-			modules.AddComponent<CameraModule>();
-			modules.AddComponent<BackgroundModule>();
 		}
 
 		/// <summary>A PNG from RGBA values, top row first.</summary>
@@ -268,7 +240,8 @@ namespace QuavoTo.Tests
 			Assert.Equal("Sprites/Sepia", sprite.sharedMaterial.shader.name);
 			CanvasManager.SetColor("front", new Color(0, 1, 0, 1));
 			Assert.Equal(new Color(0, 1, 0, 1), sprite.material.color);
-			Assert.Equal(Color.white, m_materials["Sepia"].color);
+			var sepia = (Material)typeof(CanvasManager).GetField("SepiaMaterial", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CanvasManager.Instance);
+			Assert.Equal(Color.white, sepia.color);
 			CanvasManager.ShowObject("front", false);
 			Assert.False(sprite.gameObject.activeInHierarchy);
 

@@ -22,7 +22,8 @@ namespace QuavoTo.Tests
 			+ "<image name=\"room\" path=\"room.png\" layer=\"bg\" w=\"1920\" h=\"1080\" px=\"0\" py=\"0\"/>"
 			+ "<image name=\"door\" path=\"door.png\" layer=\"chara\" x=\"960\" y=\"540\" w=\"200\" h=\"400\"/></canvas>";
 		const string Manifest = "<manifest name=\"Test\" package=\"test.pkg\"><episodes><episode id=\"1\"><chapters>"
-			+ "<chapter id=\"1\" path=\"ep1/ch1.txt\" canvas=\"canvas.xml\"><assets><asset hash=\"h1\" path=\"ep1/ch1.txt\"/></assets></chapter>"
+			+ "<chapter id=\"1\" path=\"ep1/ch1.txt\" canvas=\"canvas.xml\"><assets><asset hash=\"h1\" path=\"ep1/ch1.txt\"/><asset hash=\"hc\" path=\"canvas.xml\"/>"
+			+ "<asset hash=\"hr\" path=\"room.png\"/><asset hash=\"hd\" path=\"door.png\"/></assets></chapter>"
 			+ "<chapter id=\"2\" path=\"ep1/ch2.txt\" canvas=\"canvas.xml\"><assets><asset hash=\"h2\" path=\"ep1/ch2.txt\"/></assets></chapter>"
 			+ "</chapters></episode></episodes></manifest>";
 
@@ -184,6 +185,23 @@ namespace QuavoTo.Tests
 			Send("{\"cmd_\":\"Start\",\"chapter\":2}");
 			EngineHost.RunFrames(2);
 			Assert.Equal("Chapter two.", GameUIManager.Instance.GameText.context.text);
+		}
+
+		[Fact]
+		public void GameResProviderReadsADownloadedDramaByHash()
+		{
+			// the drama's files kept under their hashes (the script as an asset pack), the manifest naming them by path
+			var files = new Dictionary<string, byte[]> { { "h1", Gadp("ep1/ch1.txt", Script) }, { "hc", Encoding.UTF8.GetBytes(Canvas) },
+				{ "hr", Png(32, 18) }, { "hd", Png(20, 40) } };
+			foreach (var f in files)
+				Assert.True(FileIOManager.Instance.Write(GameManager.ToDramaAssetPath(f.Key), f.Value));
+			ResourcesProvider.provider = new GameResProvider();
+			Send("{\"cmd_\":\"LoadManifestBase64\",\"manifest\":\"" + B64(Manifest) + "\"}");
+			Send("{\"cmd_\":\"Start\",\"chapter\":1}");
+			EngineHost.RunFrames(3);
+			Assert.Equal("Hello.", GameUIManager.Instance.GameText.context.text);
+			Assert.NotNull(GameObject.Find("CanvasManager/layer<chara>/camera/door/image/door").GetComponent<SpriteRenderer>().sprite);
+			Assert.Equal("test.pkg", GameManager.Instance.LoadedDramaData.PackageName);
 		}
 
 		[Fact]
