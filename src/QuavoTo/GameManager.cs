@@ -87,8 +87,12 @@ namespace QuavoTo
 			LoadedSaveData.ChapterId = chapter;
 			// The canvas and the script are assets of the manifest: an engine holds it while they load, so a provider
 			// that maps asset names to files (GameResProvider) finds them.
+			Engine = transform.AddChildGameObjectComponent<CommandEngine>("engine");
+			Engine.Manifest = manifest;
 			bool canvasLoaded = CanvasManager.Load(ch.Canvas);
 			string script = ResourcesProvider.LoadText(ch.Path);
+			DestroyImmediate(Engine.gameObject);
+			Engine = null;
 			if (!canvasLoaded)
 			{
 				Debug.LogError("StartWithManifest: unable to load canvas " + ch.Canvas);

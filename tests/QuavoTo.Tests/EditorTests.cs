@@ -9,6 +9,7 @@ using QuavoTo;
 using QuavoTo.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuavoTo.Tests
@@ -253,13 +254,42 @@ namespace QuavoTo.Tests
 			{
 				NetworkManager.ServerUrl = server.Url;
 				Assert.Null(Send("{\"cmd_\":\"Auth\",\"requestID\":\"1\"}"));
-				var watch = Stopwatch.StartNew();
-				while (string.IsNullOrEmpty(NetworkManager.Instance.AccessToken) && watch.ElapsedMilliseconds < 10000)
-				{
-					EngineHost.RunFrame(1f / 60f);
-					System.Threading.Thread.Sleep(2);
-				}
-				Assert.False(string.IsNullOrEmpty(NetworkManager.Instance.AccessToken));
+				RunUntil(() => !string.IsNullOrEmpty(NetworkManager.Instance.AccessToken));
+			}
+		}
+
+		[Fact]
+		public void DebugManagerResetsAndGrantsRubiesThroughTheInputModal()
+		{
+			using (var server = new GameServer().Start())
+			{
+				NetworkManager.ServerUrl = server.Url;
+				StartPack();
+				DebugManager.Instance.InitAsset();
+				RunUntil(() => UserDataManager.Instance.UserStatus != null);
+				int rubies = UserDataManager.Instance.UserStatus.Ruby;
+
+				DebugManager.Instance.AddRubies();
+				const string modal = "GameUIManager/Root/Modals/ModalInput/";
+				GameObject.Find(modal + "Input").GetComponent<InputField>().text = "0";
+				GameObject.Find(modal + "BtnOK").GetComponent<Button>().onClick.Invoke();
+				Assert.NotNull(GameObject.Find(modal + "Input"));	// not a whole number above zero: the modal stays
+				GameObject.Find(modal + "Input").GetComponent<InputField>().text = "7";
+				GameObject.Find(modal + "BtnOK").GetComponent<Button>().onClick.Invoke();
+				RunUntil(() => UserDataManager.Instance.UserStatus.Ruby != rubies);
+				Assert.Equal(rubies + 7, UserDataManager.Instance.UserStatus.Ruby);
+				Assert.Null(GameObject.Find(modal + "Input"));
+			}
+		}
+
+		static void RunUntil(Func<bool> done)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+				EngineHost.RunFrame(1f / 60f);
+				System.Threading.Thread.Sleep(2);
 			}
 		}
 

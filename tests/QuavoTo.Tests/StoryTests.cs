@@ -298,6 +298,18 @@ namespace QuavoTo.Tests
 		}
 
 		[Fact]
+		public void CharacterMovesHoldTheScriptUntilTheyEnd()
+		{
+			Play("Alice.enter(casual)\n: a\nAlice.change_position(300, 0, time:1)\nAlice.to_front()\nwait(0)\n: b");
+			Enter(30);
+			Assert.True(SceneStateManager.Busy());
+			Assert.Equal("a", Line);
+			EngineHost.RunFrames(60);
+			Assert.Equal("b", Line);
+			Assert.Equal(300f, SceneStateManager.GetAppliedState().Permanent<CharacterModule.PermanentState>().characters.Get("Alice").location.x);
+		}
+
+		[Fact]
 		public void SoundCommandsPlayMusicVoicesAndEffects()
 		{
 			Play("bgm(music.mp3)\nvoice(hello.mp3)\nse(hello.mp3)\n: a\nvoice_stop()\nse_stop()\n: b\nbgm(\"\")\n: c");
