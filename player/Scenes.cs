@@ -19,6 +19,7 @@ namespace QuavoTo.Player
 			managers.AddComponent<ApiManager>();
 			managers.AddComponent<MasterDataManager>();
 			managers.AddComponent<UserDataManager>();
+			managers.AddComponent<DownloadManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
 		}
 	}

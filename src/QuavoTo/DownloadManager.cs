@@ -424,7 +424,7 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
                     yield return null;
                 }
                 // when the class destoryed.
-                if (www == null)
+                if (www == null || www.W3 == null)
                 {
                     yield break;
                 }

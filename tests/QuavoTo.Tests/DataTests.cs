@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using MsgPack;
 using QuavoTo;
 using QuavoTo.Server;
@@ -26,7 +29,14 @@ namespace QuavoTo.Tests
 
 		public void Dispose()
 		{
+			// DownloadManager's queue check keeps static flags: let its loop end before the next test resets the scene.
+			if (DownloadManager.IsInstantiated())
+			{
+				RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
+				EngineHost.RunFrames(2);
+			}
 			m_server.Dispose();
+			ResourcesProvider.provider = null;
 			FileUtil.Delete(EngineHost.DataRoot);
 			EngineHost.DataRoot = m_oldDataRoot;
 		}
@@ -191,6 +201,168 @@ namespace QuavoTo.Tests
 			m_server.Dispose();
 			Assert.False(Call((ok, err) => ApiManager.Instance.RequestUserStatus(ok, err)));
 			Assert.Null(UserDataManager.Instance.UserStatus);
+		}
+
+		[Fact]
+		public void LoginRequestFillsDataAndFetchesRecommendedBanners()
+		{
+			ResourcesProvider.provider = new FileProvider();
+			Assert.True(Call((ok, err) => ApiManager.Instance.RequestLogin(ok, err)));
+			var mdm = MasterDataManager.Instance;
+			Assert.Equal("Moonlit Academy", mdm.GetDramaMasterData(mdm.RecommendDramaList.Single().DramaId).Title);
+			Assert.Equal(2, mdm.GetDramaMasterData("com.quavoto.harbor").DramaId);
+			Assert.Equal(2, mdm.LanguageList.Count);
+			Assert.Equal((6, 1), (UserDataManager.Instance.UserStatus.Ruby, UserDataManager.Instance.LoginBonus["ruby"]));
+			string banner = mdm.GetDramaMasterData(1).GetUrl(ImageType.banner);
+			RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0 && DownloadManager.IsCached(banner));
+		}
+
+		/// <summary>A test HTTP server: answers each request with handler's bytes and headers, counting requests.</summary>
+		class TestHttp : IDisposable
+		{
+			readonly HttpListener m_listener = new HttpListener();
+			public readonly ManualResetEventSlim Release = new ManualResetEventSlim(true);
+			public int Requests;
+			public string Url;
+
+			public TestHttp(byte[] body, string hash)
+			{
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+				probe.Stop();
+				m_listener.Prefixes.Add(Url);
+				m_listener.Start();
+				new Thread(() =>
+				{
+					while (true)
+					{
+						HttpListenerContext c;
+						try { c = m_listener.GetContext(); } catch (Exception) { return; }
+						Interlocked.Increment(ref Requests);
+						ThreadPool.QueueUserWorkItem(_ =>
+						{
+							Release.Wait();
+							try
+							{
+								c.Response.AddHeader("x-amz-meta-customhash", hash);
+								c.Response.OutputStream.Write(body, 0, body.Length);
+								c.Response.Close();
+							}
+							catch (Exception) { }
+						});
+					}
+				}) { IsBackground = true }.Start();
+			}
+
+			public void Dispose() { Release.Set(); m_listener.Close(); }
+		}
+
+		class FileProvider : ResourcesProvider
+		{
+			protected override byte[] LoadDataImplementation(string name) => File.Exists(name) ? File.ReadAllBytes(name) : null;
+		}
+
+		[Fact]
+		public void DownloadTextureCachesAndLoadsFromCache()
+		{
+			ResourcesProvider.provider = new FileProvider();
+			string url = m_server.Url + "files/banner2.png";
+			var got = new List<Texture2D>();
+			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add);
+			RunUntil(() => got.Count == 1);
+			Assert.Equal((8, 4), (got[0].width, got[0].height));
+			Assert.True(DownloadManager.IsCached(url));
+
+			// Served from the cache with the server gone: at once, then again from the cached file.
+			m_server.Dispose();
+			bool failed = false;
+			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add, null, () => failed = true);
+			Assert.Equal(2, got.Count);
+			RunUntil(() => got.Count == 3 || failed);
+			Assert.False(failed);
+			Assert.Equal(8, got[2].width);
+
+			// Past 300 hours the cached file no longer counts.
+			string cached = Directory.GetFiles(Path.Combine(FileIOManager.TemporaryCachePath, "cache")).Single();
+			File.SetLastWriteTimeUtc(cached, DateTime.UtcNow.AddHours(-301));
+			Assert.False(DownloadManager.IsCached(url));
+			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add, null, () => failed = true);
+			RunUntil(() => failed);
+			Assert.False(File.Exists(cached) && DownloadManager.IsCached(url));
+		}
+
+		[Fact]
+		public void HashMismatchRetriesThenFails()
+		{
+			using (var http = new TestHttp(new byte[] { 1, 2, 3 }, "0000"))
+			{
+				int failures = 0, successes = 0;
+				var param = new Dictionary<string, object> { { "retry", 2 } };
+				DownloadManager.Instance.DownloadTexture(http.Url + "t.png", param, t => successes++, null, () => failures++);
+				RunUntil(() => failures == 1);
+				Assert.Equal((3, 0, 0), (http.Requests, successes, (int)param["retry"]));
+
+				string path = Path.Combine(EngineHost.DataRoot, "assets", "a.bin");
+				DownloadManager.Instance.DownloadAsset(http.Url + "a.bin", path, new Dictionary<string, object>(), () => successes++, () => failures++);
+				RunUntil(() => failures == 2);
+				Assert.False(File.Exists(path));
+			}
+		}
+
+		[Fact]
+		public void DownloadAssetWritesPlainOrEncrypted()
+		{
+			byte[] plain = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Server", "files", "drama1-manifest.txt"));
+			string url = m_server.Url + "files/drama1-manifest.txt", path = Path.Combine(EngineHost.DataRoot, "assets", "m.txt");
+			int done = 0;
+			DownloadManager.Instance.DownloadAsset(url, path, new Dictionary<string, object>(), () => done++, null);
+			RunUntil(() => done == 1);
+			Assert.Equal(plain, File.ReadAllBytes(path));
+
+			DownloadManager.Instance.DownloadAsset(url, path, new Dictionary<string, object> { { "encryption_key", "k" } }, () => done++, null);
+			RunUntil(() => done == 2);
+			byte[] hidden = File.ReadAllBytes(path);
+			Assert.Equal(16 + (plain.Length / 16 + 1) * 16, hidden.Length);
+			Assert.NotEqual(plain, hidden.Skip(16).Take(plain.Length).ToArray());
+
+			bool failed = false;
+			DownloadManager.Instance.DownloadAsset(m_server.Url + "files/none", path, new Dictionary<string, object>(), null, () => failed = true);
+			RunUntil(() => failed);
+		}
+
+		[Fact]
+		public void QueueLimitsAndDestroyAllDownload()
+		{
+			using (var http = new TestHttp(new byte[] { 1 }, ""))
+			{
+				http.Release.Reset();
+				string local = Path.Combine(EngineHost.DataRoot, "local.bin");
+				SingletonMonoBehaviour<FileIOManager>.Instance.Write(local, new byte[] { 1 });
+				var logged = new List<LogType>();
+				Application.LogCallback log = (m, st, type) => logged.Add(type);
+				Application.logMessageReceived += log;
+				bool called = false;
+				DownloadManager.Instance.DownloadAsset(http.Url + "a", local + ".2", new Dictionary<string, object>(), () => called = true, () => called = true);
+				var remote = Enumerable.Range(0, 6).Select(i => new WWW2(http.Url + i)).ToList();
+				var files = Enumerable.Range(0, 4).Select(i => new WWW2("file://" + local)).ToList();
+				// The first (the asset) starts at once, the rest at the queue's next check: 5 remote and 3 local at a time.
+				Assert.Equal(0, remote.Count(w => w.Started));
+				EngineHost.RunFrame(1f / 60f);
+				Assert.Equal((4, 3), (remote.Count(w => w.Started), files.Count(w => w.Started)));
+				RunUntil(() => files.All(w => w.Started));
+				Assert.Equal(4, remote.Count(w => w.Started));
+
+				// Aborted downloads end without a callback (the asset download used to read the dropped WWW).
+				DownloadManager.Instance.DestroyAllDownload();
+				RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
+				EngineHost.RunFrames(2);
+				Application.logMessageReceived -= log;
+				Assert.True(remote.All(w => w.isDone && w.W3 == null));
+				Assert.False(called);
+				Assert.DoesNotContain(LogType.Exception, logged);
+				Assert.Empty(DownloadManager.Instance.CurrentDownloads);
+			}
 		}
 	}
 }

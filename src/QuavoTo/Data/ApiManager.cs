@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.Net.Http;
-using System.Threading.Tasks;
 using MsgPack;
 using UnityEngine;
 
@@ -14,8 +12,6 @@ namespace QuavoTo
 	/// </summary>
 	public class ApiManager : SingletonMonoBehaviour<ApiManager>
 	{
-		private static readonly HttpClient s_client = new HttpClient();
-
 		public void Request(ApiRequest request, Action<MessagePackObject> unpack, Action onSuccess, Action onError)
 		{
 			StartCoroutine(_Request(Packing.Pack(new MessagePackObject(request.packed)), unpack, onSuccess, onError));
@@ -23,44 +19,44 @@ namespace QuavoTo
 
 		private IEnumerator _Request(byte[] body, Action<MessagePackObject> unpack, Action onSuccess, Action onError)
 		{
-			Task<byte[]> task = Post(NetworkManager.ServerUrl + "api", body);
-			while (!task.IsCompleted)
+			using (WWW www = new WWW(NetworkManager.ServerUrl + "api", body, null))
 			{
-				yield return null;
-			}
-
-			bool ok = task.Status == TaskStatus.RanToCompletion;
-			if (ok)
-			{
-				try
+				while (!www.isDone)
 				{
-					unpack(Unpacking.UnpackObject(task.Result));
+					yield return null;
 				}
-				catch (Exception e)
-				{
-					Debug.LogWarning("API reply rejected: " + e.Message);
-					ok = false;
-				}
-			}
-			else
-			{
-				Debug.LogWarning("API call failed: " + task.Exception.GetBaseException().Message);
-			}
 
-			Action callback = ok ? onSuccess : onError;
-			if (callback != null)
-			{
-				callback();
+				bool ok = string.IsNullOrEmpty(www.error);
+				if (ok)
+				{
+					try
+					{
+						unpack(Unpacking.UnpackObject(www.bytes));
+					}
+					catch (Exception e)
+					{
+						Debug.LogWarning("API reply rejected: " + e.Message);
+						ok = false;
+					}
+				}
+				else
+				{
+					Debug.LogWarning("API call failed: " + www.error);
+				}
+
+				Action callback = ok ? onSuccess : onError;
+				if (callback != null)
+				{
+					callback();
+				}
 			}
 		}
 
-		private static async Task<byte[]> Post(string url, byte[] body)
+		/// <summary>Recommendations with the login bonus, the dramas, the user's status and the languages.</summary>
+		public void RequestLogin(Action onSuccess, Action onError)
 		{
-			using (HttpResponseMessage response = await s_client.PostAsync(url, new ByteArrayContent(body)))
-			{
-				response.EnsureSuccessStatusCode();
-				return await response.Content.ReadAsByteArrayAsync();
-			}
+			ApiRequest request = new ApiRequest().Add("010001").Add("020004").Add("050001").Add("070001");
+			Request(request, LoginResponse.Unpack, onSuccess, onError);
 		}
 
 		public void RequestLanguageList(Action onSuccess, Action onError)
