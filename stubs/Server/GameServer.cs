@@ -30,7 +30,6 @@ namespace QuavoTo.Server
 
 		public int Port { get; }
 		public string Url => "http://127.0.0.1:" + Port + "/";
-		public IReadOnlyDictionary<string, MessagePackObjectDictionary> StorySaves => m_storySaves;
 
 		/// <summary>port 0 takes a free one; root is the folder holding server-data.json and files/.</summary>
 		public GameServer(int port = 0, string root = null)
