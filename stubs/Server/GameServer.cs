@@ -25,7 +25,7 @@ namespace QuavoTo.Server
 		string m_nickname = "";
 		int m_ruby, m_ticket, m_point;
 		bool m_bonusGiven;
-		readonly Dictionary<string, MessagePackObjectDictionary> m_storySaves = new Dictionary<string, MessagePackObjectDictionary>();
+		internal readonly Dictionary<string, MessagePackObjectDictionary> m_storySaves = new Dictionary<string, MessagePackObjectDictionary>();
 		readonly Dictionary<int, string> m_dramaNicknames = new Dictionary<int, string>();
 
 		public int Port { get; }

@@ -196,6 +196,24 @@ namespace QuavoTo.Tests
 		}
 
 		[Fact]
+		public void StorySaveBatchIsStoredAndReset()
+		{
+			var save = new UserSaveData { DramaId = 1, EpisodeId = 100, ChapterId = 2, CommandId = 7, SaveSlot = 1, IsDirty = true };
+			save.Data.Assign("love = 3");
+			var request = new UserStorySaveRequest { SaveData = save, DramaSaveData = new UserDramaSaveData { IsDirty = true, DramaId = 1, NickName = "Mia" } };
+			var calls = request.packed.Select(c => c.AsDictionary()).ToList();
+			Assert.Equal(new[] { "050004", "050015" }, calls.Select(c => c["id"].AsString()));
+			Assert.Equal("7", calls[0]["command_id"].AsString());
+			Assert.Contains("love", calls[0]["data"].AsString());
+			Assert.Empty(new UserStorySaveRequest { SaveData = new UserSaveData() }.packed);
+
+			Assert.True(Call((ok, err) => ApiManager.Instance.Request(request, UserStorySaveResponse.Unpack, ok, err)));
+			Assert.Equal("7", m_server.m_storySaves["1/100/1"]["command_id"].AsString());
+			Assert.True(Call((ok, err) => ApiManager.Instance.RequestUserStoryReset(save, ok, err)));
+			Assert.Empty(m_server.m_storySaves);
+		}
+
+		[Fact]
 		public void FailedCallRunsTheErrorCallback()
 		{
 			m_server.Dispose();

@@ -95,6 +95,14 @@ namespace QuavoTo
 			Request(request, obj => MasterDataManager.Instance.DramaSearchResponseData = DramaSearchResponse.Unpack(obj), onSuccess, onError);
 		}
 
+		/// <summary>Deletes the story save of that drama, episode and slot.</summary>
+		public void RequestUserStoryReset(UserSaveData saveData, Action onSuccess, Action onError)
+		{
+			ApiRequest request = new ApiRequest().Add("050005", new MessagePackObjectDictionary {
+				{ "drama_id", saveData.DramaId }, { "episode_id", saveData.EpisodeId }, { "save_slot", saveData.SaveSlot } });
+			Request(request, UserStoryResetResponse.Unpack, onSuccess, onError);
+		}
+
 		public void RequestDebugAssetGrant(UserAsset.UserAssetType type, int amount, Action onSuccess, Action onError)
 		{
 			ApiRequest request = new ApiRequest()
