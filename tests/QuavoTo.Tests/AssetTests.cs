@@ -10,20 +10,12 @@ namespace QuavoTo.Tests
 {
 	public class AssetTests : IDisposable
 	{
-		/// <summary>Serves resources from memory and counts the loads.</summary>
-		class MemoryProvider : ResourcesProvider
-		{
-			public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
-			public int loads;
-			protected override byte[] LoadDataImplementation(string name) { loads++; return files.TryGetValue(name, out var d) ? d : null; }
-		}
-
 		class Textures : SharedTextures
 		{
 			public IEnumerable<string> Cached => m_lru;
 		}
 
-		readonly MemoryProvider m_files = new MemoryProvider();
+		readonly TestFiles.MemoryProvider m_files = new TestFiles.MemoryProvider();
 
 		public AssetTests()
 		{
@@ -70,19 +62,19 @@ namespace QuavoTo.Tests
 		public void SharedTexturesDecodeEveryFormat()
 		{
 			// DDS BGRA8 with alpha, swapped to RGBA
-			m_files.files["a.dds"] = Dds(2, 1, 0x41, null, 32, new uint[] { 0xff0000, 0xff00, 0xff, 0xff000000 }, new byte[] { 10, 20, 30, 40, 1, 2, 3, 4 });
+			m_files.map["a.dds"] = Dds(2, 1, 0x41, null, 32, new uint[] { 0xff0000, 0xff00, 0xff, 0xff000000 }, new byte[] { 10, 20, 30, 40, 1, 2, 3, 4 });
 			// DDS DXT1: one block, red and blue, pixel 0 takes colour 1
-			m_files.files["b.dds"] = Dds(4, 4, 0x4, "DXT1", 0, new uint[4], new byte[] { 0x00, 0xF8, 0x1F, 0x00, 1, 0, 0, 0 });
-			m_files.files["c.ktx"] = Ktx(0x1908, 1, 1, new byte[] { 5, 6, 7, 8 });
+			m_files.map["b.dds"] = Dds(4, 4, 0x4, "DXT1", 0, new uint[4], new byte[] { 0x00, 0xF8, 0x1F, 0x00, 1, 0, 0, 0 });
+			m_files.map["c.ktx"] = Ktx(0x1908, 1, 1, new byte[] { 5, 6, 7, 8 });
 			// BMP 24 bits 2x2, rows bottom up padded to 8 bytes
-			m_files.files["d.bmp"] = Bmp(24, new byte[] { 0, 0, 255, 0, 255, 0, 0, 0, 255, 0, 0, 255, 255, 0, 0, 0 });
+			m_files.map["d.bmp"] = Bmp(24, new byte[] { 0, 0, 255, 0, 255, 0, 0, 0, 255, 0, 0, 255, 255, 0, 0, 0 });
 			// 32 bits without bit fields, as the desktop editor writes them: the fourth byte is alpha
-			m_files.files["g.bmp"] = Bmp(32, new byte[] { 1, 2, 3, 128, 1, 2, 3, 0, 1, 2, 3, 0, 1, 2, 3, 0 });
+			m_files.map["g.bmp"] = Bmp(32, new byte[] { 1, 2, 3, 128, 1, 2, 3, 0, 1, 2, 3, 0, 1, 2, 3, 0 });
 			// KTX RGB rows are padded to 4 bytes
-			m_files.files["h.ktx"] = Ktx(0x1907, 1, 2, new byte[] { 1, 2, 3, 0, 4, 5, 6, 0 });
+			m_files.map["h.ktx"] = Ktx(0x1907, 1, 2, new byte[] { 1, 2, 3, 0, 4, 5, 6, 0 });
 			// TGA run-length 32 bits, 2x1 of one repeated pixel
-			m_files.files["e.tga"] = new byte[] { 0, 0, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 1, 0, 32, 8, 0x81, 30, 20, 10, 99 };
-			m_files.files["f.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
+			m_files.map["e.tga"] = new byte[] { 0, 0, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 1, 0, 32, 8, 0x81, 30, 20, 10, 99 };
+			m_files.map["f.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
 
 			var textures = new SharedTextures();
 			var dds = textures.Load("a.dds");
@@ -119,7 +111,7 @@ namespace QuavoTo.Tests
 		public void TextureCacheEvictsLeastUsedAndReusesLiveOnes()
 		{
 			foreach (var n in new[] { "a", "b", "c" })
-				m_files.files[n] = Ktx(0x1908, 4, 4, new byte[64]);
+				m_files.map[n] = Ktx(0x1908, 4, 4, new byte[64]);
 			var textures = new Textures { LimitCount = 2 };
 			var a = textures.Load("a");
 			textures.Load("b");
@@ -141,7 +133,7 @@ namespace QuavoTo.Tests
 		[Fact]
 		public void AnimationCurvesAreSampledByTime()
 		{
-			m_files.files["anim.xml"] = Encoding.UTF8.GetBytes("\uFEFF<animation loop=\"true\"><curve name=\"pos\" type=\"vec2\">" +
+			m_files.map["anim.xml"] = Encoding.UTF8.GetBytes("\uFEFF<animation loop=\"true\"><curve name=\"pos\" type=\"vec2\">" +
 				"<f t=\"0.2\" x=\"0\" y=\"10\"/><f t=\"0.6\" x=\"4\" y=\"30\"/></curve>" +
 				"<curve name=\"alpha\" type=\"float\"><f t=\"0\" v=\"1\"/><f t=\"1\" v=\"0\"/></curve></animation>");
 			var anim = new SharedAnimations().Load("anim.xml");
@@ -168,9 +160,9 @@ namespace QuavoTo.Tests
 		[Fact]
 		public void SoundsGetTheirLengthFromTheData()
 		{
-			m_files.files["a.wav"] = Wav(2, 8000, 16, 32000);
-			m_files.files["bad.wav"] = Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVE");
-			m_files.files["c.mp3"] = new byte[32000];
+			m_files.map["a.wav"] = Wav(2, 8000, 16, 32000);
+			m_files.map["bad.wav"] = Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVE");
+			m_files.map["c.mp3"] = new byte[32000];
 			var sounds = new SharedSounds();
 			var wav = sounds.Load("a.wav");
 			Assert.Equal(2, wav.channels);
@@ -320,8 +312,8 @@ namespace QuavoTo.Tests
 		[Fact]
 		public void PmxModelLoadsAndMorphs()
 		{
-			m_files.files["model/m.pmx"] = Pmx();
-			m_files.files["model/tex.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
+			m_files.map["model/m.pmx"] = Pmx();
+			m_files.map["model/tex.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
 			var model = MMDLoader.LoadPmx("model/m.pmx");
 			Assert.Equal("mmd テスト", model.name);
 			var mesh = model.GetComponent<MeshFilter>().mesh;
@@ -347,13 +339,13 @@ namespace QuavoTo.Tests
 		public void TruncatedOrForeignPmxGivesNoModel()
 		{
 			var pmx = Pmx();
-			m_files.files["cut.pmx"] = pmx.AsSpan(0, 100).ToArray();
+			m_files.map["cut.pmx"] = pmx.AsSpan(0, 100).ToArray();
 			Assert.Null(MMDLoader.LoadPmx("cut.pmx"));
 			var v21 = (byte[])pmx.Clone(); BitConverter.GetBytes(2.1f).CopyTo(v21, 4);
-			m_files.files["v21.pmx"] = v21;
+			m_files.map["v21.pmx"] = v21;
 			Assert.Null(MMDLoader.LoadPmx("v21.pmx"));
 			var utf8 = (byte[])pmx.Clone(); utf8[9] = 1;
-			m_files.files["utf8.pmx"] = utf8;
+			m_files.map["utf8.pmx"] = utf8;
 			Assert.Null(MMDLoader.LoadPmx("utf8.pmx"));
 		}
 

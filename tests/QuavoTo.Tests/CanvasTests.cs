@@ -16,14 +16,7 @@ namespace QuavoTo.Tests
 {
 	public class CanvasTests
 	{
-		class Files : ResourcesProvider
-		{
-			public readonly Dictionary<string, byte[]> map = new Dictionary<string, byte[]>();
-			protected override byte[] LoadDataImplementation(string name) => map.TryGetValue(name, out var d) ? d : null;
-			public void Add(string name, string text) => map[name] = Encoding.UTF8.GetBytes(text);
-		}
-
-		readonly Files m_files = new Files();
+		readonly TestFiles.MemoryProvider m_files = new TestFiles.MemoryProvider();
 
 		const string Canvas = @"<canvas w='1920' h='1080'>
   <include path='parts/common.xml'/>
@@ -61,9 +54,9 @@ namespace QuavoTo.Tests
 			m_files.Add("canvas.xml", Canvas);
 			m_files.Add("parts/common.xml", "<canvas w='1' h='1'><include path='more/deep.xml'/><layer name='front' camera='foreground'/><box name='box' as='image' path='img/half.png' w='200' h='200'/></canvas>");
 			m_files.Add("parts/more/deep.xml", "<canvas><deep name='deep' as='image' path='' w='10' h='10'/></canvas>");
-			m_files.map["img/full.png"] = Png(4, 4, (x, y) => 0x808080ff);
-			m_files.map["img/half.png"] = Png(4, 4, (x, y) => x < 2 ? 0xff0000ffu : 0);
-			m_files.map["chr/doll_tex.png"] = Png(4, 4, (x, y) => 0xffffffff);
+			m_files.map["img/full.png"] = TestFiles.Png(4, 4, (x, y) => 0x808080ff);
+			m_files.map["img/half.png"] = TestFiles.Png(4, 4, (x, y) => x < 2 ? 0xff0000ffu : 0);
+			m_files.map["chr/doll_tex.png"] = TestFiles.Png(4, 4, (x, y) => 0xffffffff);
 			m_files.Add("anim/up.xml", "<animation loop='false'><curve name='pos' type='vec2'><k t='0' x='0' y='0'/><k t='1' x='0' y='100'/></curve>"
 				+ "<curve name='alpha' type='float'><k t='0' v='0'/><k t='1' v='1'/></curve></animation>");
 			m_files.Add("chr/doll_tex.json", "{\"name\":\"doll\",\"imagePath\":\"doll_tex.png\",\"width\":4,\"height\":4}");
@@ -73,34 +66,6 @@ namespace QuavoTo.Tests
 			QuavoTo.Player.GameScene.Build();
 			Assert.True(CanvasManager.Load("canvas.xml"));
 			EngineHost.RunFrame(0.25f);
-		}
-
-		/// <summary>A PNG from RGBA values, top row first.</summary>
-		static byte[] Png(int w, int h, Func<int, int, uint> rgba)
-		{
-			var raw = new MemoryStream();
-			for (int y = 0; y < h; y++)
-			{
-				raw.WriteByte(0);
-				for (int x = 0; x < w; x++)
-					raw.Write(BitConverter.GetBytes(rgba(x, y)).Reverse().ToArray());
-			}
-			var z = new MemoryStream();
-			using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true))
-				raw.WriteTo(zs);
-			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			void Chunk(string type, byte[] data)
-			{
-				png.Write(BitConverter.GetBytes(data.Length).Reverse().ToArray());
-				png.Write(Encoding.ASCII.GetBytes(type));
-				png.Write(data);
-				png.Write(new byte[4]);
-			}
-			Chunk("IHDR", BitConverter.GetBytes(w).Reverse().Concat(BitConverter.GetBytes(h).Reverse()).Concat(new byte[] { 8, 6, 0, 0, 0 }).ToArray());
-			Chunk("IDAT", z.ToArray());
-			Chunk("IEND", new byte[0]);
-			return png.ToArray();
 		}
 
 		/// <summary>One script command, as the command thread hands it to the modules, then the state applied.</summary>

@@ -32,7 +32,7 @@ namespace QuavoTo.Tests
 			// DownloadManager's queue check keeps static flags: let its loop end before the next test resets the scene.
 			if (DownloadManager.IsInstantiated())
 			{
-				RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
+				TestFiles.RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
 				EngineHost.RunFrames(2);
 			}
 			m_server.Dispose();
@@ -55,24 +55,12 @@ namespace QuavoTo.Tests
 			M("drama_id", id, "title", "T" + id, "package_name", package, "prologue_episode_id", id * 100,
 				"images", L("a", "b", "c", "d", "http://x/banner" + id), "episodes", L(M("episode_id", id * 100, "drama_id", id, "title", "P")));
 
-		/// <summary>Runs frames until done() holds (network replies arrive on other threads).</summary>
-		static void RunUntil(Func<bool> done)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
-				EngineHost.RunFrame(1f / 60f);
-				System.Threading.Thread.Sleep(2);
-			}
-		}
-
 		/// <summary>Calls the request with its two callbacks and runs frames until one of them ran; true on success.</summary>
 		static bool Call(Action<Action, Action> request)
 		{
 			bool? result = null;
 			request(() => result = true, () => result = false);
-			RunUntil(() => result.HasValue);
+			TestFiles.RunUntil(() => result.HasValue);
 			return result.Value;
 		}
 
@@ -232,7 +220,7 @@ namespace QuavoTo.Tests
 			Assert.Equal(2, mdm.LanguageList.Count);
 			Assert.Equal((6, 1), (UserDataManager.Instance.UserStatus.Ruby, UserDataManager.Instance.LoginBonus["ruby"]));
 			string banner = mdm.GetDramaMasterData(1).GetUrl(ImageType.banner);
-			RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0 && DownloadManager.IsCached(banner));
+			TestFiles.RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0 && DownloadManager.IsCached(banner));
 		}
 
 		/// <summary>A test HTTP server: answers each request with handler's bytes and headers, counting requests.</summary>
@@ -288,7 +276,7 @@ namespace QuavoTo.Tests
 			string url = m_server.Url + "files/banner2.png";
 			var got = new List<Texture2D>();
 			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add);
-			RunUntil(() => got.Count == 1);
+			TestFiles.RunUntil(() => got.Count == 1);
 			Assert.Equal((8, 4), (got[0].width, got[0].height));
 			Assert.True(DownloadManager.IsCached(url));
 
@@ -297,7 +285,7 @@ namespace QuavoTo.Tests
 			bool failed = false;
 			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add, null, () => failed = true);
 			Assert.Equal(2, got.Count);
-			RunUntil(() => got.Count == 3 || failed);
+			TestFiles.RunUntil(() => got.Count == 3 || failed);
 			Assert.False(failed);
 			Assert.Equal(8, got[2].width);
 
@@ -306,7 +294,7 @@ namespace QuavoTo.Tests
 			File.SetLastWriteTimeUtc(cached, DateTime.UtcNow.AddHours(-301));
 			Assert.False(DownloadManager.IsCached(url));
 			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add, null, () => failed = true);
-			RunUntil(() => failed);
+			TestFiles.RunUntil(() => failed);
 			Assert.False(File.Exists(cached) && DownloadManager.IsCached(url));
 		}
 
@@ -318,12 +306,12 @@ namespace QuavoTo.Tests
 				int failures = 0, successes = 0;
 				var param = new Dictionary<string, object> { { "retry", 2 } };
 				DownloadManager.Instance.DownloadTexture(http.Url + "t.png", param, t => successes++, null, () => failures++);
-				RunUntil(() => failures == 1);
+				TestFiles.RunUntil(() => failures == 1);
 				Assert.Equal((3, 0, 0), (http.Requests, successes, (int)param["retry"]));
 
 				string path = Path.Combine(EngineHost.DataRoot, "assets", "a.bin");
 				DownloadManager.Instance.DownloadAsset(http.Url + "a.bin", path, new Dictionary<string, object>(), () => successes++, () => failures++);
-				RunUntil(() => failures == 2);
+				TestFiles.RunUntil(() => failures == 2);
 				Assert.False(File.Exists(path));
 			}
 		}
@@ -335,18 +323,18 @@ namespace QuavoTo.Tests
 			string url = m_server.Url + "files/drama1-manifest.txt", path = Path.Combine(EngineHost.DataRoot, "assets", "m.txt");
 			int done = 0;
 			DownloadManager.Instance.DownloadAsset(url, path, new Dictionary<string, object>(), () => done++, null);
-			RunUntil(() => done == 1);
+			TestFiles.RunUntil(() => done == 1);
 			Assert.Equal(plain, File.ReadAllBytes(path));
 
 			DownloadManager.Instance.DownloadAsset(url, path, new Dictionary<string, object> { { "encryption_key", "k" } }, () => done++, null);
-			RunUntil(() => done == 2);
+			TestFiles.RunUntil(() => done == 2);
 			byte[] hidden = File.ReadAllBytes(path);
 			Assert.Equal(16 + (plain.Length / 16 + 1) * 16, hidden.Length);
 			Assert.NotEqual(plain, hidden.Skip(16).Take(plain.Length).ToArray());
 
 			bool failed = false;
 			DownloadManager.Instance.DownloadAsset(m_server.Url + "files/none", path, new Dictionary<string, object>(), null, () => failed = true);
-			RunUntil(() => failed);
+			TestFiles.RunUntil(() => failed);
 		}
 
 		[Fact]
@@ -368,12 +356,12 @@ namespace QuavoTo.Tests
 				Assert.Equal(0, remote.Count(w => w.Started));
 				EngineHost.RunFrame(1f / 60f);
 				Assert.Equal((4, 3), (remote.Count(w => w.Started), files.Count(w => w.Started)));
-				RunUntil(() => files.All(w => w.Started));
+				TestFiles.RunUntil(() => files.All(w => w.Started));
 				Assert.Equal(4, remote.Count(w => w.Started));
 
 				// Aborted downloads end without a callback (the asset download used to read the dropped WWW).
 				DownloadManager.Instance.DestroyAllDownload();
-				RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
+				TestFiles.RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
 				EngineHost.RunFrames(2);
 				Application.logMessageReceived -= log;
 				Assert.True(remote.All(w => w.isDone && w.W3 == null));

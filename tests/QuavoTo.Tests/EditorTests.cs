@@ -58,43 +58,6 @@ namespace QuavoTo.Tests
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 		}
 
-		/// <summary>A one-colour PNG (opaque), enough for the canvas to draw and hit test.</summary>
-		static byte[] Png(int w, int h)
-		{
-			var raw = new MemoryStream();
-			for (int y = 0; y < h; y++)
-			{
-				raw.WriteByte(0);
-				for (int x = 0; x < w; x++)
-					raw.Write(new byte[] { 200, 100, 50, 255 }, 0, 4);
-			}
-			var idat = new MemoryStream();
-			using (var z = new ZLibStream(idat, CompressionLevel.Fastest, true))
-				raw.WriteTo(z);
-			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-			Action<string, byte[]> chunk = (type, data) =>
-			{
-				png.Write(BigEndian(data.Length), 0, 4);
-				png.Write(Encoding.ASCII.GetBytes(type), 0, 4);
-				png.Write(data, 0, data.Length);
-				png.Write(new byte[4], 0, 4);	// the decoder skips the CRC
-			};
-			var ihdr = new MemoryStream();
-			ihdr.Write(BigEndian(w), 0, 4);
-			ihdr.Write(BigEndian(h), 0, 4);
-			ihdr.Write(new byte[] { 8, 6, 0, 0, 0 }, 0, 5);
-			chunk("IHDR", ihdr.ToArray());
-			chunk("IDAT", idat.ToArray());
-			chunk("IEND", new byte[0]);
-			return png.ToArray();
-		}
-
-		static byte[] BigEndian(int v)
-		{
-			return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
-		}
-
 		static byte[] Gadp(string name, string text)
 		{
 			var ms = new MemoryStream();
@@ -110,8 +73,8 @@ namespace QuavoTo.Tests
 				{ "ep1/ch1.txt", Encoding.UTF8.GetBytes(Script) },
 				{ "ep1/ch2.txt", Encoding.UTF8.GetBytes("Bob: Chapter two.\n") },
 				{ "canvas.xml", Encoding.UTF8.GetBytes(Canvas) },
-				{ "room.png", Png(32, 18) },
-				{ "door.png", Png(20, 40) },
+				{ "room.png", TestFiles.Png(32, 18) },
+				{ "door.png", TestFiles.Png(20, 40) },
 			};
 			if (manifestName != null)
 				files[manifestName] = gadp ? Gadp(manifestName, Manifest) : Encoding.UTF8.GetBytes(Manifest);
@@ -193,7 +156,7 @@ namespace QuavoTo.Tests
 		{
 			// the drama's files kept under their hashes (the script as an asset pack), the manifest naming them by path
 			var files = new Dictionary<string, byte[]> { { "h1", Gadp("ep1/ch1.txt", Script) }, { "hc", Encoding.UTF8.GetBytes(Canvas) },
-				{ "hr", Png(32, 18) }, { "hd", Png(20, 40) } };
+				{ "hr", TestFiles.Png(32, 18) }, { "hd", TestFiles.Png(20, 40) } };
 			foreach (var f in files)
 				Assert.True(FileIOManager.Instance.Write(GameManager.ToDramaAssetPath(f.Key), f.Value));
 			ResourcesProvider.provider = new GameResProvider();
@@ -254,7 +217,7 @@ namespace QuavoTo.Tests
 			{
 				NetworkManager.ServerUrl = server.Url;
 				Assert.Null(Send("{\"cmd_\":\"Auth\",\"requestID\":\"1\"}"));
-				RunUntil(() => !string.IsNullOrEmpty(NetworkManager.Instance.AccessToken));
+				TestFiles.RunUntil(() => !string.IsNullOrEmpty(NetworkManager.Instance.AccessToken));
 			}
 		}
 
@@ -266,7 +229,7 @@ namespace QuavoTo.Tests
 				NetworkManager.ServerUrl = server.Url;
 				StartPack();
 				DebugManager.Instance.InitAsset();
-				RunUntil(() => UserDataManager.Instance.UserStatus != null);
+				TestFiles.RunUntil(() => UserDataManager.Instance.UserStatus != null);
 				int rubies = UserDataManager.Instance.UserStatus.Ruby;
 
 				DebugManager.Instance.AddRubies();
@@ -276,20 +239,9 @@ namespace QuavoTo.Tests
 				Assert.NotNull(GameObject.Find(modal + "Input"));	// not a whole number above zero: the modal stays
 				GameObject.Find(modal + "Input").GetComponent<InputField>().text = "7";
 				GameObject.Find(modal + "BtnOK").GetComponent<Button>().onClick.Invoke();
-				RunUntil(() => UserDataManager.Instance.UserStatus.Ruby != rubies);
+				TestFiles.RunUntil(() => UserDataManager.Instance.UserStatus.Ruby != rubies);
 				Assert.Equal(rubies + 7, UserDataManager.Instance.UserStatus.Ruby);
 				Assert.Null(GameObject.Find(modal + "Input"));
-			}
-		}
-
-		static void RunUntil(Func<bool> done)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
-				EngineHost.RunFrame(1f / 60f);
-				System.Threading.Thread.Sleep(2);
 			}
 		}
 

@@ -15,13 +15,7 @@ namespace QuavoTo.Tests
 {
 	public class StoryTests
 	{
-		class Files : ResourcesProvider
-		{
-			public readonly Dictionary<string, byte[]> map = new Dictionary<string, byte[]>();
-			protected override byte[] LoadDataImplementation(string name) => map.TryGetValue(name, out var d) ? d : null;
-		}
-
-		readonly Files m_files = new Files();
+		readonly TestFiles.MemoryProvider m_files = new TestFiles.MemoryProvider();
 
 		const string Canvas = @"<canvas w='1920' h='1080'>
   <layer name='bg' camera='background'/>
@@ -45,7 +39,7 @@ namespace QuavoTo.Tests
 			AnalyticsHelper.Pushed.Clear();
 			ResourcesProvider.provider = m_files;
 			m_files.map["canvas.xml"] = Encoding.UTF8.GetBytes(Canvas);
-			m_files.map["img/full.png"] = Png();
+			m_files.map["img/full.png"] = TestFiles.Png(4, 4);
 			m_files.map["music.mp3"] = new byte[32000];
 			m_files.map["hello.mp3"] = new byte[32000];
 			QuavoTo.Player.GameScene.Build();
@@ -53,28 +47,6 @@ namespace QuavoTo.Tests
 		}
 
 		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
-
-		/// <summary>A 4x4 opaque white PNG.</summary>
-		static byte[] Png()
-		{
-			var raw = new MemoryStream();
-			for (int y = 0; y < 4; y++) { raw.WriteByte(0); for (int x = 0; x < 16; x++) raw.WriteByte(255); }
-			var z = new MemoryStream();
-			using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) raw.WriteTo(zs);
-			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			void Chunk(string type, byte[] data)
-			{
-				png.Write(BitConverter.GetBytes(data.Length).Reverse().ToArray());
-				png.Write(Encoding.ASCII.GetBytes(type));
-				png.Write(data);
-				png.Write(new byte[4]);
-			}
-			Chunk("IHDR", new byte[] { 0, 0, 0, 4, 0, 0, 0, 4, 8, 6, 0, 0, 0 });
-			Chunk("IDAT", z.ToArray());
-			Chunk("IEND", new byte[0]);
-			return png.ToArray();
-		}
 
 		static CommandThread Thread => GameManager.Instance.Engine.Thread;
 
