@@ -443,7 +443,7 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly && !all) continue;
 					if (f.DeclaringType == typeof(MonoBehaviour) || f.DeclaringType == typeof(Behaviour)) continue;
-					if (all || f.IsPublic && !f.IsNotSerialized || f.GetCustomAttribute<SerializeField>() != null)
+					if (all || f.IsPublic && f.GetCustomAttribute<NonSerializedAttribute>() == null || f.GetCustomAttribute<SerializeField>() != null)
 						yield return f;
 				}
 		}
