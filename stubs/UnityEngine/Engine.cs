@@ -13,9 +13,6 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad => time;
-		public static float smoothDeltaTime => deltaTime;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
 
@@ -34,11 +31,8 @@ namespace UnityEngine
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	public static partial class Input
@@ -68,9 +62,6 @@ namespace UnityEngine
 		}
 
 		public static Vector3 mousePosition => s_mouse;
-		public static Vector2 mouseScrollDelta => new Vector2(0f, s_wheel);
-		public static bool mousePresent => true;
-		public static bool GetMouseButton(int button) => s_held.Contains(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => s_down.Contains(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => s_up.Contains(KeyCode.Mouse0 + button);
 		public static bool GetKey(KeyCode key) => s_held.Contains(key);
@@ -80,14 +71,9 @@ namespace UnityEngine
 		public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
 		public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
 		static KeyCode Parse(string name) => Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
-		public static bool anyKey => s_held.Count > 0;
 		public static bool anyKeyDown => s_down.Count > 0;
-		public static bool GetButtonDown(string name) => name == "Cancel" ? GetKeyDown(KeyCode.Escape) : name == "Submit" && GetKeyDown(KeyCode.Return);
 		public static float GetAxis(string name) => name == "Mouse ScrollWheel" ? s_wheel : 0f;
-		public static float GetAxisRaw(string name) => GetAxis(name);
 		public static int touchCount => 0;
-		public static bool touchSupported => false;
-		public static bool multiTouchEnabled { get; set; }
 		public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 	}
 
@@ -116,29 +102,22 @@ namespace UnityEngine
 		public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
 	}
 	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }
-	public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public static partial class Screen
 	{
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-		public static float dpi => 96f;
 		public static bool fullScreen { get; set; }
-		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static Rect safeArea => new Rect(0, 0, width, height);
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-		public static Resolution[] resolutions => new[] { currentResolution };
 		internal static void SetSize(int w, int h) { width = w; height = h; }
 		public static void SetResolution(int w, int h, bool fullscreen) { SetSize(w, h); fullScreen = fullscreen; }
 	}
 
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-	public enum SystemLanguage { English = 10, Japanese = 22, Unknown = 42 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static partial class Application
 	{
@@ -146,19 +125,9 @@ namespace UnityEngine
 		public static event LogCallback logMessageReceived;
 		public static event LogCallback logMessageReceivedThreaded;
 		public static bool isPlaying => true;
-		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
-		public static bool isFocused => true;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string version => "1.0";
 		public static string identifier => "quavoto.player";
-		public static string productName => "QuavoTo";
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static string dataPath => EngineHost.ResourceRoot;
-		public static string streamingAssetsPath => Path.Combine(EngineHost.ResourceRoot, "StreamingAssets");
 		public static string persistentDataPath => Path.Combine(EngineHost.DataRoot, "persistent");
 		public static string temporaryCachePath => Path.Combine(EngineHost.DataRoot, "cache");
 		/// <summary>The stand-in has no browser: it prints the address.</summary>
@@ -188,10 +157,8 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
 		public static void LogWarning(object message) => Write(LogType.Warning, message);
 		public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-		public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
 		public static void LogError(object message) => Write(LogType.Error, message);
 		public static void LogError(object message, Object context) => Write(LogType.Error, message);
-		public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
 		public static void LogException(Exception e) => Write(LogType.Exception, e);
 		public static void LogException(Exception e, Object context) => Write(LogType.Exception, e);
 		public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message ?? "Assertion failed"); }
@@ -223,8 +190,6 @@ namespace UnityEngine
 		}
 		internal static void Reset() { s_values = null; }
 		public static bool HasKey(string key) => Values.ContainsKey(key);
-		public static void DeleteKey(string key) => Values.Remove(key);
-		public static void DeleteAll() => Values.Clear();
 		public static int GetInt(string key, int def = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : def;
 		public static float GetFloat(string key, float def = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : def;
 		public static string GetString(string key, string def = "") => Values.TryGetValue(key, out var v) && v is string s ? s : def;
@@ -266,7 +231,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool isLoaded => true;
 	}
 	public static partial class SceneManager
 	{

@@ -16,8 +16,6 @@ namespace UnityEngine
 		internal bool m_destroyQueued;
 
 		public virtual string name { get => m_name; set => m_name = value ?? ""; }
-		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() => m_id;
 
 		static bool Dead(Object o) => ReferenceEquals(o, null) || o.m_destroyed;
 		public static implicit operator bool(Object o) => !Dead(o);
@@ -64,9 +62,6 @@ namespace UnityEngine
 		}
 	}
 
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
-
 	public sealed partial class GameObject : Object
 	{
 		internal readonly List<Component> m_components = new List<Component>();
@@ -91,7 +86,6 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 		public bool activeSelf => m_activeSelf;
 		public bool activeInHierarchy => !m_destroyed && m_activeSelf && !m_asset && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy);
 		public bool CompareTag(string t) => tag == t;
@@ -215,13 +209,8 @@ namespace UnityEngine
 			return EngineHost.AllGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
 		public static GameObject FindWithTag(string tag) => EngineHost.AllGameObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-		public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => EngineHost.AllGameObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 
-		public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 	}
-
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public partial class Component : Object
 	{
@@ -267,8 +256,6 @@ namespace UnityEngine
 		internal bool m_awoken, m_started, m_onEnabled;
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -279,7 +266,6 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_stopped = true; }
 		public void StopCoroutine(IEnumerator routine) { foreach (var c in m_coroutines.Where(c => c.m_root == routine)) c.m_stopped = true; }
 		public void StopCoroutine(string methodName) { foreach (var c in m_coroutines.Where(c => c.m_method == methodName)) c.m_stopped = true; }
-		public void StopAllCoroutines() { foreach (var c in m_coroutines) c.m_stopped = true; }
 
 		public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineHost.AddInvoke(this, methodName, time, repeatRate);
@@ -287,7 +273,6 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
 		public bool IsInvoking(string methodName) => EngineHost.IsInvoking(this, methodName);
 
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public partial class ScriptableObject : Object

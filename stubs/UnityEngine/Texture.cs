@@ -17,8 +17,6 @@ namespace UnityEngine
 		public TextureWrapMode wrapModeV { get; set; }
 		public TextureWrapMode wrapModeW { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
 		public virtual int mipmapCount => 1;
 	}
 
@@ -40,7 +38,6 @@ namespace UnityEngine
 		}
 
 		public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.Fill(new Color32(255, 255, 255, 255)); return t; } }
-		public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.Fill(new Color32(0, 0, 0, 255)); return t; } }
 		void Fill(Color32 c) { for (int i = 0; i < m_pixels.Length; i++) m_pixels[i] = c; }
 
 		/// <summary>Decodes PNG or JPG data into the texture; false when the data is no image.</summary>
@@ -73,12 +70,8 @@ namespace UnityEngine
 			return m_pixels[y * width + x];
 		}
 		static int Wrap(int v, int size, TextureWrapMode mode) => mode == TextureWrapMode.Repeat ? ((v % size) + size) % size : Mathf.Clamp(v, 0, size - 1);
-		public Color GetPixelBilinear(float u, float v) => GetPixel(Mathf.FloorToInt(u * width), Mathf.FloorToInt(v * height));
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = c; }
-		public Color32[] GetPixels32() => (Color32[])m_pixels.Clone();
 		public void SetPixels32(Color32[] colors) => Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length));
-		public Color[] GetPixels() => Array.ConvertAll(m_pixels, c => (Color)c);
-		public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, m_pixels.Length); i++) m_pixels[i] = colors[i]; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -90,7 +83,6 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect => rect;
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 		/// <summary>Local bounds in units, around the pivot.</summary>
@@ -108,7 +100,6 @@ namespace UnityEngine
 		public int samples { get; private set; }
 		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
-		public bool preloadAudioData => true;
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 			=> new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };

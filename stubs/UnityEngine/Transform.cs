@@ -59,7 +59,6 @@ namespace UnityEngine
 			return Div(Quaternion.Inverse(m_localRotation) * (p - m_localPosition), m_localScale);
 		}
 		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public Vector3 TransformVector(Vector3 v)
 		{
@@ -77,7 +76,6 @@ namespace UnityEngine
 		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 		public void Rotate(Vector3 euler) => m_localRotation = m_localRotation * Quaternion.Euler(euler);
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
 		public Transform parent { get => m_parent; set => SetParent(value, true); }
 		public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
@@ -106,7 +104,6 @@ namespace UnityEngine
 			EngineHost.ActiveChanged(gameObject, wasActive);
 		}
 
-		public int GetSiblingIndex() => m_parent != null ? m_parent.m_children.IndexOf(this) : EngineHost.RootIndex(gameObject);
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent == null) { EngineHost.SetRootIndex(gameObject, index); return; }
@@ -114,10 +111,7 @@ namespace UnityEngine
 			list.Remove(this);
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (var c in new List<Transform>(m_children)) c.SetParent(null); }
 
 		/// <summary>Finds a child by name, or a descendant by a path such as "Panel/Button".</summary>
 		public Transform Find(string path)
@@ -137,7 +131,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) => Find(path);
 	}
 
 	public partial class RectTransform : Transform
@@ -146,8 +139,6 @@ namespace UnityEngine
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
 
 		internal override void CopyFrom(Transform o)
 		{
@@ -169,21 +160,5 @@ namespace UnityEngine
 				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 			}
 		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			var s = sizeDelta;
-			var full = rect.size;
-			if (axis == Axis.Horizontal) s.x += size - full.x; else s.y += size - full.y;
-			sizeDelta = s;
-		}
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			var r = rect;
-			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-		}
-		public enum Axis { Horizontal, Vertical }
 	}
 }
