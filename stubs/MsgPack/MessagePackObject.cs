@@ -33,8 +33,6 @@ namespace MsgPack
 		public static implicit operator MessagePackObject(byte[] value) => new MessagePackObject(value);
 
 		public bool IsNil => m_value == null;
-		public bool IsList => m_value is IList<MessagePackObject>;
-		public bool IsDictionary => m_value is MessagePackObjectDictionary;
 		internal object Value => m_value;
 
 		public MessagePackObjectDictionary AsDictionary() => IsNil ? null : As<MessagePackObjectDictionary>("map");
@@ -63,16 +61,6 @@ namespace MsgPack
 			{
 			}
 			throw Mismatch("Int32");
-		}
-
-		public long AsInt64()
-		{
-			switch (m_value)
-			{
-				case long l: return l;
-				case double d when d >= long.MinValue && d < long.MaxValue: return (long)d;
-			}
-			throw Mismatch("Int64");
 		}
 
 		T As<T>(string kind) => m_value is T t ? t : throw Mismatch(kind);

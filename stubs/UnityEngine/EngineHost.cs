@@ -21,7 +21,7 @@ namespace UnityEngine
 		static bool s_inFrame;
 		internal static bool BuildingAsset;
 
-		class Invocation { public MonoBehaviour target; public string method; public float at; public float repeat; }
+		class Invocation { public MonoBehaviour target; public string method; public float at; }
 
 		/// <summary>Folder that Resources.Load reads (Unity's Resources folder).</summary>
 		public static string ResourceRoot { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -322,15 +322,15 @@ namespace UnityEngine
 
 		// ---- invoke
 
-		internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
-			=> s_invokes.Add(new Invocation { target = target, method = method, at = Time.time + time, repeat = repeat });
+		internal static void AddInvoke(MonoBehaviour target, string method, float time)
+			=> s_invokes.Add(new Invocation { target = target, method = method, at = Time.time + time });
 		internal static void CancelInvoke(MonoBehaviour target, string method) => s_invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
 		internal static bool IsInvoking(MonoBehaviour target, string method) => s_invokes.Any(i => i.target == target && i.method == method);
 		static void RunInvokes()
 		{
 			foreach (var i in s_invokes.Where(i => i.at <= Time.time).ToList())
 			{
-				if (i.repeat > 0f) i.at += i.repeat; else s_invokes.Remove(i);
+				s_invokes.Remove(i);
 				if (!i.target.m_destroyed && i.target.gameObject.activeInHierarchy)
 					CallMessage(i.target, i.method, null);
 			}
@@ -546,7 +546,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; } = true;
 		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
 		public event Action<AsyncOperation> completed { add { value(this); } remove { } }
 	}
 }

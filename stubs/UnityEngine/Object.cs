@@ -208,7 +208,6 @@ namespace UnityEngine
 			}
 			return EngineHost.AllGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) => EngineHost.AllGameObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
 
 	}
 
@@ -267,8 +266,7 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine) { foreach (var c in m_coroutines.Where(c => c.m_root == routine)) c.m_stopped = true; }
 		public void StopCoroutine(string methodName) { foreach (var c in m_coroutines.Where(c => c.m_method == methodName)) c.m_stopped = true; }
 
-		public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineHost.AddInvoke(this, methodName, time, repeatRate);
+		public void Invoke(string methodName, float time) => EngineHost.AddInvoke(this, methodName, time);
 		public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => EngineHost.CancelInvoke(this, methodName);
 		public bool IsInvoking(string methodName) => EngineHost.IsInvoking(this, methodName);
