@@ -9,11 +9,9 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1f;
-		public bool mute { get; set; }
 
 		/// <summary>Playing until stopped when looping, else until the clip's length has passed.</summary>
 		public bool isPlaying => m_playing && clip != null && (loop || Time.time - m_start < clip.length);
-		public float time => isPlaying ? (loop && clip.length > 0 ? (Time.time - m_start) % clip.length : Time.time - m_start) : 0f;
 
 		public void Play()
 		{

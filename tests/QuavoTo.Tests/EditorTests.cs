@@ -243,8 +243,11 @@ namespace QuavoTo.Tests
 			Send("{\"cmd_\":\"OnKey\",\"shift\":false}");
 			Assert.False(EditorInteractManager.ShiftButton);
 
-			Send("{\"cmd_\":\"SetURLPrefix\",\"prefix\":\"http://127.0.0.1:8080/\"}");
-			Assert.Equal("http://127.0.0.1:8080/", EditorResProvider.GetURLPrefix());
+			File.WriteAllText(Path.Combine(m_dir, "note.txt"), "from the editor");
+			Send("{\"cmd_\":\"SetURLPrefix\",\"prefix\":\"" + (m_dir + "/").Replace("\\", "\\\\") + "\"}");
+			ResourcesProvider.provider = new EditorResProvider();
+			Assert.Equal("from the editor", ResourcesProvider.LoadText("note.txt"));
+			EditorResProvider.m_urlPrefix = null;
 		}
 
 		[Fact]
