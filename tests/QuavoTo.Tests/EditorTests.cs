@@ -15,7 +15,7 @@ using Xunit;
 namespace QuavoTo.Tests
 {
 	/// <summary>The editor bridge (EditorInteractManager.InstantMessage, as the external editor sends it) and the preview.</summary>
-	public class EditorTests
+	public class EditorTests : IDisposable
 	{
 		const string Script = "background(room)\ncanvas_add(door, door)\nAlice: Hello.\n: The door creaks.\nAlice: Bye.\n";
 		const string Canvas = "<canvas w=\"1920\" h=\"1080\">"
@@ -28,7 +28,7 @@ namespace QuavoTo.Tests
 			+ "<chapter id=\"2\" path=\"ep1/ch2.txt\" canvas=\"canvas.xml\"><assets><asset hash=\"h2\" path=\"ep1/ch2.txt\"/></assets></chapter>"
 			+ "</chapters></episode></episodes></manifest>";
 
-		readonly string m_dir = Path.Combine(Path.GetTempPath(), "quavoto-editor-tests");
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "quavoto-editor-" + Guid.NewGuid().ToString("N"));
 		EditorInteractManager m_eim;
 
 		public EditorTests()
@@ -41,6 +41,11 @@ namespace QuavoTo.Tests
 			EngineHost.RunFrame(1f / 60f);
 			GameManager.Instance.PlayerName = "P";
 			m_eim = EditorInteractManager.Instance;
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(m_dir, true);
 		}
 
 		static string SourceResources([CallerFilePath] string file = "")
@@ -117,7 +122,7 @@ namespace QuavoTo.Tests
 				files[manifestName] = gadp ? Gadp(manifestName, Manifest) : Encoding.UTF8.GetBytes(Manifest);
 			if (gadp)
 				files["ep1/ch1.txt"] = Gadp("ep1/ch1.txt", Script);
-			string path = Path.Combine(m_dir, Guid.NewGuid().ToString("N") + ".zip");
+			string path = Path.Combine(m_dir, (manifestName ?? "none") + ".zip");
 			using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
 			{
 				foreach (var f in files)
@@ -384,6 +389,10 @@ namespace QuavoTo.Tests
 
 			preview.SetText("Alice", "Edited.");
 			Assert.Equal("Edited.", GameUIManager.Instance.GameText.context.text);
+			preview.HideTextBox(true);
+			Assert.False(GameUIManager.Instance.GameText.gameObject.activeSelf);
+			preview.HideTextBox(false);
+			Assert.True(GameUIManager.Instance.GameText.gameObject.activeSelf);
 			preview.Finish();
 			Assert.Null(GameObject.Find("door"));
 		}
