@@ -20,6 +20,7 @@ namespace QuavoTo.Player
 			managers.AddComponent<ApiManager>();
 			managers.AddComponent<MasterDataManager>();
 			managers.AddComponent<UserDataManager>();
+			managers.AddComponent<DownloadManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
 			GameScene.PlayScript();
 		}
