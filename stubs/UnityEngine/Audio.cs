@@ -12,7 +12,6 @@ namespace UnityEngine
 
 		/// <summary>Playing until stopped when looping, else until the clip's length has passed.</summary>
 		public bool isPlaying => m_playing && clip != null && (loop || Time.time - m_start < clip.length);
-		public float time => isPlaying ? (loop && clip.length > 0 ? (Time.time - m_start) % clip.length : Time.time - m_start) : 0f;
 
 		public void Play()
 		{
