@@ -37,6 +37,7 @@ namespace QuavoTo
 		[SerializeField] private Sprite IconCorner;
 		[SerializeField] private Sprite IconPin;
 
+		public static CanvasData LoadedCanvas			{ get { return m_canvas; } }
 		public static int Width							{ get { return m_width; } }
 		public static int Height						{ get { return m_height; } }
 		/// <summary>

@@ -430,6 +430,8 @@ namespace QuavoTo
 					else if (string.IsNullOrEmpty(m_manifest) == false)
 					{
 						SingletonMonoBehaviour<GameManager>.Instance.StartWithManifest(m_manifest, msg.GetArg("episode", 1), msg.GetArg("chapter", 1), msg.GetArg("command", 0), 1);
+						// The chapter's canvas is held too, for GetCanvasTypes and later starts without canvasURL.
+						m_canvas = CanvasManager.LoadedCanvas;
 					}
 					break;
 				}

@@ -143,6 +143,11 @@ namespace QuavoTo.Tests
 			EngineHost.RunFrames(2);
 			Assert.Equal(5, Thread.CommandId);
 			Assert.NotNull(GameObject.Find("door"));
+			// the chapter's canvas is held for the editor's queries and for a script started without canvasURL
+			Assert.Contains("\"success\" : true", Send("{\"cmd_\":\"GetCanvasTypes\",\"requestID\":\"1\",\"namesOnly\":true}"));
+			Send("{\"cmd_\":\"Start\",\"scriptBase64\":\"" + B64(": Again.") + "\"}");
+			EngineHost.RunFrames(2);
+			Assert.Equal("Again.", GameUIManager.Instance.GameText.context.text);
 		}
 
 		[Fact]
@@ -299,11 +304,12 @@ namespace QuavoTo.Tests
 		[Fact]
 		public void GetAssetsListNamesWhatTheScriptAndCanvasUse()
 		{
-			StartPack();
 			string script = "background(room)\ncanvas_add(d, door)\nbgm(music.ogg)\nse(knock.wav)\nAlice.speak(v1.ogg)\n";
+			// no canvas held yet, none given
+			Assert.EndsWith("\"error\" : \"Canvas not found\" }", Send("{\"cmd_\":\"GetAssetsList\",\"requestID\":\"a\",\"scriptBase64\":\"" + B64(script) + "\"}"));
+			StartPack();
 			string list = Send("{\"cmd_\":\"GetAssetsList\",\"requestID\":\"a\",\"scriptBase64\":\"" + B64(script) + "\",\"canvasURL\":\"canvas.xml\"}");
 			Assert.Equal("{ \"requestID\" : \"a\", \"success\" : true, \"result\" : [\"music.ogg\",\"knock.wav\",\"v1.ogg\",\"room.png\",\"door.png\",\"canvas.xml\"] }", list);
-			Assert.EndsWith("\"error\" : \"Canvas not found\" }", Send("{\"cmd_\":\"GetAssetsList\",\"requestID\":\"a\",\"scriptBase64\":\"" + B64(script) + "\"}"));
 		}
 
 		[Fact]
