@@ -85,16 +85,16 @@ namespace QuavoTo
 				LoadedSaveData = new UserSaveData();
 			LoadedSaveData.EpisodeId = episode;
 			LoadedSaveData.ChapterId = chapter;
-			// The canvas and the script are assets of the manifest: an engine holds it while they load, so a provider
+			// The canvas and the script are assets of the manifest: the engine holds it while they load, so a provider
 			// that maps asset names to files (GameResProvider) finds them.
 			Engine = transform.AddChildGameObjectComponent<CommandEngine>("engine");
 			Engine.Manifest = manifest;
 			bool canvasLoaded = CanvasManager.Load(ch.Canvas);
 			string script = ResourcesProvider.LoadText(ch.Path);
-			DestroyImmediate(Engine.gameObject);
-			Engine = null;
 			if (!canvasLoaded)
 			{
+				DestroyImmediate(Engine.gameObject);
+				Engine = null;
 				Debug.LogError("StartWithManifest: unable to load canvas " + ch.Canvas);
 				return;
 			}
@@ -106,8 +106,12 @@ namespace QuavoTo
 			SceneStateManager.Init();
 			if (LoadedSaveData == null)
 				LoadedSaveData = new UserSaveData();
-			Engine = transform.AddChildGameObjectComponent<CommandEngine>("engine");
-			Engine.Manifest = manifest;
+			// StartWithManifest has made the engine already, to load the chapter's assets through it.
+			if (Engine == null)
+			{
+				Engine = transform.AddChildGameObjectComponent<CommandEngine>("engine");
+				Engine.Manifest = manifest;
+			}
 			var thread = Engine.transform.AddChildGameObjectComponent<CommandThreadV1>("thread");
 			Engine.Thread = thread;
 			thread.Init(Engine, script, commandId);
