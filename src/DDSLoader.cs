@@ -117,7 +117,7 @@ internal class DDSLoader  {
             }
             else if (hasRGB) {
                 if (isRGBA8 || isBGRA8)
-                    format = hasAlphaPixels ? TextureFormat.RGBA32 : TextureFormat.RGB24;
+                    format = hasAlphaPixels || pixelSize == 4 ? TextureFormat.RGBA32 : TextureFormat.RGB24;
                 else if (isRGB565)
                     format = TextureFormat.RGB565;
                 else if (hasAlphaPixels && isARGB4)
@@ -158,6 +158,9 @@ internal class DDSLoader  {
             var pixels = reader.ReadBytes((int)length);
 
             if (!compressed){
+                // 32-bit pixels without an alpha flag keep their fourth byte, made opaque.
+                if (!hasAlphaPixels && pixelSize == 4)
+                    for (int i = 3; i < pixels.Length; i += 4) pixels[i] = 255;
                 if (isBGRA8){
                     // The swap touches bytes 0 and 2 of each pixel, so pixels narrower than 3
                     // bytes are rejected.

@@ -115,7 +115,7 @@ namespace QuavoTo
 			var thread = Engine.transform.AddChildGameObjectComponent<CommandThreadV1>("thread");
 			Engine.Thread = thread;
 			thread.Init(Engine, script, commandId);
-			if (thread.Commands == null)
+			if (thread.Commands.Count == 0)
 			{
 				Debug.LogError("StartWithScript: unable to parse script");
 				Stop();

@@ -108,6 +108,14 @@ namespace QuavoTo.Tests
 		}
 
 		[Fact]
+		public void DdsOf32BitsWithoutAlphaKeepsItsColours()
+		{
+			var tex = DDSLoader.Load(Dds(2, 1, 0x40, null, 32, new uint[] { 0xff0000, 0xff00, 0xff, 0 }, new byte[] { 10, 20, 30, 0, 40, 50, 60, 0 }));
+			Assert.Equal("RGBA(30, 20, 10, 255)", Px(tex, 0, 0).ToString());
+			Assert.Equal("RGBA(60, 50, 40, 255)", Px(tex, 1, 0).ToString());
+		}
+
+		[Fact]
 		public void TextureCacheEvictsLeastUsedAndReusesLiveOnes()
 		{
 			foreach (var n in new[] { "a", "b", "c" })

@@ -355,6 +355,21 @@ namespace QuavoTo.Tests
 			Assert.Null(GameObject.Find("door"));
 		}
 
+		[Fact]
+		public void PreviewIgnoresARefusedScriptAndPlaysTheNextOne()
+		{
+			StartPack();
+			var canvas = new CanvasData();
+			Assert.True(canvas.Load("canvas.xml"));
+			var preview = new EditorPreview();
+			preview.Init(canvas);
+			preview.SetScript("if(a == 1)\n: never\n");
+			preview.SetScript(Script);
+			preview.Jump(4);
+			EngineHost.RunFrames(2);
+			Assert.Equal("The door creaks.", GameUIManager.Instance.GameText.context.text);
+		}
+
 		static void Drag(EditorPreview preview, Vector2 from, Vector2 to)
 		{
 			EngineHost.SetMousePosition(from.x, from.y);

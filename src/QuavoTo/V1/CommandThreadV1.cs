@@ -48,7 +48,7 @@ namespace QuavoTo.V1 {
 		public override void Init (CommandEngine _engine, string text, int commandId)
 		{
 			base.Init (_engine, text, commandId);
-			m_commands = CommandParser.Parse(text);
+			m_commands = CommandParser.Parse(text) ?? new List<Command>();
 		}
 		public override void Next() {
 			if (IsPaused) {
