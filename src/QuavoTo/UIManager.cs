@@ -4,9 +4,10 @@ using System.Collections.Generic;
 namespace QuavoTo
 {
 	/// <summary>
-	/// The app's screens and modals outside the game; this part holds what the debug tools call.
+	/// The app's screens and modals outside the game (RuntimeEngine.UIManager under the name the QuavoTo files use);
+	/// this part holds what the debug tools call.
 	/// </summary>
-	public partial class UIManager
+	public partial class UIManager : RuntimeEngine.UIManager
 	{
 		/// <summary>The text input modal: cbOk gets the text once validateFunc accepts it.</summary>
 		public static void ShowInputModal(string title, Action<string> cbOk, Func<string, bool> validateFunc)

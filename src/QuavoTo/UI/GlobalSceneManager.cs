@@ -8,6 +8,7 @@ namespace QuavoTo
     public static class GlobalSceneManager
     {
         public const string LOGIN_SCENE = "Login";
+        public const string MAIN_SCENE = "Main";
         public const string GAME_SCENE = "Game";
 
         /// <summary>Goes to the game scene (unless it is the current one), then calls onLoaded.</summary>

@@ -48,6 +48,30 @@ namespace QuavoTo
 			SetLayer(child.transform, parent.gameObject.layer);
 		}
 
+		/// <summary>The first descendant of that name, hidden ones too, or null (logged when logOnNull).</summary>
+		public static Transform Child(this Transform transform, string name, bool logOnNull = false)
+		{
+			foreach (var t in transform.GetComponentsInChildren<Transform>(true))
+				if (t != transform && t.name == name)
+					return t;
+			if (logOnNull)
+				Debug.LogWarning("Child not found: " + name);
+			return null;
+		}
+
+		/// <summary>The component T on the first descendant of that name, or null.</summary>
+		public static T Child<T>(this Transform transform, string name, bool logOnNull = false) where T : Component
+		{
+			var child = transform.Child(name, logOnNull);
+			return child != null ? child.GetComponent<T>() : null;
+		}
+
+		/// <summary>The first length characters, or the whole string when it is shorter.</summary>
+		public static string Left(this string text, int length)
+		{
+			return text.Length <= length ? text : text.Substring(0, length);
+		}
+
 		private static void SetLayer(Transform t, int layer)
 		{
 			t.gameObject.layer = layer;
