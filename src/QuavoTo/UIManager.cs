@@ -9,6 +9,13 @@ namespace QuavoTo
 	/// </summary>
 	public partial class UIManager : RuntimeEngine.UIManager
 	{
+		/// <summary>The message modal with OK and cancel buttons, each running its action once the modal closes.</summary>
+		public static void ShowMessageModal(string message, Action cbOk, Action cbCancel)
+		{
+			var data = new Dictionary<string, object> { { "message", message }, { "cbOk", cbOk }, { "cbCancel", cbCancel } };
+			GameUIManager.ShowModal<ModalConfirm>(ModalName.MODAL_CONFIRM, data, null, true);
+		}
+
 		/// <summary>The text input modal: cbOk gets the text once validateFunc accepts it.</summary>
 		public static void ShowInputModal(string title, Action<string> cbOk, Func<string, bool> validateFunc)
 		{

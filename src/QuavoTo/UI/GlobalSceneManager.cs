@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -36,10 +37,80 @@ namespace QuavoTo
             SceneManager.LoadScene(LOGIN_SCENE);
         }
 
-        /// <summary>The loading overlay over the game UI; Hide closes it.</summary>
+        /// <summary>The overlays a scene's own window shows (the login window); the others go to GameUIManager.</summary>
+        public interface IModalInterface
+        {
+            void ShowConfirmModal(string message, Action cbOk, bool hideOtherModals = true);
+            void ShowShop(IDictionary<string, object> param);
+            GNUIBase ShowLoading(bool hideOtherModals = true);
+            void HideLoading(Action onHide = null);
+        }
+
+        /// <summary>Whether the back key may close the open modals: FALSE while a modal forbids it.</summary>
+        public enum HidingModalsOverride { DISABLED, FALSE }
+
+        public static HidingModalsOverride overrideBackHidingModals = HidingModalsOverride.DISABLED;
+
+        private static IModalInterface s_modalInterface;
+        private static GNUIBase s_loading;
+
+        public static void RegisterModalInterface(IModalInterface modalInterface)
+        {
+            s_modalInterface = modalInterface;
+        }
+
+        /// <summary>The registered window while it lives (it goes with its scene).</summary>
+        private static IModalInterface Registered
+        {
+            get { return s_modalInterface as UnityEngine.Object != null ? s_modalInterface : null; }
+        }
+
+        public static void ShowConfirmModal(string message, Action cbOk, bool hideOtherModals = true)
+        {
+            if (Registered != null)
+            {
+                Registered.ShowConfirmModal(message, cbOk, hideOtherModals);
+                return;
+            }
+            var data = new Dictionary<string, object> { { "message", message }, { "cbOk", cbOk } };
+            GameUIManager.ShowModal<ModalConfirm>(ModalName.MODAL_CONFIRM, data, null, !hideOtherModals);
+        }
+
+        public static void ShowShop(IDictionary<string, object> param)
+        {
+            if (Registered != null)
+            {
+                Registered.ShowShop(param);
+                return;
+            }
+            GameUIManager.ShowModal<GNUIModal>(ModalName.MODAL_SHOP, param, null, true);
+        }
+
+        /// <summary>The loading overlay; Hide (or HideLoading) closes it.</summary>
         public static GNUIBase ShowLoading(bool hideOtherModals = true)
         {
-            return GameUIManager.ShowModal<GNUIBase>(ModalName.MODAL_LOADING, null, null, !hideOtherModals);
+            if (Registered != null)
+            {
+                return Registered.ShowLoading(hideOtherModals);
+            }
+            s_loading = GameUIManager.ShowModal<GNUIBase>(ModalName.MODAL_LOADING, null, null, !hideOtherModals);
+            return s_loading;
+        }
+
+        public static void HideLoading(Action onHide = null)
+        {
+            if (Registered != null)
+            {
+                Registered.HideLoading(onHide);
+            }
+            else if (s_loading != null && s_loading.gameObject.activeSelf)
+            {
+                s_loading.Hide(onHide);
+            }
+            else if (onHide != null)
+            {
+                onHide();
+            }
         }
     }
 }

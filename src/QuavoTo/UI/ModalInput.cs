@@ -38,17 +38,43 @@ namespace QuavoTo
         }
     }
 
-    /// <summary>Message modal. Data: "title", "message"; OK closes it.</summary>
+    /// <summary>
+    /// Message modal. Data: "title", "message", and the actions "cbOk" and "cbCancel"; the cancel button shows only
+    /// with a "cbCancel". Either button closes it, then runs its action.
+    /// </summary>
     public class ModalConfirm : GNUIModal
     {
         [SerializeField] private Text m_Title;
         [SerializeField] private Text m_Message;
+        [SerializeField] private GameObject m_BtnCancel;
 
         public override void Init()
         {
             base.Init();
             m_Title.text = Data.ContainsKey("title") ? (string)Data["title"] ?? string.Empty : string.Empty;
             m_Message.text = Data.ContainsKey("message") ? (string)Data["message"] ?? string.Empty : string.Empty;
+            m_BtnCancel.SetActive(Data.ContainsKey("cbCancel") && Data["cbCancel"] != null);
+        }
+
+        public void OnOK()
+        {
+            Close("cbOk");
+        }
+
+        public void OnCancel()
+        {
+            Close("cbCancel");
+        }
+
+        private void Close(string key)
+        {
+            object action;
+            Data.TryGetValue(key, out action);
+            Hide();
+            if (action != null)
+            {
+                ((Action)action)();
+            }
         }
     }
 

@@ -17,6 +17,7 @@ namespace QuavoTo
         public const string MODAL_CONFIRM = "Prefabs/Modals/ModalConfirm";
         public const string MODAL_INPUT = "Prefabs/Modals/ModalInput";
         public const string MODAL_LOADING = "Prefabs/Modals/ModalLoading";
+        public const string MODAL_SHOP = "Prefabs/Modals/ModalShop";
         public const string MODAL_CHAPTER_LIST = "Prefabs/Modals/ModalChapterList";
         public const string MODAL_GAME_STORY = "Prefabs/Modals/ModalGameStory";
         public const string MODAL_IN_GAME_SETTINGS = "Prefabs/Modals/InGameSettingsModal";
