@@ -7,8 +7,7 @@ namespace QuavoTo
 	public class ShopHeader : GNUIHeader
 	{
 		/// <summary>
-		/// Instance and instance are different fields. Awake sets only the lowercase one, and
-		/// Show/Close read the capitalised one.
+		/// The one header, set in Awake; Show and Close move it.
 		/// </summary>
 		public static ShopHeader Instance;
 
@@ -23,11 +22,9 @@ namespace QuavoTo
 		/// </summary>
 		public static List<Transform> ParentTree = new List<Transform>();
 
-
-		public static ShopHeader instance;
 		void Awake()
 		{
-			instance = this;
+			Instance = this;
 		}
 		
 		// override method
@@ -42,8 +39,8 @@ namespace QuavoTo
 		
 		private static void Hide()
 		{
-			if(instance)
-				instance.HideImmediately ();
+			if(Instance)
+				Instance.HideImmediately ();
 		}
 
 		public static void Show(Transform container)

@@ -1,5 +1,6 @@
 // Plain stand-in of the game's server: HTTP on 127.0.0.1, msgpack call batches in, replies keyed by call code out,
-// answered from server-data.json and a user state kept in memory. Purchases never complete.
+// answered from server-data.json and a user state kept in memory. Purchases never complete: a receipt gets the
+// purchase reply the data holds and grants nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -165,7 +166,10 @@ namespace QuavoTo.Server
 				case "060003":
 				case "060005":
 				case "060006":
-					throw new InvalidOperationException("purchase not completed");
+					// A store receipt gets the reply the data holds (the dramas it opens); nothing is granted.
+					if (!args.ContainsKey("receipt"))
+						throw new InvalidOperationException("purchase not completed");
+					return ToMsgPack(m_data["purchase_replies"][id]);
 				case "070001": return List(Items("languages").Select(ToMsgPack));
 				case "070002":
 					int language = Int(args, "language_id");

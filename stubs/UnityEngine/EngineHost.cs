@@ -28,6 +28,8 @@ namespace UnityEngine
 		/// <summary>Folder under which Application.persistentDataPath and temporaryCachePath live.</summary>
 		public static string DataRoot { get; set; } = Path.Combine(Path.GetTempPath(), "QuavoTo");
 		public static bool DebugBuild { get; set; }
+		/// <summary>Whether the billing stand-in (UnityEngine.Purchasing) takes payment; false unless a test sets it.</summary>
+		public static bool PurchasesPaid { get; set; }
 		public static bool QuitRequested { get; internal set; }
 		public static string CurrentScene { get; internal set; } = "";
 
@@ -38,7 +40,7 @@ namespace UnityEngine
 				DestroyNow(go);
 			s_roots.Clear(); s_all.Clear(); s_behaviours.Clear(); s_destroyQueue.Clear(); s_invokes.Clear();
 			s_scenes.Clear(); s_pendingScene = null; s_inFrame = false; BuildingAsset = false;
-			QuitRequested = false; CurrentScene = "";
+			QuitRequested = false; CurrentScene = ""; PurchasesPaid = false;
 			Time.Reset(); Input.Reset(); PlayerPrefs.Reset();
 			Screen.SetSize(1920, 1080);
 			ResetHooks?.Invoke();

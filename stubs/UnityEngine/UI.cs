@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: uGUI data holders with their events (UnityEngine.UI Graphic, Text, Image, Selectable,
-// Button, Toggle, InputField, ScrollRect) and Animator (parameters kept, no states played); nothing is drawn.
+// Button, Toggle, ToggleGroup, InputField, ScrollRect) and Animator (parameters kept, no states played); nothing is drawn.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -61,8 +62,12 @@ namespace UnityEngine.UI
 	{
 		public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
+		public ToggleGroup group;
 		bool m_IsOn;
-		/// <summary>Setting a new value calls onValueChanged.</summary>
+		/// <summary>
+		/// Setting a new value calls onValueChanged. In an active group, turning one on first turns the others off,
+		/// and the one that is on stays on.
+		/// </summary>
 		public bool isOn
 		{
 			get => m_IsOn;
@@ -70,9 +75,23 @@ namespace UnityEngine.UI
 			{
 				if (m_IsOn == value) return;
 				m_IsOn = value;
-				onValueChanged.Invoke(value);
+				if (group != null && group.isActiveAndEnabled)
+				{
+					var others = Object.FindObjectsOfType<Toggle>().Where(t => t != this && t.group == group).ToList();
+					if (m_IsOn || !others.Any(t => t.m_IsOn))
+					{
+						m_IsOn = true;
+						others.ForEach(t => t.isOn = false);
+					}
+				}
+				onValueChanged.Invoke(m_IsOn);
 			}
 		}
+	}
+
+	/// <summary>Its active toggles (those naming it as their group) have one on at most.</summary>
+	public partial class ToggleGroup : MonoBehaviour
+	{
 	}
 
 	public partial class InputField : Selectable

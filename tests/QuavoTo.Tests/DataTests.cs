@@ -161,7 +161,7 @@ namespace QuavoTo.Tests
 			var api = ApiManager.Instance;
 			Assert.True(Call((ok, err) => api.RequestShopProduct(ok, err)));
 			var shop = MasterDataManager.Instance.ShopProductResponseData;
-			Assert.Equal(3, shop.ProductList.Count);
+			Assert.Equal(4, shop.ProductList.Count);
 			Assert.Equal(3, shop.ExchangeProductList.Count);
 
 			Assert.True(Call((ok, err) => api.RequestDramaSearch("harbor", ok, err)));

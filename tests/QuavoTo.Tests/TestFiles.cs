@@ -50,6 +50,15 @@ namespace QuavoTo.Tests
 			return png.ToArray();
 		}
 
+		/// <summary>The source tree's src/Resources, where the views are.</summary>
+		public static string SourceResources([System.Runtime.CompilerServices.CallerFilePath] string file = "")
+		{
+			var dir = new DirectoryInfo(Path.GetDirectoryName(file));
+			while (!Directory.Exists(Path.Combine(dir.FullName, "src", "Resources")))
+				dir = dir.Parent;
+			return Path.Combine(dir.FullName, "src", "Resources");
+		}
+
 		/// <summary>Runs frames until done() holds (network replies arrive on other threads).</summary>
 		public static void RunUntil(Func<bool> done)
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using MsgPack;
 using UnityEngine;
 
@@ -86,7 +87,16 @@ namespace QuavoTo
 		public void RequestShopProduct(Action onSuccess, Action onError = null)
 		{
 			ApiRequest request = new ApiRequest().Add("060001").Add("060002");
-			Request(request, obj => MasterDataManager.Instance.ShopProductResponseData = ShopProductResponse.Unpack(obj), onSuccess, onError);
+			Request(request, obj =>
+			{
+				ShopProductResponse response = ShopProductResponse.Unpack(obj);
+				MasterDataManager.Instance.ShopProductResponseData = response;
+				// The store lists the products by their skus.
+				if (response.ProductList != null)
+				{
+					PurchaseManager.Instance.Initialize(response.ProductList.Select(p => p.Sku));
+				}
+			}, onSuccess, onError);
 		}
 
 		public void RequestDramaSearch(string word, Action onSuccess, Action onError)

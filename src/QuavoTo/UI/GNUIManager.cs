@@ -39,6 +39,12 @@ namespace QuavoTo
             return ui;
         }
 
+        /// <summary>The view at the path, as its T.</summary>
+        public static T LoadUIBase<T>(string path, Transform parent, IDictionary<string, object> data = null, bool autoRemap = false) where T : GNUIBase
+        {
+            return LoadUIBase(path, parent, data, autoRemap) as T;
+        }
+
         /// <summary>The view keeps the dictionary it is given, so keys added later are still seen.</summary>
         public static void InitialiseUI(GNUIBase ui, IDictionary<string, object> data = null)
         {

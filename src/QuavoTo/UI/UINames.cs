@@ -9,6 +9,14 @@ namespace QuavoTo
         public const string GAME_QUESTION_UI = "Prefabs/EngineV1/GameQuestionUI";
         public const string GAME_CHOICE_ITEM = "Prefabs/EngineV1/GameChoiceItem";
         public const string GAME_SETTING_UI = "Prefabs/EngineV1/GameSettingUI";
+        public const string SHOP_RUBY_ITEM = "Prefabs/EngineV1/ShopRubyItem";
+        public const string SHOP_TICKET_ITEM = "Prefabs/EngineV1/ShopTicketItem";
+        public const string SHOP_EXCHANGE_RUBY_ITEM = "Prefabs/EngineV1/ShopExchangeRubyItem";
+        public const string SHOP_EXCHANGE_TICKET_ITEM = "Prefabs/EngineV1/ShopExchangeTicketItem";
+        public const string SHOP_EXCHANGE_COIN_ITEM = "Prefabs/EngineV1/ShopExchangeCoinItem";
+        public const string SHOP_HEADER = "Prefabs/EngineV1/ShopHeader";
+        public const string SHOP_HEADER_RUBY_ITEM = "Prefabs/EngineV1/ShopHeaderRubyItem";
+        public const string SHOP_HEADER_TICKET_ITEM = "Prefabs/EngineV1/ShopHeaderTicketItem";
     }
 
     /// <summary>Resources paths of the modal views.</summary>

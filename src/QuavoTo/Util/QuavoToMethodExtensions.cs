@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace QuavoTo
 {
@@ -24,6 +26,12 @@ namespace QuavoTo
 		{
 			foreach (Transform child in transform)
 				UnityEngine.Object.Destroy(child.gameObject);
+		}
+
+		/// <summary>The toggles below the group that name it as their group, hidden ones too.</summary>
+		public static List<Toggle> GetToggles(this ToggleGroup group)
+		{
+			return group.GetComponentsInChildren<Toggle>(true).Where(t => t.group == group).ToList();
 		}
 
 		/// <summary>The component T on the descendant at the path, or null.</summary>
