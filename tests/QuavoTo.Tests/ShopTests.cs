@@ -71,6 +71,9 @@ namespace QuavoTo.Tests
 			Click(Shop + "BtnClose");
 			Assert.Null(Find(Shop));
 			Assert.Equal(GlobalSceneManager.HidingModalsOverride.DISABLED, GlobalSceneManager.overrideBackHidingModals);
+			// opened again on the tab it had, it lists that tab's rows anew
+			OpenShop("point");
+			Assert.Equal(new[] { "1 Ruby", "1 Ticket", "10 Points" }, Rows());
 		}
 
 		[Fact]

@@ -275,10 +275,12 @@ namespace QuavoTo.Tests
 			confirm.Hide();
 			Assert.True(hidden);
 			loading.Hide();
-			// Opened alone, a modal closes the others; the view is loaded once and reused.
-			Assert.Same(settings, GameUIManager.ShowModal(ENGINE_V1_COMPONENT.GAME_SETTING_UI));
+			// Opened alone, a modal closes the others; a closed view goes, and opens afresh.
+			var again = GameUIManager.ShowModal(ENGINE_V1_COMPONENT.GAME_SETTING_UI);
+			Assert.NotSame(settings, again);
 			GameUIManager.ShowModal(ModalName.MODAL_GAME_STORY);
-			Assert.False(settings.gameObject.activeSelf);
+			EngineHost.RunFrame(1f / 60f);
+			Assert.False(settings || again);
 			GameUIManager.CloseAllModals();
 			Assert.Empty(GameObject.Find("GameUIManager/Root/Modals").GetComponentsInChildren<GNUIModal>());
 		}

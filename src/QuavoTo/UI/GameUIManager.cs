@@ -170,8 +170,9 @@ namespace QuavoTo
         }
 
         /// <summary>
-        /// Opens the modal view at that path (loaded once, then reused) on top of the others, or alone unless
-        /// keepOthers. onHide runs when it closes; the modal under it then gets Resume.
+        /// Opens the modal view at that path on top of the others, or alone unless keepOthers: an open one gets the
+        /// new data, a closed one is destroyed and loaded afresh. onHide runs when it closes; the modal under it then
+        /// gets Resume.
         /// </summary>
         public static T ShowModal<T>(string name, IDictionary<string, object> data = null, Action onHide = null, bool keepOthers = false) where T : GNUIBase
         {
@@ -202,6 +203,8 @@ namespace QuavoTo
             {
                 bool wasTop = self.m_modals.LastOrDefault() == modal;
                 self.m_modals.Remove(modal);
+                self.m_modalViews.Remove(name);
+                Destroy(modal.gameObject);
                 if (onHide != null)
                 {
                     onHide();

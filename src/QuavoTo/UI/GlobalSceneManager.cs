@@ -93,7 +93,8 @@ namespace QuavoTo
             {
                 return Registered.ShowLoading(hideOtherModals);
             }
-            s_loading = GameUIManager.ShowModal<GNUIBase>(ModalName.MODAL_LOADING, null, null, !hideOtherModals);
+            // The overlay goes over the open modals, which stay as they are (the login window keeps them too).
+            s_loading = GameUIManager.ShowModal<GNUIBase>(ModalName.MODAL_LOADING, null, null, true);
             return s_loading;
         }
 
