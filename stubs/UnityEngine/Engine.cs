@@ -43,9 +43,15 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
 		static readonly List<(KeyCode key, bool down)> s_pending = new List<(KeyCode, bool)>();
 
-		internal static void Reset() { s_mouse = Vector3.zero; s_wheel = s_wheelNext = 0f; s_held.Clear(); s_down.Clear(); s_up.Clear(); s_pending.Clear(); }
+		static readonly List<(Vector2 pos, bool down)> s_touchPending = new List<(Vector2, bool)>();
+		static Touch s_touch;
+		static bool s_touching;
+
+		internal static void Reset() { s_mouse = Vector3.zero; s_wheel = s_wheelNext = 0f; s_held.Clear(); s_down.Clear(); s_up.Clear(); s_pending.Clear(); s_touchPending.Clear(); s_touching = false; }
 		internal static void SetButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
 		internal static void SetKey(KeyCode key, bool down) => s_pending.Add((key, down));
+		/// <summary>One finger; as in Unity, the mouse follows it (position and left button).</summary>
+		internal static void SetTouch(Vector2 pos, bool down) { s_touchPending.Add((pos, down)); SetButton(0, down); }
 		internal static void BeginFrame()
 		{
 			s_down.Clear(); s_up.Clear();
@@ -58,6 +64,16 @@ namespace UnityEngine
 				s_pending.Remove(p);
 				if (p.down) { if (s_held.Add(p.key)) s_down.Add(p.key); }
 				else if (s_held.Remove(p.key)) s_up.Add(p.key);
+			}
+			// the finger, one change a frame too: Began, Stationary (Moved when set down again elsewhere), Ended
+			if (s_touching && s_touch.phase == TouchPhase.Ended) s_touching = false;
+			else if (s_touching) s_touch.phase = TouchPhase.Stationary;
+			if (s_touchPending.Count > 0)
+			{
+				var (pos, down) = s_touchPending[0];
+				s_touchPending.RemoveAt(0);
+				if (down) { s_touch = new Touch { position = pos, phase = s_touching ? TouchPhase.Moved : TouchPhase.Began }; s_touching = true; s_mouse = pos; }
+				else if (s_touching) s_touch.phase = TouchPhase.Ended;
 			}
 		}
 
@@ -73,8 +89,8 @@ namespace UnityEngine
 		static KeyCode Parse(string name) => Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
 		public static bool anyKeyDown => s_down.Count > 0;
 		public static float GetAxis(string name) => name == "Mouse ScrollWheel" ? s_wheel : 0f;
-		public static int touchCount => 0;
-		public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+		public static int touchCount => s_touching ? 1 : 0;
+		public static Touch GetTouch(int index) => index < touchCount ? s_touch : throw new ArgumentException("Index out of bounds.");
 	}
 
 	public enum KeyCode

@@ -31,14 +31,14 @@ namespace UnityEngine
 		public static bool QuitRequested { get; internal set; }
 		public static string CurrentScene { get; internal set; } = "";
 
-		/// <summary>Destroys every object and resets time, input, screen and prefs; tests call it first.</summary>
+		/// <summary>Destroys every object and resets time, input, screen, prefs and the debug build flag; tests call it first.</summary>
 		public static void Reset()
 		{
 			foreach (var go in s_roots.ToList())
 				DestroyNow(go);
 			s_roots.Clear(); s_all.Clear(); s_behaviours.Clear(); s_destroyQueue.Clear(); s_invokes.Clear();
 			s_scenes.Clear(); s_pendingScene = null; s_inFrame = false; BuildingAsset = false;
-			QuitRequested = false; CurrentScene = "";
+			QuitRequested = false; CurrentScene = ""; DebugBuild = false;
 			Time.Reset(); Input.Reset(); PlayerPrefs.Reset();
 			Screen.SetSize(1920, 1080);
 			ResetHooks?.Invoke();
@@ -51,6 +51,7 @@ namespace UnityEngine
 		public static void SetMouseButton(int button, bool down) => Input.SetButton(button, down);
 		public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
 		public static void AddWheel(float delta) => Input.s_wheelNext += delta;
+		public static void SetTouch(float x, float y, bool down) => Input.SetTouch(new Vector2(x, y), down);
 
 		public static void RegisterScene(string name, Action build) => s_scenes[name] = build;
 

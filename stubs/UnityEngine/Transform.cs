@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Transform and RectTransform with parent/children, sibling order, paths and real maths.
+// Stand-in for the Unity engine: Transform and RectTransform with parent/children, sibling order, paths and real maths,
+// and RectTransformUtility's screen point to rectangle point.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -159,6 +160,26 @@ namespace UnityEngine
 				}
 				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 			}
+		}
+	}
+
+	public static partial class RectTransformUtility
+	{
+		/// <summary>
+		/// Where the ray through a screen point (straight into the screen without a camera, along the camera's view with
+		/// one) meets the rectangle's plane, in the rectangle's local space; false when it runs parallel to the plane.
+		/// </summary>
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			localPoint = Vector2.zero;
+			Vector3 origin = cam == null ? new Vector3(screenPoint.x, screenPoint.y, -100f) : cam.ScreenToWorldPoint(screenPoint);
+			Vector3 direction = cam == null ? Vector3.forward : cam.transform.forward;
+			Vector3 normal = rect.rotation * Vector3.back;
+			float along = Vector3.Dot(direction, normal);
+			if (Mathf.Abs(along) < 1e-6f)
+				return false;
+			localPoint = rect.InverseTransformPoint(origin + direction * (Vector3.Dot(rect.position - origin, normal) / along));
+			return true;
 		}
 	}
 }

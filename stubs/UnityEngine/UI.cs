@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: uGUI data holders with their events (UnityEngine.UI Graphic, Text, Image, Selectable,
-// Button, Toggle, InputField, ScrollRect) and Animator (parameters kept, no states played); nothing is drawn.
+// Button, Toggle, InputField, ScrollRect), Canvas and Animator (parameters kept, no states played); nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -13,6 +13,12 @@ namespace UnityEngine
 		public bool GetBool(string name) => m_bools != null && m_bools.TryGetValue(name, out var v) && v;
 		public void SetTrigger(string name) => SetBool(name, true);
 		public void ResetTrigger(string name) => SetBool(name, false);
+	}
+
+	/// <summary>A UI canvas: its RectTransform is the space its children lie in; worldCamera null means screen space.</summary>
+	public partial class Canvas : Behaviour
+	{
+		public Camera worldCamera;
 	}
 }
 
