@@ -75,7 +75,9 @@ namespace QuavoTo.Player
 			modules.AddComponent<UIModule>();
 			modules.AddComponent<CommonModule>();
 			modules.AddComponent<SteamModule>();
-			new GameObject("GameUIManager").AddComponent<GameUIManager>();
+			var ui = new GameObject("GameUIManager");
+			Scenes.AddTouchParticles(ui);
+			ui.AddComponent<GameUIManager>();
 			new GameObject("EditorInteractManager").AddComponent<EditorInteractManager>();
 		}
 

@@ -8,6 +8,7 @@ namespace QuavoTo.Player
 	{
 		public static void Register(string[] args)
 		{
+			EngineHost.DebugBuild = Array.IndexOf(args, "--debug") >= 0;
 			GameScene.Register(args);
 		}
 
@@ -21,8 +22,19 @@ namespace QuavoTo.Player
 			managers.AddComponent<MasterDataManager>();
 			managers.AddComponent<UserDataManager>();
 			managers.AddComponent<DownloadManager>();
+			managers.AddComponent<DebugManager>();
+			managers.AddComponent<DeeplinksManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
 			GameScene.PlayScript();
+		}
+
+		/// <summary>Makes the object a UI canvas (screen space) whose TouchParticles show a tap, as the scene sets them.</summary>
+		public static void AddTouchParticles(GameObject canvas)
+		{
+			canvas.AddComponent<RectTransform>();
+			var particles = canvas.AddComponent<TouchParticles>();
+			particles.myCanvas = canvas.GetComponent<Canvas>() ?? canvas.AddComponent<Canvas>();
+			particles.particlesAsset = Resources.Load<GameObject>("Prefabs/Effects/TouchParticles");
 		}
 	}
 }

@@ -118,6 +118,10 @@ namespace QuavoTo
 
         private void HandleLog(string logStr, string stackStr, LogType logType)
         {
+            lock (logMessages)
+            {
+                logMessages.Add(new LogMessage { date = DateTime.Now, logStr = logStr, stackStr = stackStr, logType = logType });
+            }
         }
 
         public struct LogMessage

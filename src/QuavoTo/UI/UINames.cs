@@ -21,5 +21,6 @@ namespace QuavoTo
         public const string MODAL_CHAPTER_LIST = "Prefabs/Modals/ModalChapterList";
         public const string MODAL_GAME_STORY = "Prefabs/Modals/ModalGameStory";
         public const string MODAL_IN_GAME_SETTINGS = "Prefabs/Modals/InGameSettingsModal";
+        public const string MODAL_DEBUG = "Prefabs/Modals/ModalDebug";
     }
 }
