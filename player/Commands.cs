@@ -22,7 +22,12 @@ namespace QuavoTo.Player
 			switch (cmd)
 			{
 				case "frames":
-					EngineHost.RunFrames(rest.Length > 0 ? int.Parse(rest) : 1, Step);
+					// Paced at 2 ms a frame at least, so that server replies arrive as they would while frames run.
+					for (int i = rest.Length > 0 ? int.Parse(rest) : 1; i > 0; i--)
+					{
+						EngineHost.RunFrame(Step);
+						System.Threading.Thread.Sleep(2);
+					}
 					break;
 				case "dump":
 					Console.Write(Dump());

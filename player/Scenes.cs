@@ -9,6 +9,7 @@ namespace QuavoTo.Player
 		public static void Register(string[] args)
 		{
 			GameScene.Register(args);
+			StoreScene.Register(args);
 		}
 
 		/// <summary>The first scene: the managers.</summary>
@@ -22,6 +23,9 @@ namespace QuavoTo.Player
 			managers.AddComponent<UserDataManager>();
 			managers.AddComponent<DownloadManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
+			// Until the login scene joins: the login's reply, then the main scene (drop at merge).
+			if (StoreScene.Enabled)
+				managers.GetComponent<ApiManager>().RequestLogin(() => AppManager.Instance.OpenFirstScene(), null);
 			GameScene.PlayScript();
 		}
 	}

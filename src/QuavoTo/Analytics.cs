@@ -22,6 +22,14 @@ namespace QuavoTo
 	}
 
 	/// <summary>
+	/// The stars the user gave in the review prompt.
+	/// </summary>
+	public class ReviewAnalyticsData : AnalyticsData
+	{
+		public int star;
+	}
+
+	/// <summary>
 	/// Plain stand-in of the analytics service: each pushed event is kept in Pushed and printed as JSON.
 	/// </summary>
 	public static class AnalyticsHelper

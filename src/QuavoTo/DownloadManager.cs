@@ -52,6 +52,11 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
                     m_textures.LimitCount = TEX_CACHE_COUNT;
                     m_textures.MemLimitCount = MEM_LIMIT_COUNT;
                 }
+                // Downloaded textures are read back from the cache through the resource provider.
+                if (ResourcesProvider.provider == null)
+                {
+                    ResourcesProvider.provider = new GameResProvider();
+                }
             }
 
         }

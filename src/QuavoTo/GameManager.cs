@@ -35,6 +35,40 @@ namespace QuavoTo
 			return FileUtil.CombinePath(Application.persistentDataPath, "dramas", hash);
 		}
 
+		/// <summary>Whether the package's downloaded data (its folder beside the drama assets) is on this device.</summary>
+		public static bool ExistAssets(string packageName)
+		{
+			string path = FileUtil.CombinePath(Application.persistentDataPath, "dramas", packageName);
+			return Directory.Exists(path) && Directory.EnumerateFileSystemEntries(path).GetEnumerator().MoveNext();
+		}
+
+		public static void DeleteAssets(string packageName)
+		{
+			FileUtil.Delete(FileUtil.CombinePath(Application.persistentDataPath, "dramas", packageName));
+		}
+
+		/// <summary>Where the story save of that drama, episode and slot is kept on this device: "chapter command".</summary>
+		internal static string ToSaveDataPath(int dramaId, int episodeId, int slot)
+		{
+			return FileUtil.CombinePath(Application.persistentDataPath, "saves", dramaId + "_" + episodeId + "_" + slot);
+		}
+
+		public bool ExistsSaveData(int dramaId, int episodeId, int slot)
+		{
+			return File.Exists(ToSaveDataPath(dramaId, episodeId, slot));
+		}
+
+		/// <summary>The story save, or null when there is none or it can't be read.</summary>
+		public UserSaveData LoadSaveData(int dramaId, int episodeId, int slot)
+		{
+			byte[] bytes = FileIOManager.Instance.FileReadAllBytes(ToSaveDataPath(dramaId, episodeId, slot));
+			string[] parts = bytes == null ? new string[0] : System.Text.Encoding.UTF8.GetString(bytes).Split(' ');
+			int chapter, command;
+			if (parts.Length != 2 || !int.TryParse(parts[0], out chapter) || !int.TryParse(parts[1], out command))
+				return null;
+			return new UserSaveData { DramaId = dramaId, EpisodeId = episodeId, SaveSlot = slot, ChapterId = chapter, CommandId = command };
+		}
+
 		public static string ReplacePlayerName(string text)
 		{
 			if (string.IsNullOrEmpty(text))
@@ -144,6 +178,8 @@ namespace QuavoTo
 			AutoStop();
 			IsInGame = false;
 			Debug.Log("End of chapter");
+			if (ModalReview.IsOpenPopup())
+				GameUIManager.ShowModal(ModalName.MODAL_REVIEW);
 		}
 
 		/// <summary>Leaves the story (home button).</summary>

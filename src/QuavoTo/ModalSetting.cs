@@ -86,9 +86,7 @@ namespace QuavoTo
 
             //お問い合わせ
             AddLine();
-            // The prefab path is lower-case "items/" unlike every other row, and Unity resource
-            // paths can be case-sensitive on some platforms.
-            AddSettingItem(MasterDataManager.Instance.I18N("CONTACT_TITLE"), "items/SettingItems/ContactItem", () =>
+            AddSettingItem(MasterDataManager.Instance.I18N("CONTACT_TITLE"), "Items/SettingItems/ContactItem", () =>
             {
                 // The user identifier is added raw to the query string, with no URL escaping.
                 string url = @"https://support.studio.example/?user_id=" + UserDataManager.Instance.UserStatus.identifier;

@@ -341,14 +341,14 @@ namespace QuavoTo
 			UpdateGameObjectPosition(wrap,0);//wrapを原点に戻す
 
 			// Gives each item an offset from index, folded into about [-half, half]. Example: 5
-			// items, index 0, half 2 gives i=3 → -1 and i=4 → -2.
+			// items, index 0, half 2 gives i=3 → -2 and i=4 → -1.
 			int halfCount = m_itemList.Count / 2;
 			
 			for(int i = 0; i < m_itemList.Count; i++)
 			{
 				int newIndex = i - index;
-				newIndex = newIndex <= halfCount ? newIndex : halfCount - newIndex; 
-				newIndex = newIndex >= -1 * halfCount ? newIndex : -1 * (halfCount + newIndex);
+				newIndex = newIndex <= halfCount ? newIndex : newIndex - m_itemList.Count; 
+				newIndex = newIndex >= -1 * halfCount ? newIndex : newIndex + m_itemList.Count;
 				
 				float pos = (ScrollItem.GetComponent<RectTransform>().rect.width + space) * newIndex; 
 				UpdateGameObjectPosition(m_itemList[i].gameObject, pos);//アイテムを正しい位置に置く

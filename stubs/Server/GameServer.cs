@@ -134,6 +134,7 @@ namespace QuavoTo.Server
 					return Map("recommend", List(recommend), "login_bonus", new MessagePackObject(bonus));
 				case "010003": return Map("url", (string)m_data["store_url"]);
 				case "020001": return Drama(Int(args, "drama_id"));
+				case "020003": return List(Items("drama_groups").Select(ToMsgPack));
 				case "020002": return List(Items("resources", Find(Int(args, "drama_id"))).Select(ToMsgPack));
 				case "020004": return List(Items("dramas").Select(d => Drama((int)d["drama_id"])));
 				case "020005":

@@ -16,17 +16,20 @@ namespace UnityEngine.Events
 	{
 		public GameObject target;
 		public string method;
+		/// <summary>The call's own argument (Unity's int/string argument), given as text; it takes the event's place.</summary>
+		public string argument;
 
 		internal void Invoke(object[] args)
 		{
 			if (!target) return;
+			if (argument != null) args = new object[] { argument };
 			foreach (var mb in target.GetComponents<MonoBehaviour>())
 			{
 				var m = mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 					.FirstOrDefault(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= args.Length && x.GetParameters().Length >= args.Length);
 				if (m == null) continue;
 				var ps = m.GetParameters();
-				m.Invoke(mb, ps.Select((p, i) => i < args.Length ? args[i] : Type.Missing).ToArray());
+				m.Invoke(mb, ps.Select((p, i) => i >= args.Length ? Type.Missing : argument != null ? Convert.ChangeType(args[i], p.ParameterType) : args[i]).ToArray());
 				return;
 			}
 		}
@@ -46,7 +49,7 @@ namespace UnityEngine.Events
 		internal UnityEventBase CopyForInstance(Func<GameObject, GameObject> remap)
 		{
 			var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-			copy.calls = calls.Select(c => new PersistentCall { target = remap(c.target), method = c.method }).ToList();
+			copy.calls = calls.Select(c => new PersistentCall { target = remap(c.target), method = c.method, argument = c.argument }).ToList();
 			return copy;
 		}
 	}

@@ -49,6 +49,7 @@ namespace UnityEngine.UI
 	public partial class Selectable : MonoBehaviour
 	{
 		public bool interactable = true;
+		public Image image => GetComponent<Image>();
 	}
 
 	public partial class Button : Selectable
@@ -81,8 +82,9 @@ namespace UnityEngine.UI
 		public class SubmitEvent : UnityEvent<string> { }
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		public SubmitEvent onEndEdit = new SubmitEvent();
+		public Text textComponent;
 		string m_Text = "";
-		/// <summary>Setting a new value calls onValueChanged.</summary>
+		/// <summary>Setting a new value shows it on textComponent and calls onValueChanged.</summary>
 		public string text
 		{
 			get => m_Text;
@@ -91,13 +93,18 @@ namespace UnityEngine.UI
 				value = value ?? "";
 				if (m_Text == value) return;
 				m_Text = value;
+				if (textComponent != null) textComponent.text = value;
 				onValueChanged.Invoke(value);
 			}
 		}
 	}
 
-	public partial class ScrollRect : MonoBehaviour
+	/// <summary>Takes the drags handed to it; nothing scrolls.</summary>
+	public partial class ScrollRect : MonoBehaviour, EventSystems.IBeginDragHandler, EventSystems.IDragHandler, EventSystems.IEndDragHandler
 	{
 		public Vector2 normalizedPosition;
+		public void OnBeginDrag(EventSystems.PointerEventData eventData) { }
+		public void OnDrag(EventSystems.PointerEventData eventData) { }
+		public void OnEndDrag(EventSystems.PointerEventData eventData) { }
 	}
 }

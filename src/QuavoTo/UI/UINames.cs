@@ -21,5 +21,12 @@ namespace QuavoTo
         public const string MODAL_CHAPTER_LIST = "Prefabs/Modals/ModalChapterList";
         public const string MODAL_GAME_STORY = "Prefabs/Modals/ModalGameStory";
         public const string MODAL_IN_GAME_SETTINGS = "Prefabs/Modals/InGameSettingsModal";
+        public const string MODAL_SETTING = "Prefabs/Modals/ModalSetting";
+        public const string MODAL_USER_SETTING = "Prefabs/Modals/ModalUserSetting";
+        public const string MODAL_LANGUAGE = "Prefabs/Modals/ModalLanguage";
+        public const string MODAL_DEBUG = "Prefabs/Modals/ModalDebug";
+        public const string MODAL_PRODUCT_SETTING = "Prefabs/Modals/ModalProductSetting";
+        public const string MODAL_REVIEW = "Prefabs/Modals/ModalReview";
+        public const string MODAL_RUBY_PRIZE = "Prefabs/Modals/ModalRubyPrize";
     }
 }
