@@ -25,7 +25,7 @@ namespace QuavoTo.Player
 			UnityEngine.Object.DontDestroyOnLoad(managers);
 			// Until the login scene joins: the login's reply, then the main scene (drop at merge).
 			if (StoreScene.Enabled)
-				managers.GetComponent<ApiManager>().RequestLogin(() => AppManager.Instance.OpenFirstScene(), null);
+				managers.GetComponent<ApiManager>().RequestLogin(() => ApiManager.Instance.RequestI18nMaster(1, AppManager.Instance.OpenFirstScene, null), null);
 			GameScene.PlayScript();
 		}
 	}
