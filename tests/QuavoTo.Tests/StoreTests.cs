@@ -158,6 +158,7 @@ namespace QuavoTo.Tests
 			TestFiles.RunUntil(() => Shown() == "ProductScreen" && TextAt(Screens + "ProductScreen/Title") == "Moonlit Academy");
 			// An episode's banner opens the episode's page over its drama's; back returns to the drama.
 			Click(Screens + "ProductScreen/Header/BtnBack");
+			TestFiles.RunUntil(() => Find(Screens + "TopScreen/Slider/Wrap").transform.childCount == 5);
 			six.BannerList.ForEach(b => b["episode_id"] = 101);
 			Slider.LoadBanners(six);
 			Tap(960, 600, 960);
