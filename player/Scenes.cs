@@ -10,6 +10,7 @@ namespace QuavoTo.Player
 		{
 			EngineHost.DebugBuild = Array.IndexOf(args, "--debug") >= 0;
 			GameScene.Register(args);
+			StoreScene.Register(args);
 		}
 
 		/// <summary>The first scene: the managers.</summary>
@@ -25,6 +26,9 @@ namespace QuavoTo.Player
 			managers.AddComponent<DebugManager>();
 			managers.AddComponent<DeeplinksManager>();
 			UnityEngine.Object.DontDestroyOnLoad(managers);
+			// Until the login scene joins: the login's reply, then the main scene (drop at merge).
+			if (StoreScene.Enabled)
+				managers.GetComponent<ApiManager>().RequestLogin(() => ApiManager.Instance.RequestI18nMaster(1, AppManager.Instance.OpenFirstScene, null), null);
 			GameScene.PlayScript();
 		}
 
