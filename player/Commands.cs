@@ -22,28 +22,28 @@ namespace QuavoTo.Player
 			switch (cmd)
 			{
 				case "frames":
-					EngineHost.RunFrames(rest.Length > 0 ? int.Parse(rest) : 1, Step);
+					Frames(rest.Length > 0 ? int.Parse(rest) : 1);
 					break;
 				case "dump":
 					Console.Write(Dump());
 					break;
 				case "click":
 					Click(rest);
-					EngineHost.RunFrame(Step);
+					Frames(1);
 					break;
 				case "tap": {
 					var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 					EngineHost.SetMousePosition(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 					EngineHost.SetMouseButton(0, true);
 					EngineHost.SetMouseButton(0, false);
-					EngineHost.RunFrames(2, Step);
+					Frames(2);
 					break;
 				}
 				case "key": {
 					var key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
 					EngineHost.SetKey(key, true);
 					EngineHost.SetKey(key, false);
-					EngineHost.RunFrames(2, Step);
+					Frames(2);
 					break;
 				}
 				case "type": {
@@ -51,12 +51,12 @@ namespace QuavoTo.Player
 					var input = Find(at < 0 ? rest : rest.Substring(0, at)).GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException("no InputField at " + rest);
 					input.text = at < 0 ? "" : rest.Substring(at + 1);
 					input.onEndEdit.Invoke(input.text);
-					EngineHost.RunFrame(Step);
+					Frames(1);
 					break;
 				}
 				case "wheel":
 					EngineHost.AddWheel(float.Parse(rest, CultureInfo.InvariantCulture));
-					EngineHost.RunFrame(Step);
+					Frames(1);
 					break;
 				case "editor":
 					// As the external editor sends it to the game scene (loaded first if need be): the reply (empty
@@ -67,7 +67,7 @@ namespace QuavoTo.Player
 						EngineHost.RunFrame(Step);
 					}
 					Console.WriteLine(EditorInteractManager.Instance.InstantMessage(rest) ?? "(no reply)");
-					EngineHost.RunFrame(Step);
+					Frames(1);
 					break;
 				case "quit":
 					return false;
@@ -76,6 +76,16 @@ namespace QuavoTo.Player
 					break;
 			}
 			return true;
+		}
+
+		/// <summary>Runs frames, each once the transfers begun before it are done (their replies come on other threads).</summary>
+		static void Frames(int count)
+		{
+			for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+			{
+				EngineHost.WaitForTransfers(5000);
+				EngineHost.RunFrame(Step);
+			}
 		}
 
 		static GameObject Find(string path) => GameObject.Find(path) ?? throw new ArgumentException("no active object " + path);

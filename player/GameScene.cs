@@ -30,11 +30,11 @@ namespace QuavoTo.Player
 			return Path.GetFullPath(File.Exists(path) ? path : Path.Combine(EngineHost.ResourceRoot, path));
 		}
 
-		/// <summary>With a script given: the game scene, one frame for its modules to start, then the script.</summary>
-		public static void PlayScript()
+		/// <summary>With a script given: the game scene, one frame for its modules to start, then the script; false without one.</summary>
+		public static bool PlayScript()
 		{
 			if (s_script == null)
-				return;
+				return false;
 			SceneManager.LoadScene(GlobalSceneManager.GAME_SCENE);
 			EngineHost.RunFrame(1f / 60f);
 			// Assets are read from the canvas' folder (or the script's, without a canvas).
@@ -43,6 +43,7 @@ namespace QuavoTo.Player
 			ResourcesProvider.provider = new EditorResProvider();
 			SingletonMonoBehaviour<GameManager>.Instance.StartWithScript(File.ReadAllText(s_script),
 				s_canvas == null ? null : Path.GetFileName(s_canvas), 1, 1);
+			return true;
 		}
 
 		/// <summary>The game scene: the camera rig, the canvas, the scene modules and the in-game UI.</summary>

@@ -12,8 +12,8 @@ namespace QuavoTo.Player
 		{
 			EngineHost.ResourceRoot = FindResourceRoot();
 			EngineHost.SetScreenSize(1920, 1080);
-			// The game's server: its stand-in on loopback, at the port the server setting names.
-			var server = new QuavoTo.Server.GameServer(new Uri(NetworkManager.ServerUrl).Port).Start();
+			// The game's server: its stand-in on loopback, at the port the server setting names, keeping the user for later runs.
+			var server = new QuavoTo.Server.GameServer(new Uri(NetworkManager.ServerUrl).Port, null, Path.Combine(EngineHost.DataRoot, "server-user")).Start();
 			NetworkManager.ServerUrl = server.Url;
 			Scenes.Register(args);
 			Scenes.BuildFirst();

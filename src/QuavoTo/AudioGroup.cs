@@ -34,10 +34,23 @@ namespace QuavoTo
 			AudioSource source = transform.AddChildGameObjectComponent<AudioSource>(channel);
 			source.clip = clip;
 			source.loop = mode == AudioManager.PlayMode.REPEAT;
-			source.volume = fade > 0f ? 0f : 1f;
+			source.volume = fade > 0f ? 0f : AudioManager.GetVolume(channel);
 			source.Play();
 			if (fade > 0f)
-				m_fades[source] = new Fade { from = 0f, to = 1f, start = Time.time, time = fade };
+				m_fades[source] = new Fade { from = 0f, to = AudioManager.GetVolume(channel), start = Time.time, time = fade };
+		}
+
+		/// <summary>The channel's sounds go to that volume (those fading in, once faded in).</summary>
+		public void SetVolume(string channel, float volume)
+		{
+			foreach (AudioSource source in Sources(channel))
+			{
+				Fade fade;
+				if (!m_fades.TryGetValue(source, out fade))
+					source.volume = volume;
+				else if (fade.to > 0f)
+					fade.to = volume;
+			}
 		}
 
 		/// <summary>Stops the channel's sounds (all of them for a null channel), fading them out over fade seconds.</summary>

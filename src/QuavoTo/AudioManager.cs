@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Video;
 
 namespace QuavoTo
 {
@@ -12,6 +13,7 @@ namespace QuavoTo
 		public enum PlayMode { REPEAT, ADD }
 
 		static GameObject s_root;
+		static readonly Dictionary<string, float> s_volumes = new Dictionary<string, float>();
 		static readonly Dictionary<AudioGroup.GroupType, AudioGroup> s_groups = new Dictionary<AudioGroup.GroupType, AudioGroup>();
 
 		static AudioGroup Group(AudioGroup.GroupType type)
@@ -37,6 +39,26 @@ namespace QuavoTo
 		{
 			if (clip != null)
 				Group(group).Play(clip, channel, mode, fade);
+		}
+
+		/// <summary>The channel's volume, 1 until set.</summary>
+		public static float GetVolume(string channel)
+		{
+			float volume;
+			return s_volumes.TryGetValue(channel, out volume) ? volume : 1f;
+		}
+
+		/// <summary>Sets the channel's volume, for the sounds it plays and those it plays later.</summary>
+		public static void SetVolume(string channel, AudioGroup.GroupType group, float volume)
+		{
+			s_volumes[channel] = volume;
+			Group(group).SetVolume(channel, volume);
+		}
+
+		/// <summary>Gives the video player an AudioSource of its own to play its sound through.</summary>
+		public static void setVideoAudioSource(VideoPlayer player)
+		{
+			player.SetTargetAudioSource(0, player.gameObject.AddComponent<AudioSource>());
 		}
 
 		public static void Stop(AudioGroup.GroupType group, string channel, float fade)

@@ -1,5 +1,11 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
 using System.Xml.Serialization;
+using GENIUS;
+using MsgPack;
 using QuavoTo.V1;
 using UnityEngine;
 
@@ -7,7 +13,9 @@ namespace QuavoTo
 {
 	/// <summary>
 	/// Starts and stops a story in the game scene: the command engine with its V1 thread, the loaded save data the
-	/// script's variables and history go to, the player's name, and the auto modes (fast forward and auto play).
+	/// script's variables and history go to, the player's name, and the auto modes (fast forward and auto play). A drama
+	/// the server serves (RequestGameStart) is saved as it plays, locally and on the server, goes on chapter by chapter,
+	/// and returns to the main scene at its episode's end or on EndGame.
 	/// </summary>
 	public class GameManager : SingletonMonoBehaviour<GameManager>
 	{
@@ -21,6 +29,13 @@ namespace QuavoTo
 
 		AutoMode m_auto = AutoMode.NONE;
 		float m_waitingSince;
+		/// <summary>The manifest of the drama RequestGameStart plays; null for the editor's and a script's starts.</summary>
+		string m_servedManifest;
+		/// <summary>The nickname last sent with the drama's save.</summary>
+		string m_sentNickName;
+
+		/// <summary>The PC standalone build's settings, as the scene sets them.</summary>
+		public StandaloneConfigAsset individualConfig;
 
 		public string PlayerName { get; set; }
 		public CommandEngine Engine { get; private set; }
@@ -54,6 +69,7 @@ namespace QuavoTo
 		public void StartWithScript(string script, string canvasURL, int commandId, int version)
 		{
 			Stop();
+			m_servedManifest = null;
 			if (canvasURL != null && !CanvasManager.Load(canvasURL))
 			{
 				Debug.LogError("StartWithScript: unable to load canvas " + canvasURL);
@@ -69,6 +85,7 @@ namespace QuavoTo
 		public void StartWithManifest(string manifestXml, int episode, int chapter, int commandId, int version)
 		{
 			Stop();
+			m_servedManifest = null;
 			QuavoToManifest manifest;
 			using (var reader = new StringReader(manifestXml))
 				manifest = (QuavoToManifest)new XmlSerializer(typeof(QuavoToManifest)).Deserialize(reader);
@@ -138,21 +155,208 @@ namespace QuavoTo
 			IsInGame = false;
 		}
 
-		/// <summary>The script reached its end.</summary>
+		/// <summary>The script reached its end; a served drama goes on as its manifest says.</summary>
 		public void EndChapter()
 		{
 			AutoStop();
 			IsInGame = false;
 			Debug.Log("End of chapter");
+			if (m_servedManifest != null)
+				StartCoroutine(NextChapter());
 		}
 
-		/// <summary>Leaves the story (home button).</summary>
+		/// <summary>Leaves the story (home button); a served drama returns to the main scene.</summary>
 		public void EndGame()
 		{
+			bool served = m_servedManifest != null;
+			m_servedManifest = null;
 			Stop();
 			SceneStateManager.ResetState();
 			SceneStateManager.ApplyState(null);
 			AudioManager.StopAll(0.5f);
+			if (served)
+				SingletonMonoBehaviour<AppManager>.Instance.OpenFirstScene();
+		}
+
+		/// <summary>
+		/// Plays an episode of a drama the server serves: its manifests (020007) and resources (020002) are fetched, the
+		/// newest manifest and the episode's assets downloaded to the drama asset paths, then the game scene plays from
+		/// the slot's saved line (the first line without a save).
+		/// </summary>
+		public void RequestGameStart(int dramaId, int episodeId, int saveSlot)
+		{
+			DramaResourceResponse resources = null;
+			var request = new ApiRequest().Add("020007").Add("020002", new MessagePackObjectDictionary { { "drama_id", dramaId } });
+			SingletonMonoBehaviour<ApiManager>.Instance.Request(request,
+				obj =>
+				{
+					ArchivedManifestResponse.Unpack(obj);
+					resources = DramaResourceResponse.Unpack(obj);
+				},
+				() => StartCoroutine(DownloadAndStart(dramaId, episodeId, saveSlot, resources.resources ?? new List<DramaResourceMasterData>())),
+				() => Debug.LogError("RequestGameStart: the drama " + dramaId + " could not be fetched"));
+		}
+
+		IEnumerator DownloadAndStart(int dramaId, int episodeId, int saveSlot, List<DramaResourceMasterData> resources)
+		{
+			ManifestData newest = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(dramaId).ManifestList.OrderByDescending(m => m.serial).FirstOrDefault();
+			if (newest == null)
+			{
+				Debug.LogError("RequestGameStart: the drama " + dramaId + " has no manifest");
+				yield break;
+			}
+			// Downloads stay as the server's key leaves them (hidden with one, plain without).
+			var param = new Dictionary<string, object>();
+			if (!string.IsNullOrEmpty(newest.encryption_key))
+				param["encryption_key"] = newest.encryption_key;
+			int pending = 1;
+			bool failed = false;
+			string manifestPath = ToDramaAssetPath(newest.hash);
+			SingletonMonoBehaviour<DownloadManager>.Instance.DownloadAsset(newest.url, manifestPath, param, () => pending--, () => { pending--; failed = true; });
+			while (pending > 0)
+				yield return null;
+			string manifestXml = failed ? null : System.Text.Encoding.UTF8.GetString(SingletonMonoBehaviour<FileIOManager>.Instance.FileReadAllBytes(manifestPath));
+			QuavoToManifest manifest = null;
+			try
+			{
+				using (var reader = new StringReader(manifestXml))
+					manifest = (QuavoToManifest)new XmlSerializer(typeof(QuavoToManifest)).Deserialize(reader);
+			}
+			catch (System.Exception e)
+			{
+				Debug.LogError("RequestGameStart: the manifest is unreadable: " + e.Message);
+				yield break;
+			}
+			EpisodeManifest episode = manifest.Episodes.Find(e => e.EpisodeId == episodeId);
+			if (episode == null || episode.Chapters.Count == 0)
+			{
+				Debug.LogError("RequestGameStart: the manifest has no episode " + episodeId);
+				yield break;
+			}
+			foreach (AssetManifest asset in episode.Chapters.SelectMany(c => c.Assets).GroupBy(a => a.Hash).Select(g => g.First()))
+			{
+				string path = ToDramaAssetPath(asset.Hash);
+				DramaResourceMasterData resource = resources.Find(r => r.Hash == asset.Hash);
+				if (SingletonMonoBehaviour<FileIOManager>.Instance.Exists(path))
+					continue;
+				if (resource == null)
+				{
+					Debug.LogError("RequestGameStart: the server has no resource for " + asset.Path);
+					yield break;
+				}
+				pending++;
+				SingletonMonoBehaviour<DownloadManager>.Instance.DownloadAsset(resource.Url, path, new Dictionary<string, object>(param), () => pending--, () => { pending--; failed = true; });
+			}
+			while (pending > 0)
+				yield return null;
+			if (failed)
+			{
+				Debug.LogError("RequestGameStart: the drama's files could not be downloaded");
+				yield break;
+			}
+			ResourcesProvider.provider = new GameResProvider();
+			UserSaveData save = LoadSaveData(dramaId, episodeId, saveSlot)
+				?? new UserSaveData { DramaId = dramaId, EpisodeId = episodeId, SaveSlot = saveSlot, ChapterId = episode.Chapters[0].ChapterId, CommandId = 1 };
+			UserStatus status = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus;
+			if (status != null && !string.IsNullOrEmpty(status.NickName))
+				PlayerName = status.NickName;
+			m_sentNickName = null;
+			GlobalSceneManager.LoadGameScene(() => StartCoroutine(PlayServed(manifestXml, save)));
+		}
+
+		/// <summary>A frame after the game scene is built (its parts have started), the saved chapter from the saved line.</summary>
+		IEnumerator PlayServed(string manifestXml, UserSaveData save)
+		{
+			yield return null;
+			// The menu's music ends as the story begins.
+			AudioManager.StopAll(0.5f);
+			LoadedSaveData = save;
+			StartWithManifest(manifestXml, save.EpisodeId, save.ChapterId, save.CommandId, 1);
+			if (Engine != null)
+				m_servedManifest = manifestXml;
+		}
+
+		/// <summary>After a served chapter: the episode's next one, or at the episode's end its reward (050017), the save dropped, and the main scene.</summary>
+		IEnumerator NextChapter()
+		{
+			yield return null;
+			if (m_servedManifest == null || Engine == null)
+				yield break;
+			UserSaveData save = LoadedSaveData;
+			List<ChapterManifest> chapters = Engine.Manifest.Episodes.Find(e => e.EpisodeId == save.EpisodeId).Chapters;
+			int next = chapters.FindIndex(c => c.ChapterId == save.ChapterId) + 1;
+			if (next < chapters.Count)
+			{
+				save.ChapterId = chapters[next].ChapterId;
+				save.CommandId = 1;
+				Save();
+				string manifestXml = m_servedManifest;
+				StartWithManifest(manifestXml, save.EpisodeId, save.ChapterId, 1, 1);
+				m_servedManifest = manifestXml;
+				yield break;
+			}
+			var request = new ApiRequest().Add("050017", new MessagePackObjectDictionary {
+				{ "drama_id", save.DramaId }, { "episode_id", save.EpisodeId }, { "save_slot", save.SaveSlot } });
+			SingletonMonoBehaviour<ApiManager>.Instance.Request(request, UserStoryEndResponse.Unpack, null, () => Debug.LogWarning("The episode's end was not sent"));
+			DeleteSaveData(save.DramaId, save.EpisodeId, save.SaveSlot);
+			EndGame();
+		}
+
+		/// <summary>Keeps the served drama's save: in a local file and on the server (050004, with 050015 for a new nickname).</summary>
+		void Save()
+		{
+			UserSaveData save = LoadedSaveData;
+			save.IsDirty = true;
+			string path = SavePath(save.DramaId, save.EpisodeId, save.SaveSlot);
+			SingletonMonoBehaviour<FileIOManager>.Instance.Write(path, JsonSerializer.SerializeToUtf8Bytes(save, SaveFormat));
+			UserStatus status = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus;
+			if (status != null && !string.IsNullOrEmpty(PlayerName) && status.NickName != PlayerName)
+				SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(PlayerName);
+			var drama = new UserDramaSaveData { DramaId = save.DramaId, NickName = PlayerName, IsDirty = !string.IsNullOrEmpty(PlayerName) && PlayerName != m_sentNickName };
+			m_sentNickName = PlayerName;
+			SingletonMonoBehaviour<ApiManager>.Instance.Request(new UserStorySaveRequest { SaveData = save, DramaSaveData = drama },
+				UserStorySaveResponse.Unpack, null, () => Debug.LogWarning("The story save was not sent"));
+			save.IsDirty = false;
+		}
+
+		static readonly JsonSerializerOptions SaveFormat = new JsonSerializerOptions { IncludeFields = true };
+
+		static string SavePath(int dramaId, int episodeId, int saveSlot)
+		{
+			return FileUtil.CombinePath(Application.persistentDataPath, "saves", dramaId.ToString(), episodeId.ToString(), saveSlot + ".json");
+		}
+
+		public bool ExistsSaveData(int dramaId, int episodeId, int saveSlot)
+		{
+			return SingletonMonoBehaviour<FileIOManager>.Instance.Exists(SavePath(dramaId, episodeId, saveSlot));
+		}
+
+		/// <summary>The slot's local save, or null when there is none or it is unreadable.</summary>
+		public UserSaveData LoadSaveData(int dramaId, int episodeId, int saveSlot)
+		{
+			if (!ExistsSaveData(dramaId, episodeId, saveSlot))
+				return null;
+			byte[] data = SingletonMonoBehaviour<FileIOManager>.Instance.FileReadAllBytes(SavePath(dramaId, episodeId, saveSlot));
+			try
+			{
+				return data == null ? null : JsonSerializer.Deserialize<UserSaveData>(data, SaveFormat);
+			}
+			catch (JsonException e)
+			{
+				Debug.LogWarning("Save not read: " + e.Message);
+				return null;
+			}
+		}
+
+		public static void DeleteSaveData(int dramaId, int episodeId, int saveSlot)
+		{
+			FileUtil.Delete(SavePath(dramaId, episodeId, saveSlot));
+		}
+
+		/// <summary>Deletes every local story save.</summary>
+		public static void DeleteAllSaveData()
+		{
+			FileUtil.Delete(FileUtil.CombinePath(Application.persistentDataPath, "saves"));
 		}
 
 		/// <summary>Goes on from the given command (a choice made, a branch taken).</summary>
@@ -198,6 +402,12 @@ namespace QuavoTo
 			CommandThread thread = Engine.Thread;
 			if (thread.IsReadyToPlay)
 				thread.Run();
+			// A served drama is saved at each line it stops on.
+			if (m_servedManifest != null && thread.STATUS == CommandThread.COMMAND_STATUS.WAITING && thread.CommandId != LoadedSaveData.CommandId)
+			{
+				LoadedSaveData.CommandId = thread.CommandId;
+				Save();
+			}
 			// A click or the Enter key goes on (finishes the typing, or leaves a wait, or resumes a pause).
 			if (Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.Return))
 				thread.Next();

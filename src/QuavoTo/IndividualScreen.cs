@@ -85,9 +85,9 @@ namespace QuavoTo
             };
             transform.Child("TextSizeSetting").Child<Text>("context").text = MasterDataManager.Instance.I18N("TEXT_SIZE_EXAMPLE");
             // The intro movie plays once per run and only when a movie path is configured.
-            if (!introPlayed && !string.IsNullOrEmpty(StandaloneConfigAsset.introMovie))
+            if (!introPlayed && !string.IsNullOrEmpty(config.introMovie))
             {
-                PlayVideo(StandaloneConfigAsset.introMovie, NextScene);
+                PlayVideo(config.introMovie, NextScene);
             }
             else
             {
@@ -97,17 +97,17 @@ namespace QuavoTo
 
         public void PlayBGM()
         {
-            if (string.IsNullOrEmpty(StandaloneConfigAsset.bgmMenu))
+            if (string.IsNullOrEmpty(config.bgmMenu))
             {
                 return;
             }
-            AudioClip bgm = Resources.Load(StandaloneConfigAsset.bgmMenu) as AudioClip;
+            AudioClip bgm = Resources.Load(config.bgmMenu) as AudioClip;
             AudioManager.Play(bgm, "MainMenuBGM", AudioManager.PlayMode.REPEAT, AudioGroup.GroupType.BGM);
         }
 
         private void ToggleBgm(bool isOn)
         {
-            if (string.IsNullOrEmpty(StandaloneConfigAsset.bgmMenu))
+            if (string.IsNullOrEmpty(config.bgmMenu))
             {
                 return;
             }
@@ -411,7 +411,7 @@ namespace QuavoTo
 
         public void UserSettings()
         {
-            UIManager.OpenInputNickName(true);
+            StartCoroutine(UIManager.OpenInputNickName(true));
         }
 
         private void Exit()

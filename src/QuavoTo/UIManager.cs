@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace QuavoTo
@@ -14,6 +15,22 @@ namespace QuavoTo
 		{
 			var data = new Dictionary<string, object> { { "message", message }, { "cbOk", cbOk }, { "cbCancel", cbCancel } };
 			GameUIManager.ShowModal<ModalConfirm>(ModalName.MODAL_CONFIRM, data, null, true);
+		}
+
+		/// <summary>Asks for the user's nickname (cancelable or not) and keeps it; a coroutine that waits until the input closes.</summary>
+		public static IEnumerator OpenInputNickName(bool cancelable)
+		{
+			bool closed = false;
+			var data = new Dictionary<string, object>
+			{
+				{ "cbOk", new Action<string>(name => SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(name.Trim())) },
+				{ "validateFunc", new Func<string, bool>(name => name.Trim().Length > 0) },
+				{ "cancelable", cancelable },
+			};
+			if (GameUIManager.ShowModal<ModalInput>(ModalName.MODAL_INPUT, data, () => closed = true, true) == null)
+				yield break;
+			while (!closed)
+				yield return null;
 		}
 
 		/// <summary>The text input modal: cbOk gets the text once validateFunc accepts it.</summary>

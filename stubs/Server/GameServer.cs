@@ -1,5 +1,6 @@
 // Plain stand-in of the game's server: HTTP on 127.0.0.1, msgpack call batches in, replies keyed by call code out,
-// answered from server-data.json and a user state kept in memory. Purchases never complete.
+// answered from server-data.json and a user state kept in memory (and in a state file when one is given, so that a
+// later run finds the same user). Purchases never complete.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,17 +28,22 @@ namespace QuavoTo.Server
 		bool m_bonusGiven;
 		internal readonly Dictionary<string, MessagePackObjectDictionary> m_storySaves = new Dictionary<string, MessagePackObjectDictionary>();
 		readonly Dictionary<int, string> m_dramaNicknames = new Dictionary<int, string>();
+		/// <summary>Episodes read to their end, as "drama/episode".</summary>
+		readonly HashSet<string> m_ended = new HashSet<string>();
+		readonly string m_statePath;
 
 		public int Port { get; }
 		public string Url => "http://127.0.0.1:" + Port + "/";
 
-		/// <summary>port 0 takes a free one; root is the folder holding server-data.json and files/.</summary>
-		public GameServer(int port = 0, string root = null)
+		/// <summary>port 0 takes a free one; root is the folder holding server-data.json and files/; the user state is kept in statePath too when given.</summary>
+		public GameServer(int port = 0, string root = null, string statePath = null)
 		{
 			Port = port != 0 ? port : FreePort();
 			m_root = root ?? Path.Combine(AppContext.BaseDirectory, "Server");
 			m_data = JsonMapper.ToObject(File.ReadAllText(Path.Combine(m_root, "server-data.json")));
 			ResetAssets();
+			m_statePath = statePath;
+			LoadState();
 			m_listener.Prefixes.Add(Url);
 		}
 
@@ -94,6 +100,7 @@ namespace QuavoTo.Server
 						string id = args["id"].AsString();
 						reply[id] = Call(id, args);
 					}
+					SaveState();
 				}
 				Send(context.Response, 200, Packing.Pack(new MessagePackObject(reply)));
 				return;
@@ -130,7 +137,8 @@ namespace QuavoTo.Server
 						foreach (string asset in m_data["login_bonus"].Keys)
 							bonus[asset] = Grant(asset, (int)m_data["login_bonus"][asset]);
 					}
-					var recommend = Items("recommend").Select(r => Map("title", (string)r["title"], "dmd", Drama((int)r["drama_id"])));
+					// Recommendations go to a user who has no story yet.
+					var recommend = (m_storySaves.Count > 0 || m_ended.Count > 0 ? Enumerable.Empty<JsonData>() : Items("recommend")).Select(r => Map("title", (string)r["title"], "dmd", Drama((int)r["drama_id"])));
 					return Map("recommend", List(recommend), "login_bonus", new MessagePackObject(bonus));
 				case "010003": return Map("url", (string)m_data["store_url"]);
 				case "020001": return Drama(Int(args, "drama_id"));
@@ -157,6 +165,13 @@ namespace QuavoTo.Server
 					return true;
 				case "050005":
 					return m_storySaves.Remove(SaveKey(args));
+				case "050017":
+					m_storySaves.Remove(SaveKey(args));
+					m_ended.Add(Int(args, "drama_id") + "/" + Int(args, "episode_id"));
+					var reward = new MessagePackObjectDictionary();
+					foreach (string asset in m_data["episode_bonus"].Keys)
+						reward[asset] = Grant(asset, (int)m_data["episode_bonus"][asset]);
+					return new MessagePackObject(reward);
 				case "050015":
 					m_dramaNicknames[Int(args, "drama_id")] = m_nickname = args["nickname"].AsString();
 					return true;
@@ -180,6 +195,7 @@ namespace QuavoTo.Server
 				case "990001": return Grant(args["asset"].AsString(), Int(args, "amount"));
 				case "990002":
 					m_storySaves.Clear();
+					m_ended.Clear();
 					m_dramaNicknames.Clear();
 					m_nickname = "";
 					m_languageId = 0;
@@ -189,6 +205,36 @@ namespace QuavoTo.Server
 					return true;
 			}
 			throw new ArgumentException("unknown call " + id);
+		}
+
+		void SaveState()
+		{
+			if (m_statePath == null)
+				return;
+			var saves = new MessagePackObjectDictionary();
+			foreach (var save in m_storySaves)
+				saves[save.Key] = new MessagePackObject(save.Value);
+			var state = Map("language_id", m_languageId, "nickname", m_nickname, "ruby", m_ruby, "ticket", m_ticket, "point", m_point,
+				"bonus_given", m_bonusGiven, "saves", new MessagePackObject(saves), "ended", List(m_ended.Select(e => (MessagePackObject)e)));
+			Directory.CreateDirectory(Path.GetDirectoryName(m_statePath));
+			File.WriteAllBytes(m_statePath, Packing.Pack(state));
+		}
+
+		void LoadState()
+		{
+			if (m_statePath == null || !File.Exists(m_statePath))
+				return;
+			var state = Unpacking.UnpackObject(File.ReadAllBytes(m_statePath)).AsDictionary();
+			m_languageId = state["language_id"].AsInt32();
+			m_nickname = state["nickname"].AsString();
+			m_ruby = state["ruby"].AsInt32();
+			m_ticket = state["ticket"].AsInt32();
+			m_point = state["point"].AsInt32();
+			m_bonusGiven = state["bonus_given"].AsBoolean();
+			foreach (var save in state["saves"].AsDictionary())
+				m_storySaves[save.Key.AsString()] = save.Value.AsDictionary();
+			foreach (MessagePackObject ended in state["ended"].AsList())
+				m_ended.Add(ended.AsString());
 		}
 
 		void ResetAssets()

@@ -112,6 +112,8 @@ namespace UnityEngine
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+		/// <summary>A desktop screen has no cut-outs: the whole screen.</summary>
+		public static Rect safeArea => new Rect(0, 0, width, height);
 		internal static void SetSize(int w, int h) { width = w; height = h; }
 		public static void SetResolution(int w, int h, bool fullscreen) { SetSize(w, h); fullScreen = fullscreen; }
 	}

@@ -52,6 +52,15 @@ namespace UnityEngine
 		public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
 		public static void AddWheel(float delta) => Input.s_wheelNext += delta;
 
+		/// <summary>Waits until no WWW transfer is running (at most timeout milliseconds); false when some still are.</summary>
+		public static bool WaitForTransfers(int timeout)
+		{
+			var until = DateTime.UtcNow.AddMilliseconds(timeout);
+			while (WWW.s_running > 0 && DateTime.UtcNow < until)
+				System.Threading.Thread.Sleep(1);
+			return WWW.s_running == 0;
+		}
+
 		public static void RegisterScene(string name, Action build) => s_scenes[name] = build;
 
 		/// <summary>Runs frames of the given time step.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: uGUI data holders with their events (UnityEngine.UI Graphic, Text, Image, Selectable,
-// Button, Toggle, InputField, ScrollRect) and Animator (parameters kept, no states played); nothing is drawn.
+// Button, Toggle, InputField, Dropdown, ScrollRect, CanvasScaler), CanvasGroup, CanvasRenderer and Animator (parameters
+// kept, no states played); nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -49,6 +50,7 @@ namespace UnityEngine.UI
 	public partial class Selectable : MonoBehaviour
 	{
 		public bool interactable = true;
+		public Graphic targetGraphic;
 	}
 
 	public partial class Button : Selectable
@@ -61,6 +63,8 @@ namespace UnityEngine.UI
 	{
 		public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
+		/// <summary>The check mark, shown while on.</summary>
+		public Graphic graphic;
 		bool m_IsOn;
 		/// <summary>Setting a new value calls onValueChanged.</summary>
 		public bool isOn
@@ -99,5 +103,37 @@ namespace UnityEngine.UI
 	public partial class ScrollRect : MonoBehaviour
 	{
 		public Vector2 normalizedPosition;
+	}
+
+	/// <summary>A list of options, one of them chosen by its index.</summary>
+	public partial class Dropdown : Selectable
+	{
+		public class OptionData
+		{
+			public string text;
+			public OptionData(string text) { this.text = text; }
+		}
+		public List<OptionData> options = new List<OptionData>();
+		public int value;
+	}
+
+	public partial class CanvasScaler : MonoBehaviour
+	{
+		/// <summary>0 matches the reference width, 1 the height.</summary>
+		public float matchWidthOrHeight;
+	}
+}
+
+namespace UnityEngine
+{
+	/// <summary>The opacity of a UI subtree.</summary>
+	public partial class CanvasGroup : Behaviour
+	{
+		public float alpha = 1f;
+	}
+
+	/// <summary>Marks a drawn UI object.</summary>
+	public partial class CanvasRenderer : Component
+	{
 	}
 }

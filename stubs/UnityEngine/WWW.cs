@@ -14,6 +14,8 @@ namespace UnityEngine
 
 		readonly CancellationTokenSource m_cancel = new CancellationTokenSource();
 		volatile bool m_done;
+		/// <summary>Transfers not done yet.</summary>
+		internal static int s_running;
 		volatile float m_progress;
 
 		public string url { get; private set; }
@@ -30,6 +32,7 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
+			Interlocked.Increment(ref s_running);
 			Task.Run(() => Transfer(postData, headers));
 		}
 
@@ -82,6 +85,7 @@ namespace UnityEngine
 			{
 				m_progress = 1f;
 				m_done = true;
+				Interlocked.Decrement(ref s_running);
 			}
 		}
 

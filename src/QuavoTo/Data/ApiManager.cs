@@ -95,12 +95,16 @@ namespace QuavoTo
 			Request(request, obj => MasterDataManager.Instance.DramaSearchResponseData = DramaSearchResponse.Unpack(obj), onSuccess, onError);
 		}
 
-		/// <summary>Deletes the story save of that drama, episode and slot.</summary>
+		/// <summary>Deletes the story save of that drama, episode and slot, on the server and here.</summary>
 		public void RequestUserStoryReset(UserSaveData saveData, Action onSuccess, Action onError)
 		{
 			ApiRequest request = new ApiRequest().Add("050005", new MessagePackObjectDictionary {
 				{ "drama_id", saveData.DramaId }, { "episode_id", saveData.EpisodeId }, { "save_slot", saveData.SaveSlot } });
-			Request(request, UserStoryResetResponse.Unpack, onSuccess, onError);
+			Request(request, obj =>
+			{
+				UserStoryResetResponse.Unpack(obj);
+				GameManager.DeleteSaveData(saveData.DramaId, saveData.EpisodeId, saveData.SaveSlot);
+			}, onSuccess, onError);
 		}
 
 		public void RequestDebugAssetGrant(UserAsset.UserAssetType type, int amount, Action onSuccess, Action onError)

@@ -45,6 +45,12 @@ namespace QuavoTo
                 onHide();
         }
 
+        /// <summary>Hides the view at once.</summary>
+        public void HideImmediately()
+        {
+            Hide();
+        }
+
         /// <summary>The first T below this view (hidden ones too) on an object of that name.</summary>
         public T GetElement<T>(string name) where T : Component
         {

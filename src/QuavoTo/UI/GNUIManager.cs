@@ -28,6 +28,11 @@ namespace QuavoTo
             return LoadUIBase(prefab, parent, data, autoRemap);
         }
 
+        public static T LoadUIBase<T>(string path, Transform parent, IDictionary<string, object> data = null, bool autoRemap = false) where T : GNUIBase
+        {
+            return LoadUIBase(path, parent, data, autoRemap) as T;
+        }
+
         public static GNUIBase LoadUIBase(GameObject prefab, Transform parent, IDictionary<string, object> data = null, bool autoRemap = false)
         {
             GNUIBase ui = Object.Instantiate(prefab, parent, false).GetComponent<GNUIBase>();

@@ -32,6 +32,17 @@ namespace QuavoTo
             SceneManager.LoadScene(GAME_SCENE);
         }
 
+        /// <summary>
+        /// The tutorial: the code holds no tutorial screen, so it is the prologue of the first recommended drama
+        /// (DramaMasterData.PrologueEpisodeId), played in the game scene; at its end the app goes on to the main scene.
+        /// </summary>
+        public static void LoadTutorialScene()
+        {
+            RecommendDramaData recommend = SingletonMonoBehaviour<MasterDataManager>.Instance.RecommendDramaList[0];
+            DramaMasterData drama = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(recommend.DramaId);
+            SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(drama.DramaId, drama.PrologueEpisodeId, 1);
+        }
+
         public static void ReloadLoginScene()
         {
             SceneManager.LoadScene(LOGIN_SCENE);

@@ -9,6 +9,11 @@ namespace QuavoTo
         public const string GAME_QUESTION_UI = "Prefabs/EngineV1/GameQuestionUI";
         public const string GAME_CHOICE_ITEM = "Prefabs/EngineV1/GameChoiceItem";
         public const string GAME_SETTING_UI = "Prefabs/EngineV1/GameSettingUI";
+        public const string SPLASH_SCREEN = "Prefabs/SplashScreen";
+        public const string INDIVIDUAL_MAIN_MENU = "Prefabs/IndividualMainMenu";
+        public const string SHOP_HEADER = "Prefabs/Headers/ShopHeader";
+        public const string SHOP_HEADER_RUBY_ITEM = "Prefabs/Headers/HeaderRubyItem";
+        public const string SHOP_HEADER_TICKET_ITEM = "Prefabs/Headers/HeaderTicketItem";
     }
 
     /// <summary>Resources paths of the modal views.</summary>

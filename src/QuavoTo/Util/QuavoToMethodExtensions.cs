@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace QuavoTo
 {
@@ -10,6 +11,26 @@ namespace QuavoTo
 		{
 			foreach (var item in items)
 				action(item);
+		}
+
+		/// <summary>Calls the action with each item and its index.</summary>
+		public static void ForEachWithIndex<T>(this IEnumerable<T> items, Action<T, int> action)
+		{
+			int index = 0;
+			foreach (var item in items)
+				action(item, index++);
+		}
+
+		/// <summary>The toggle's background (its target graphic).</summary>
+		public static Graphic GetBackground(this Toggle toggle)
+		{
+			return toggle.targetGraphic;
+		}
+
+		/// <summary>The toggle's check mark.</summary>
+		public static Graphic GetCheckMark(this Toggle toggle)
+		{
+			return toggle.graphic;
 		}
 
 		/// <summary>The cached component, or the object's own, which is then cached.</summary>
