@@ -1,6 +1,8 @@
 // The host's part of the scenes: the objects a Unity scene would hold, built in code.
 using System;
+using GENIUS;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace QuavoTo.Player
 {
@@ -10,12 +12,25 @@ namespace QuavoTo.Player
 		{
 			EngineHost.DebugBuild = Array.IndexOf(args, "--debug") >= 0;
 			GameScene.Register(args);
+			EngineHost.RegisterScene(GlobalSceneManager.LOGIN_SCENE, LoginScene.Build);
+			EngineHost.RegisterScene(GlobalSceneManager.MAIN_SCENE, MainScene.Build);
+			Commands.Describers.Add(MainScene.DescribeVideo);
 			StoreScene.Register(args);
 		}
 
-		/// <summary>The first scene: the managers.</summary>
+		/// <summary>The first scene: the login scene; with a script, the managers and the game scene.</summary>
 		public static void BuildFirst()
 		{
+			Managers();
+			if (!GameScene.PlayScript())
+				SceneManager.LoadScene(GlobalSceneManager.LOGIN_SCENE);
+		}
+
+		/// <summary>The managers, kept across scenes (made once); GameManager holds the PC build's config.</summary>
+		public static void Managers()
+		{
+			if (GameObject.Find("Managers") != null)
+				return;
 			var managers = new GameObject("Managers");
 			managers.AddComponent<FileIOManager>();
 			managers.AddComponent<NetworkManager>();
@@ -25,17 +40,22 @@ namespace QuavoTo.Player
 			managers.AddComponent<DownloadManager>();
 			managers.AddComponent<DebugManager>();
 			managers.AddComponent<DeeplinksManager>();
+			managers.AddComponent<LoginManager>();
+			managers.AddComponent<AppManager>();
+			// The config asset the scenes' GameManager holds (LoginScreen reads it in either build).
+			var config = ScriptableObject.CreateInstance<StandaloneConfigAsset>();
+			config.introMovie = "Movies/Intro";
+			config.bgmMenu = "Sounds/MainMenu";
+			config.packageName = "com.quavoto.moonlit";
+			managers.AddComponent<GameManager>().individualConfig = config;
 			UnityEngine.Object.DontDestroyOnLoad(managers);
-			// Until the login scene joins: the login's reply, then the main scene (drop at merge).
-			if (StoreScene.Enabled)
-				managers.GetComponent<ApiManager>().RequestLogin(() => ApiManager.Instance.RequestI18nMaster(1, AppManager.Instance.OpenFirstScene, null), null);
-			GameScene.PlayScript();
 		}
 
 		/// <summary>Makes the object a UI canvas (screen space) whose TouchParticles show a tap, as the scene sets them.</summary>
 		public static void AddTouchParticles(GameObject canvas)
 		{
-			canvas.AddComponent<RectTransform>();
+			if (!(canvas.transform is RectTransform))
+				canvas.AddComponent<RectTransform>();
 			var particles = canvas.AddComponent<TouchParticles>();
 			particles.myCanvas = canvas.GetComponent<Canvas>() ?? canvas.AddComponent<Canvas>();
 			particles.particlesAsset = Resources.Load<GameObject>("Prefabs/Effects/TouchParticles");

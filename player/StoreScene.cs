@@ -23,6 +23,7 @@ namespace QuavoTo.Player
 		public static void Build()
 		{
 			var root = new GameObject("UIManager");
+			Scenes.AddTouchParticles(root);
 			var ui = root.AddComponent<UIManager>();
 			var cam = new GameObject("UICamera") { tag = "MainCamera" }.AddComponent<Camera>();
 			cam.transform.SetParent(root.transform, false);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: uGUI data holders with their events (UnityEngine.UI Graphic, Text, Image, Selectable,
-// Button, Toggle, ToggleGroup, InputField, ScrollRect), Canvas and Animator (parameters kept, no states played); nothing is drawn.
+// Button, Toggle, ToggleGroup, InputField, Dropdown, ScrollRect, CanvasScaler), Canvas, CanvasGroup, CanvasRenderer and
+// Animator (parameters kept, no states played); nothing is drawn.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
@@ -57,6 +58,7 @@ namespace UnityEngine.UI
 	{
 		public bool interactable = true;
 		public Image image => GetComponent<Image>();
+		public Graphic targetGraphic;
 	}
 
 	public partial class Button : Selectable
@@ -70,6 +72,8 @@ namespace UnityEngine.UI
 		public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		public ToggleGroup group;
+		/// <summary>The check mark, shown while on.</summary>
+		public Graphic graphic;
 		bool m_IsOn;
 		/// <summary>
 		/// Setting a new value calls onValueChanged. In an active group, turning one on first turns the others off,
@@ -131,5 +135,37 @@ namespace UnityEngine.UI
 		public void OnBeginDrag(EventSystems.PointerEventData eventData) { }
 		public void OnDrag(EventSystems.PointerEventData eventData) { }
 		public void OnEndDrag(EventSystems.PointerEventData eventData) { }
+	}
+
+	/// <summary>A list of options, one of them chosen by its index.</summary>
+	public partial class Dropdown : Selectable
+	{
+		public class OptionData
+		{
+			public string text;
+			public OptionData(string text) { this.text = text; }
+		}
+		public List<OptionData> options = new List<OptionData>();
+		public int value;
+	}
+
+	public partial class CanvasScaler : MonoBehaviour
+	{
+		/// <summary>0 matches the reference width, 1 the height.</summary>
+		public float matchWidthOrHeight;
+	}
+}
+
+namespace UnityEngine
+{
+	/// <summary>The opacity of a UI subtree.</summary>
+	public partial class CanvasGroup : Behaviour
+	{
+		public float alpha = 1f;
+	}
+
+	/// <summary>Marks a drawn UI object.</summary>
+	public partial class CanvasRenderer : Component
+	{
 	}
 }

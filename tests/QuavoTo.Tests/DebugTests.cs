@@ -113,7 +113,7 @@ namespace QuavoTo.Tests
 		[Fact]
 		public void DeepLinkHandsItsHostAndUnescapedQueryToTheApp()
 		{
-			Scenes.BuildFirst();
+			Scenes.Managers();
 			var commands = AppManager.Instance.m_commands;
 			DeeplinksManager.Instance.ParseLink("quavoto://drama?id=3&title=Moon%20lit&autoplay");
 			DeeplinksManager.Instance.ParseLink("quavoto:///drama?id=4");

@@ -32,6 +32,7 @@ namespace QuavoTo.Tests
 			var managers = new GameObject("Managers");
 			managers.AddComponent<ApiManager>();
 			managers.AddComponent<DownloadManager>();
+			managers.AddComponent<AppManager>();
 			bool loggedIn = false;
 			ApiManager.Instance.RequestLogin(() => loggedIn = true, null);
 			TestFiles.RunUntil(() => loggedIn);
@@ -204,10 +205,12 @@ namespace QuavoTo.Tests
 		public void ProductSettingsResetDeleteAndToggle()
 		{
 			Open();
-			string save = GameManager.ToSaveDataPath(1, 101, 1);
-			FileIOManager.Instance.Write(save, System.Text.Encoding.UTF8.GetBytes("1 5"));
+			FileIOManager.Instance.Write(GameManager.SavePath(1, 101, 1), System.Text.Encoding.UTF8.GetBytes("{\"DramaId\":1,\"EpisodeId\":101,\"SaveSlot\":1,\"ChapterId\":1,\"CommandId\":5}"));
 			m_server.m_storySaves["1/101/1"] = new MsgPack.MessagePackObjectDictionary();
-			FileIOManager.Instance.Write(FileUtil.CombinePath(Application.persistentDataPath, "dramas", "com.quavoto.moonlit", "a"), new byte[1]);
+			// the drama's downloaded manifest and one asset it names
+			string manifest = GameManager.ToDramaAssetPath("com.quavoto.moonlit"), asset = GameManager.ToDramaAssetPath("cac766cf16872b792cd5563778d30d77");
+			FileIOManager.Instance.Write(manifest, File.ReadAllBytes(Path.Combine(SourceFolder(), "..", "..", "stubs", "Server", "files", "drama1-manifest.txt")));
+			FileIOManager.Instance.Write(asset, new byte[1]);
 			UIManager.OpenDramaPage(1);
 			TestFiles.RunUntil(() => TextAt(Screens + "ProductScreen/Title") == "Moonlit Academy");
 			Click(Screens + "ProductScreen/BtnSetting");
@@ -222,11 +225,10 @@ namespace QuavoTo.Tests
 			Click(Rows + "DeleteItem");
 			Click(Modals + "ModalConfirm/BtnOK");
 			EngineHost.RunFrames(40);
-			Assert.False(GameManager.ExistAssets("com.quavoto.moonlit"));
+			Assert.False(GameManager.ExistAssets("com.quavoto.moonlit") || File.Exists(asset));
 			Click(Screens + "ProductScreen/BtnSetting");
 			EngineHost.RunFrame(1f / 60f);
-			Assert.NotNull(Find(Rows + "ResetItem"));
-			Assert.Null(Find(Rows + "DeleteItem"));
+			Assert.Null(Find(Rows + "ResetItem") ?? Find(Rows + "DeleteItem"));
 			Click(Rows + "DownloadAllItem/Toggle");
 			Assert.True(UserDataManager.Instance.UserLocal.IsDownloadFirst(1));
 			Assert.Contains("\"DownloadFirstDramaIds\":[1]", PlayerPrefs.GetString("UserLocal"));

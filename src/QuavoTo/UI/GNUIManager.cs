@@ -28,6 +28,11 @@ namespace QuavoTo
             return LoadUIBase(prefab, parent, data, autoRemap);
         }
 
+        public static T LoadUIBase<T>(string path, Transform parent, IDictionary<string, object> data = null, bool autoRemap = false) where T : GNUIBase
+        {
+            return LoadUIBase(path, parent, data, autoRemap) as T;
+        }
+
         public static GNUIBase LoadUIBase(GameObject prefab, Transform parent, IDictionary<string, object> data = null, bool autoRemap = false)
         {
             GNUIBase ui = Object.Instantiate(prefab, parent, false).GetComponent<GNUIBase>();
@@ -37,12 +42,6 @@ namespace QuavoTo
             }
             InitialiseUI(ui, data);
             return ui;
-        }
-
-        /// <summary>The view at the path, as its T.</summary>
-        public static T LoadUIBase<T>(string path, Transform parent, IDictionary<string, object> data = null, bool autoRemap = false) where T : GNUIBase
-        {
-            return LoadUIBase(path, parent, data, autoRemap) as T;
         }
 
         /// <summary>The view keeps the dictionary it is given, so keys added later are still seen.</summary>

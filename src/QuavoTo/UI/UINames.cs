@@ -17,6 +17,8 @@ namespace QuavoTo
         public const string SHOP_HEADER = "Prefabs/EngineV1/ShopHeader";
         public const string SHOP_HEADER_RUBY_ITEM = "Prefabs/EngineV1/ShopHeaderRubyItem";
         public const string SHOP_HEADER_TICKET_ITEM = "Prefabs/EngineV1/ShopHeaderTicketItem";
+        public const string SPLASH_SCREEN = "Prefabs/SplashScreen";
+        public const string INDIVIDUAL_MAIN_MENU = "Prefabs/IndividualMainMenu";
     }
 
     /// <summary>Resources paths of the modal views.</summary>
