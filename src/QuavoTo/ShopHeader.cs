@@ -49,6 +49,12 @@ namespace QuavoTo
 			{
 				var obj = GNUIManager.LoadUIBase<ShopHeader>(ENGINE_V1_COMPONENT.SHOP_HEADER, container);
 			}
+			else if (!Instance.gameObject.activeSelf)
+			{
+				// A header that Close hid shows again in the new container.
+				Instance.transform.parent = container;
+				Instance.gameObject.SetActive(true);
+			}
 			else 
 			{
 				ParentTree.Add (Instance.transform.parent);

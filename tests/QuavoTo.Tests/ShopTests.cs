@@ -131,6 +131,7 @@ namespace QuavoTo.Tests
 			ShopHeader.Close();
 			ShopHeader.Show(menu);
 			Assert.Equal((1, 0), (menu.childCount, modal.childCount));
+			Assert.True(ShopHeader.Instance.gameObject.activeSelf);
 		}
 	}
 }

@@ -93,7 +93,7 @@ namespace QuavoTo.Tests
 		{
 			Open();
 			Assert.Equal("TopScreen", Shown());
-			Assert.Equal(1, Find(Screens + "TopScreen/Header/AssetItem").transform.childCount);
+			Assert.Equal(2, Find(Screens + "TopScreen/Header/AssetItem").transform.childCount);
 			Click(Screens + "TopScreen/Header/BtnSearch");
 			Assert.Equal("SearchScreen", Shown());
 			Click(Screens + "SearchScreen/Header/BtnBack");
