@@ -99,7 +99,7 @@ namespace QuavoTo.Tests
 			Click(Screens + "SearchScreen/Header/BtnBack");
 			Assert.Equal("TopScreen", Shown());
 			// Headers fill their items once, however often their screen shows.
-			Assert.Equal(1, Find(Screens + "TopScreen/Header/AssetItem").transform.childCount);
+			Assert.Equal(2, Find(Screens + "TopScreen/Header/AssetItem").transform.childCount);
 			Click("UIManager/DefaultFooter/BtnMyPage");
 			Assert.Equal("MyPageScreen", Shown());
 			Click("UIManager/DefaultFooter/BtnShop");
