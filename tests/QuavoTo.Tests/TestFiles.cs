@@ -66,8 +66,9 @@ namespace QuavoTo.Tests
 			while (!done())
 			{
 				Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+				EngineHost.WaitForTransfers(1000);
 				EngineHost.RunFrame(1f / 60f);
-				System.Threading.Thread.Sleep(2);
+				System.Threading.Thread.Sleep(1);
 			}
 		}
 	}
