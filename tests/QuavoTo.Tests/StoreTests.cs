@@ -199,6 +199,9 @@ namespace QuavoTo.Tests
 			Click("UIManager/DefaultFooter/BtnSetting");
 			EngineHost.RunFrame(1f / 60f);
 			Assert.Equal("Debug Options", Find(Modals + "ModalSetting/Content").GetComponentsInChildren<Text>().Last().text);
+			// the language row lists the languages to choose from
+			Click(Modals + "ModalSetting/Content/LanguageItem");
+			Assert.NotNull(Find(Modals + "LoginLanguagePage/List/Language2"));
 		}
 
 		[Fact]

@@ -33,7 +33,7 @@ namespace QuavoTo
         public const string MODAL_IN_GAME_SETTINGS = "Prefabs/Modals/InGameSettingsModal";
         public const string MODAL_SETTING = "Prefabs/Modals/ModalSetting";
         public const string MODAL_USER_SETTING = "Prefabs/Modals/ModalUserSetting";
-        public const string MODAL_LANGUAGE = "Prefabs/Modals/ModalLanguage";
+        public const string MODAL_LANGUAGE = "Prefabs/Windows/LoginLanguagePage";
         public const string MODAL_DEBUG = "Prefabs/Modals/ModalDebug";
         public const string MODAL_PRODUCT_SETTING = "Prefabs/Modals/ModalProductSetting";
         public const string MODAL_REVIEW = "Prefabs/Modals/ModalReview";
