@@ -219,7 +219,7 @@ namespace QuavoTo.Tests
 			Click(Screens + "ProductScreen/BtnSetting");
 			EngineHost.RunFrame(1f / 60f);
 			const string Rows = Modals + "ModalProductSetting/Content/";
-			// Each confirmed action shows the loading overlay alone, which closes the settings.
+			// Each confirmed action shows the loading overlay over the settings.
 			Click(Rows + "ResetItem");
 			Click(Modals + "ModalConfirm/BtnOK");
 			TestFiles.RunUntil(() => !m_server.m_storySaves.ContainsKey("1/101/1"));

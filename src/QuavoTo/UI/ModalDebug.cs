@@ -17,7 +17,7 @@ namespace QuavoTo
             m_ShowDebugInfo.isOn = DebugManager.Instance.ShowDebugInfo;
         }
 
-        /// <summary>Runs on DebugManager, since the loading modal closes this one.</summary>
+        /// <summary>The coroutine runs on DebugManager, which outlives this modal.</summary>
         public void OnDeleteCache()
         {
             DebugManager.Instance.StartCoroutine(DebugManager.Instance.DeleteCache());
