@@ -20,17 +20,13 @@ namespace QuavoTo
 		/// <summary>Asks for the user's nickname (cancelable or not) and keeps it; a coroutine that waits until the input closes.</summary>
 		public static IEnumerator OpenInputNickName(bool cancelable)
 		{
-			bool closed = false;
 			var data = new Dictionary<string, object>
 			{
 				{ "cbOk", new Action<string>(name => SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(name.Trim())) },
 				{ "validateFunc", new Func<string, bool>(name => name.Trim().Length > 0) },
 				{ "cancelable", cancelable },
 			};
-			if (GameUIManager.ShowModal<ModalInput>(ModalName.MODAL_INPUT, data, () => closed = true, true) == null)
-				yield break;
-			while (!closed)
-				yield return null;
+			return GameUIManager.OpenInput(data);
 		}
 
 		/// <summary>The text input modal: cbOk gets the text once validateFunc accepts it.</summary>

@@ -255,7 +255,8 @@ namespace QuavoTo
             return OpenInput(data);
         }
 
-        private static IEnumerator OpenInput(IDictionary<string, object> data)
+        /// <summary>Shows the text input modal with that data and waits until it closes.</summary>
+        internal static IEnumerator OpenInput(IDictionary<string, object> data)
         {
             bool closed = false;
             if (ShowModal<ModalInput>(ModalName.MODAL_INPUT, data, () => closed = true, true) == null)
