@@ -1,5 +1,4 @@
 using System.IO;
-using System.Runtime.CompilerServices;
 using QuavoTo.Player;
 using QuavoTo.Server;
 using UnityEngine;
@@ -16,10 +15,9 @@ namespace QuavoTo.Tests
 		public DebugTests()
 		{
 			EngineHost.Reset();
-			EngineHost.ResourceRoot = SourceResources();
+			EngineHost.ResourceRoot = TestFiles.SourceResources();
 		}
 
-		static string SourceResources([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", "..", "src", "Resources"));
 
 		static void Click(string path)
 		{
@@ -96,7 +94,7 @@ namespace QuavoTo.Tests
 			{
 				NetworkManager.ServerUrl = server.Url;
 				EngineHost.RegisterScene(GlobalSceneManager.LOGIN_SCENE, GameScene.Build);
-				Scenes.BuildFirst();
+				Scenes.Managers();
 				GameScene.Build();
 				ApiManager.Instance.RequestLanguageSelect(2, null, null);
 				TestFiles.RunUntil(() => UserDataManager.Instance.UserStatus != null);
