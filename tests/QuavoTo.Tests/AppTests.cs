@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using MsgPack;
 using QuavoTo.Player;
 using QuavoTo.Server;
@@ -27,7 +26,7 @@ namespace QuavoTo.Tests
 		{
 			EngineHost.Reset();
 			EngineHost.DataRoot = Path.Combine(Path.GetTempPath(), "QuavoToAppTests", Guid.NewGuid().ToString("N"));
-			EngineHost.ResourceRoot = Path.Combine(SourceFolder(), "..", "..", "src", "Resources");
+			EngineHost.ResourceRoot = TestFiles.SourceResources();
 			m_server = new GameServer().Start();
 			NetworkManager.ServerUrl = m_server.Url;
 			EngineHost.RegisterScene(GlobalSceneManager.LOGIN_SCENE, LoginScene.Build);
@@ -45,8 +44,6 @@ namespace QuavoTo.Tests
 			FileUtil.Delete(EngineHost.DataRoot);
 			EngineHost.DataRoot = m_oldDataRoot;
 		}
-
-		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		static GameObject Find(string path) => GameObject.Find(path);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Runtime.CompilerServices;
 using System.Text;
 using QuavoTo;
 using QuavoTo.Server;
@@ -34,7 +33,7 @@ namespace QuavoTo.Tests
 		public EditorTests()
 		{
 			EngineHost.Reset();
-			EngineHost.ResourceRoot = SourceResources();
+			EngineHost.ResourceRoot = TestFiles.SourceResources();
 			Directory.CreateDirectory(m_dir);
 			EngineHost.RegisterScene(GlobalSceneManager.GAME_SCENE, QuavoTo.Player.GameScene.Build);
 			SceneManager.LoadScene(GlobalSceneManager.GAME_SCENE);
@@ -46,11 +45,6 @@ namespace QuavoTo.Tests
 		public void Dispose()
 		{
 			Directory.Delete(m_dir, true);
-		}
-
-		static string SourceResources([CallerFilePath] string file = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", "..", "src", "Resources"));
 		}
 
 		string Send(string json)

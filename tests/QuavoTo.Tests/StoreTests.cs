@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using QuavoTo.Player;
 using QuavoTo.Server;
 using RuntimeEngine;
@@ -25,7 +24,7 @@ namespace QuavoTo.Tests
 			EngineHost.Reset();
 			EngineHost.DebugBuild = false;
 			EngineHost.DataRoot = Path.Combine(Path.GetTempPath(), "QuavoToStoreTests", Guid.NewGuid().ToString("N"));
-			EngineHost.ResourceRoot = Path.GetFullPath(Path.Combine(SourceFolder(), "..", "..", "src", "Resources"));
+			EngineHost.ResourceRoot = TestFiles.SourceResources();
 			m_server = new GameServer().Start();
 			NetworkManager.ServerUrl = m_server.Url;
 			Console.SetOut(m_out);
@@ -53,7 +52,6 @@ namespace QuavoTo.Tests
 			FileUtil.Delete(EngineHost.DataRoot);
 		}
 
-		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 		static GameObject Find(string path) => GameObject.Find(path);
 		static string TextAt(string path) => Find(path).GetComponent<Text>().text;
 		static void Click(string path)
@@ -212,7 +210,7 @@ namespace QuavoTo.Tests
 			m_server.m_storySaves["1/101/1"] = new MsgPack.MessagePackObjectDictionary();
 			// the drama's downloaded manifest and one asset it names
 			string manifest = GameManager.ToDramaAssetPath("com.quavoto.moonlit"), asset = GameManager.ToDramaAssetPath("cac766cf16872b792cd5563778d30d77");
-			FileIOManager.Instance.Write(manifest, File.ReadAllBytes(Path.Combine(SourceFolder(), "..", "..", "stubs", "Server", "files", "drama1-manifest.txt")));
+			FileIOManager.Instance.Write(manifest, File.ReadAllBytes(Path.Combine(EngineHost.ResourceRoot, "..", "..", "stubs", "Server", "files", "drama1-manifest.txt")));
 			FileIOManager.Instance.Write(asset, new byte[1]);
 			UIManager.OpenDramaPage(1);
 			TestFiles.RunUntil(() => TextAt(Screens + "ProductScreen/Title") == "Moonlit Academy");

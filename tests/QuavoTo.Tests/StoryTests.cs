@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using QuavoTo;
 using QuavoTo.V1;
@@ -33,7 +32,7 @@ namespace QuavoTo.Tests
 		public StoryTests()
 		{
 			EngineHost.Reset();
-			EngineHost.ResourceRoot = Path.Combine(SourceFolder(), "..", "..", "src", "Resources");
+			EngineHost.ResourceRoot = TestFiles.SourceResources();
 			SceneStateManager.ResetState();
 			SceneStateManager.Init();
 			AnalyticsHelper.Pushed.Clear();
@@ -46,7 +45,6 @@ namespace QuavoTo.Tests
 			EngineHost.RunFrame(1f / 60f);
 		}
 
-		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		static CommandThread Thread => GameManager.Instance.Engine.Thread;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using QuavoTo;
 using QuavoToPlay;
 using UnityEngine;
@@ -18,16 +17,8 @@ namespace QuavoTo.Tests
 		{
 			EngineHost.Reset();
 			EngineHost.DebugBuild = false;
-			for (var dir = new DirectoryInfo(SourceFolder()); dir != null; dir = dir.Parent)
-				if (Directory.Exists(Path.Combine(dir.FullName, "src", "Resources")))
-				{
-					EngineHost.ResourceRoot = Path.Combine(dir.FullName, "src", "Resources");
-					break;
-				}
+			EngineHost.ResourceRoot = TestFiles.SourceResources();
 		}
-
-		/// <summary>This file's folder: the views are in the source tree's src/Resources.</summary>
-		static string SourceFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		const string Ui = "GameUIManager/Root/";
 
