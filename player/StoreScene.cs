@@ -9,13 +9,10 @@ namespace QuavoTo.Player
 {
 	public static class StoreScene
 	{
-		public static bool Enabled { get; private set; }
-
 		/// <summary>With `--store`, the main scene is the store app's.</summary>
 		public static void Register(string[] args)
 		{
-			Enabled = args.Contains("--store");
-			if (Enabled)
+			if (args.Contains("--store"))
 				EngineHost.RegisterScene(GlobalSceneManager.MAIN_SCENE, Build);
 		}
 
