@@ -31,6 +31,8 @@ namespace QuavoTo
 		float m_waitingSince;
 		/// <summary>The manifest of the drama RequestGameStart plays; null for the editor's and a script's starts.</summary>
 		string m_servedManifest;
+		/// <summary>The manifest of the last StartWithManifest, whose chapters StartChapter starts.</summary>
+		string m_manifestXml;
 		/// <summary>The nickname last sent with the drama's save.</summary>
 		string m_sentNickName;
 
@@ -109,6 +111,7 @@ namespace QuavoTo
 			QuavoToManifest manifest;
 			using (var reader = new StringReader(manifestXml))
 				manifest = (QuavoToManifest)new XmlSerializer(typeof(QuavoToManifest)).Deserialize(reader);
+			m_manifestXml = manifestXml;
 			var ep = manifest.Episodes.Find(e => e.EpisodeId == episode);
 			var ch = ep == null ? null : ep.Chapters.Find(c => c.ChapterId == chapter);
 			if (ch == null)
@@ -311,12 +314,7 @@ namespace QuavoTo
 			int next = chapters.FindIndex(c => c.ChapterId == save.ChapterId) + 1;
 			if (next < chapters.Count)
 			{
-				save.ChapterId = chapters[next].ChapterId;
-				save.CommandId = 1;
-				Save();
-				string manifestXml = m_servedManifest;
-				StartWithManifest(manifestXml, save.EpisodeId, save.ChapterId, 1, 1);
-				m_servedManifest = manifestXml;
+				StartChapter(chapters[next].ChapterId);
 				yield break;
 			}
 			var request = new ApiRequest().Add("050017", new MessagePackObjectDictionary {
@@ -324,6 +322,21 @@ namespace QuavoTo
 			SingletonMonoBehaviour<ApiManager>.Instance.Request(request, UserStoryEndResponse.Unpack, null, () => Debug.LogWarning("The episode's end was not sent"));
 			DeleteSaveData(save.DramaId, save.EpisodeId, save.SaveSlot);
 			EndGame();
+		}
+
+		/// <summary>Starts a chapter of the playing episode at its first line; a served drama saves it and goes on after it.</summary>
+		public void StartChapter(int chapterId)
+		{
+			string served = m_servedManifest;
+			if (served != null)
+			{
+				LoadedSaveData.ChapterId = chapterId;
+				LoadedSaveData.CommandId = 1;
+				Save();
+			}
+			StartWithManifest(m_manifestXml, LoadedSaveData.EpisodeId, chapterId, 1, 1);
+			if (Engine != null)
+				m_servedManifest = served;
 		}
 
 		/// <summary>Keeps the served drama's save: in a local file and on the server (050004, with 050015 for a new nickname).</summary>

@@ -174,6 +174,31 @@ namespace QuavoTo.Tests
 		}
 
 		[Fact]
+		public void ChapterChangeStartsAChapterOfTheServedEpisodeAndTheSaveFollows()
+		{
+			EngineHost.DebugBuild = true;
+			StartAtMenu();
+			UserDataManager.Instance.SetCharacterName("Mia");
+			Click(Menu + "MainMenu/BtnPlay");
+			TestFiles.RunUntil(() => Line == "The library door is locked.");
+			Click("GameUIManager/Root/GameUI/BtnMenu");
+			EngineHost.RunFrame(1f / 60f);
+			Find("GameUIManager/Root/Modals/GameSettingUI/Content").GetComponentsInChildren<SettingItem>()
+				.Single(r => r.GetComponentInChildren<Text>().text == "CHAPTER CHANGE").GetComponent<Button>().onClick.Invoke();
+			EngineHost.RunFrame(1f / 60f);
+			var rows = Find("GameUIManager/Root/Modals/ModalChapterList/Content").GetComponentsInChildren<SettingItem>();
+			Assert.Equal(new[] { "Chapter 1", "Chapter 2" }, rows.Select(r => r.GetComponentInChildren<Text>().text));
+			rows[1].GetComponent<Button>().onClick.Invoke();
+			TestFiles.RunUntil(() => Line == "You found it, Mia!");
+			Assert.Null(Find("GameUIManager/Root/Modals/ModalChapterList"));
+			Assert.Equal(2, GameManager.Instance.LoadSaveData(1, 101, 1).ChapterId);
+			// The served drama goes on after it: the episode's end returns to the menu.
+			Key(KeyCode.Return);
+			Key(KeyCode.Return);
+			TestFiles.RunUntil(() => Find(Menu + "MainMenu/BtnPlay") != null);
+		}
+
+		[Fact]
 		public void NicknameFromTheMenuShowsInTheStoryAndReachesTheServer()
 		{
 			StartAtMenu();

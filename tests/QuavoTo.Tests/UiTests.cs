@@ -140,7 +140,7 @@ namespace QuavoTo.Tests
 			Click(Ui + "Modals/ModalGameStory/BtnClose");
 			Assert.False(Shown(Ui + "Modals/ModalGameStory"));
 			Click(Ui + "GameUI/BtnInGameMenu");
-			Assert.True(Shown(Ui + "Modals/InGameSettingsModal"));
+			Assert.True(Shown(Ui + "Modals/GameSettingUI"));
 
 			// Fast forward hides every other button until it stops.
 			Click(Ui + "GameUI/TogOnAutoMode");
@@ -254,7 +254,7 @@ namespace QuavoTo.Tests
 
 			Debug.Quiet = true;
 			Assert.Null(GNUIManager.LoadUIBase("Prefabs/NoSuchView", parent));
-			Assert.Null(GameUIManager.ShowModal(ModalName.MODAL_CHAPTER_LIST));
+			Assert.Null(GameUIManager.ShowModal("Prefabs/Modals/NoSuchModal"));
 			Debug.Quiet = false;
 
 			// A modal opened over another keeps it; closing the top one resumes the one below.

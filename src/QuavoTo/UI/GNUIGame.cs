@@ -21,12 +21,12 @@ namespace QuavoToPlay
         }
     }
 
-    /// <summary>The in-game settings modal the in-game HUD opens.</summary>
-    public class InGameSettingsModal : GNUIModal
+    /// <summary>The in-game settings the in-game HUD opens: the settings box, GameSettingUI.</summary>
+    public static class InGameSettingsModal
     {
         public static void Show()
         {
-            GameUIManager.ShowModal(ModalName.MODAL_IN_GAME_SETTINGS);
+            GameUIManager.ShowModal(ENGINE_V1_COMPONENT.GAME_SETTING_UI);
         }
     }
 }

@@ -30,7 +30,6 @@ namespace QuavoTo
         public const string MODAL_SHOP = "Prefabs/Modals/ModalShop";
         public const string MODAL_CHAPTER_LIST = "Prefabs/Modals/ModalChapterList";
         public const string MODAL_GAME_STORY = "Prefabs/Modals/ModalGameStory";
-        public const string MODAL_IN_GAME_SETTINGS = "Prefabs/Modals/InGameSettingsModal";
         public const string MODAL_SETTING = "Prefabs/Modals/ModalSetting";
         public const string MODAL_USER_SETTING = "Prefabs/Modals/ModalUserSetting";
         public const string MODAL_LANGUAGE = "Prefabs/Windows/LoginLanguagePage";
