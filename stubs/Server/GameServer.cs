@@ -26,7 +26,8 @@ namespace QuavoTo.Server
 		int m_languageId;
 		string m_nickname = "";
 		int m_ruby, m_ticket, m_point;
-		bool m_bonusGiven;
+		/// <summary>The day of the last login bonus, as yyyy-MM-dd: the bonus comes once a day.</summary>
+		string m_bonusDay = "";
 		internal readonly Dictionary<string, MessagePackObjectDictionary> m_storySaves = new Dictionary<string, MessagePackObjectDictionary>();
 		readonly Dictionary<int, string> m_dramaNicknames = new Dictionary<int, string>();
 		/// <summary>Episodes read to their end, as "drama/episode".</summary>
@@ -132,9 +133,10 @@ namespace QuavoTo.Server
 				case "010000": return Map("token", Guid.NewGuid().ToString("N"));
 				case "010001":
 					var bonus = new MessagePackObjectDictionary();
-					if (!m_bonusGiven)
+					string today = DateTime.Now.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+					if (m_bonusDay != today)
 					{
-						m_bonusGiven = true;
+						m_bonusDay = today;
 						foreach (string asset in m_data["login_bonus"].Keys)
 							bonus[asset] = Grant(asset, (int)m_data["login_bonus"][asset]);
 					}
@@ -220,7 +222,7 @@ namespace QuavoTo.Server
 			foreach (var save in m_storySaves)
 				saves[save.Key] = new MessagePackObject(save.Value);
 			var state = Map("language_id", m_languageId, "nickname", m_nickname, "ruby", m_ruby, "ticket", m_ticket, "point", m_point,
-				"bonus_given", m_bonusGiven, "saves", new MessagePackObject(saves), "ended", List(m_ended.Select(e => (MessagePackObject)e)));
+				"bonus_day", m_bonusDay, "saves", new MessagePackObject(saves), "ended", List(m_ended.Select(e => (MessagePackObject)e)));
 			Directory.CreateDirectory(Path.GetDirectoryName(m_statePath));
 			File.WriteAllBytes(m_statePath, Packing.Pack(state));
 		}
@@ -235,7 +237,7 @@ namespace QuavoTo.Server
 			m_ruby = state["ruby"].AsInt32();
 			m_ticket = state["ticket"].AsInt32();
 			m_point = state["point"].AsInt32();
-			m_bonusGiven = state["bonus_given"].AsBoolean();
+			m_bonusDay = state["bonus_day"].AsString();
 			foreach (var save in state["saves"].AsDictionary())
 				m_storySaves[save.Key.AsString()] = save.Value.AsDictionary();
 			foreach (MessagePackObject ended in state["ended"].AsList())

@@ -14,7 +14,7 @@ namespace QuavoTo.Tests
 	/// <summary>The store app's pages as `--store` builds them, against the server stand-in.</summary>
 	public class StoreTests : IDisposable
 	{
-		readonly GameServer m_server;
+		GameServer m_server;
 		readonly StringWriter m_out = new StringWriter();
 		readonly TextWriter m_oldOut = Console.Out;
 		const string Screens = "UIManager/Screens/", Modals = "GameUIManager/Root/Modals/";
@@ -25,13 +25,24 @@ namespace QuavoTo.Tests
 			EngineHost.DebugBuild = false;
 			EngineHost.DataRoot = Path.Combine(Path.GetTempPath(), "QuavoToStoreTests", Guid.NewGuid().ToString("N"));
 			EngineHost.ResourceRoot = TestFiles.SourceResources();
-			m_server = new GameServer().Start();
-			NetworkManager.ServerUrl = m_server.Url;
 			Console.SetOut(m_out);
 			var managers = new GameObject("Managers");
 			managers.AddComponent<ApiManager>();
 			managers.AddComponent<DownloadManager>();
 			managers.AddComponent<AppManager>();
+			Login();
+		}
+
+		static string StatePath => Path.Combine(EngineHost.DataRoot, "server-user");
+
+		/// <summary>Starts the server stand-in on the user state file unless it runs, and logs in.</summary>
+		void Login()
+		{
+			if (m_server == null)
+			{
+				m_server = new GameServer(0, null, StatePath).Start();
+				NetworkManager.ServerUrl = m_server.Url;
+			}
 			bool loggedIn = false;
 			ApiManager.Instance.RequestLogin(() => loggedIn = true, null);
 			TestFiles.RunUntil(() => loggedIn);
@@ -269,7 +280,7 @@ namespace QuavoTo.Tests
 		}
 
 		[Fact]
-		public void LoginBonusShowsThePrizeNoticeOnce()
+		public void LoginBonusShowsThePrizeNoticeOnceADay()
 		{
 			StoreScene.Build();
 			TestFiles.RunUntil(() => Find(Modals + "ModalRubyPrize") != null && Find(Screens + "TopScreen/Slider/Wrap").transform.childCount == 5);
@@ -279,6 +290,18 @@ namespace QuavoTo.Tests
 			Assert.Empty(UserDataManager.Instance.LoginBonus);
 			Click("UIManager/DefaultFooter/BtnTop");
 			Assert.Null(Find(Modals + "ModalRubyPrize"));
+
+			// The same day's next login gives none; a start with the state's day set back gives it again.
+			Login();
+			Assert.Empty(UserDataManager.Instance.LoginBonus);
+			m_server.Dispose();
+			m_server = null;
+			var latin1 = System.Text.Encoding.Latin1;
+			string state = latin1.GetString(File.ReadAllBytes(StatePath));
+			File.WriteAllBytes(StatePath, latin1.GetBytes(state.Replace(DateTime.Now.ToString("yyyy-MM-dd"), "2000-01-01")));
+			Login();
+			Click("UIManager/DefaultFooter/BtnTop");
+			Assert.Equal("ruby +1\nticket +1\npoint +10", TextAt(Modals + "ModalRubyPrize/Message"));
 		}
 	}
 }
