@@ -48,8 +48,18 @@ namespace QuavoTo.Player
 				}
 				case "type": {
 					int at = rest.IndexOf(' ');
-					var input = Find(at < 0 ? rest : rest.Substring(0, at)).GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException("no InputField at " + rest);
-					input.text = at < 0 ? "" : rest.Substring(at + 1);
+					var go = Find(at < 0 ? rest : rest.Substring(0, at));
+					string text = at < 0 ? "" : rest.Substring(at + 1);
+					var dropdown = go.GetComponent<UnityEngine.UI.Dropdown>();
+					if (dropdown != null)
+					{
+						int option = dropdown.options.FindIndex(o => o.text == text);
+						dropdown.value = option >= 0 ? option : throw new ArgumentException("no option \"" + text + "\" at " + rest);
+						Frames(1);
+						break;
+					}
+					var input = go.GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException("no InputField or Dropdown at " + rest);
+					input.text = text;
 					input.onEndEdit.Invoke(input.text);
 					Frames(1);
 					break;
@@ -88,7 +98,19 @@ namespace QuavoTo.Player
 			}
 		}
 
-		static GameObject Find(string path) => GameObject.Find(path) ?? throw new ArgumentException("no active object " + path);
+		/// <summary>The active object at the path; a last name as NAME#N is the Nth (from 0) active child of that name.</summary>
+		static GameObject Find(string path)
+		{
+			int slash = path.LastIndexOf('/'), hash = path.LastIndexOf('#');
+			if (slash > 0 && hash > slash && int.TryParse(path.Substring(hash + 1), out int index))
+			{
+				string name = path.Substring(slash + 1, hash - slash - 1);
+				return Find(path.Substring(0, slash)).transform.Cast<Transform>()
+					.Where(t => t.name == name && t.gameObject.activeInHierarchy).ElementAtOrDefault(index)?.gameObject
+					?? throw new ArgumentException("no active object " + path);
+			}
+			return GameObject.Find(path) ?? throw new ArgumentException("no active object " + path);
+		}
 
 		/// <summary>As a pointer click does: a Button calls onClick, a Toggle flips.</summary>
 		static void Click(string path)
@@ -118,6 +140,8 @@ namespace QuavoTo.Player
 			if (toggle != null) parts.Add("toggle " + (toggle.isOn ? "on" : "off"));
 			var input = go.GetComponent<UnityEngine.UI.InputField>();
 			if (input != null) parts.Add("input \"" + input.text + "\"");
+			var dropdown = go.GetComponent<UnityEngine.UI.Dropdown>();
+			if (dropdown != null) parts.Add("dropdown \"" + (dropdown.value >= 0 && dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "") + "\"");
 			return parts.Count > 0 ? "[" + string.Join(", ", parts) + "]" : null;
 		}
 
@@ -146,10 +170,10 @@ namespace QuavoTo.Player
 
 		static string Hex(Color32 c) => string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
 
-		/// <summary>The active objects, indented by depth, with what they show.</summary>
+		/// <summary>The screen size, then the active objects, indented by depth, with what they show.</summary>
 		public static string Dump()
 		{
-			var sb = new StringBuilder();
+			var sb = new StringBuilder().AppendLine("screen " + Screen.width + "x" + Screen.height);
 			foreach (var root in EngineHost.SceneRoots())
 				Dump(root.transform, 0, sb);
 			return sb.ToString();
