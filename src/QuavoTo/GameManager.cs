@@ -29,8 +29,8 @@ namespace QuavoTo
 
 		AutoMode m_auto = AutoMode.NONE;
 		float m_waitingSince;
-		/// <summary>The manifest of the drama RequestGameStart plays; null for the editor's and a script's starts.</summary>
-		string m_servedManifest;
+		/// <summary>Whether the drama playing is one RequestGameStart serves; false for the editor's and a script's starts.</summary>
+		bool m_served;
 		/// <summary>The manifest of the last StartWithManifest, whose chapters StartChapter starts.</summary>
 		string m_manifestXml;
 		/// <summary>The nickname last sent with the drama's save.</summary>
@@ -91,7 +91,7 @@ namespace QuavoTo
 		public void StartWithScript(string script, string canvasURL, int commandId, int version)
 		{
 			Stop();
-			m_servedManifest = null;
+			m_served = false;
 			if (canvasURL != null && !CanvasManager.Load(canvasURL))
 			{
 				Debug.LogError("StartWithScript: unable to load canvas " + canvasURL);
@@ -107,7 +107,7 @@ namespace QuavoTo
 		public void StartWithManifest(string manifestXml, int episode, int chapter, int commandId, int version)
 		{
 			Stop();
-			m_servedManifest = null;
+			m_served = false;
 			QuavoToManifest manifest;
 			using (var reader = new StringReader(manifestXml))
 				manifest = (QuavoToManifest)new XmlSerializer(typeof(QuavoToManifest)).Deserialize(reader);
@@ -186,15 +186,15 @@ namespace QuavoTo
 			Debug.Log("End of chapter");
 			if (ModalReview.IsOpenPopup())
 				GameUIManager.ShowModal(ModalName.MODAL_REVIEW);
-			if (m_servedManifest != null)
+			if (m_served)
 				StartCoroutine(NextChapter());
 		}
 
 		/// <summary>Leaves the story (home button); a served drama returns to the main scene.</summary>
 		public void EndGame()
 		{
-			bool served = m_servedManifest != null;
-			m_servedManifest = null;
+			bool served = m_served;
+			m_served = false;
 			Stop();
 			SceneStateManager.ResetState();
 			SceneStateManager.ApplyState(null);
@@ -300,14 +300,14 @@ namespace QuavoTo
 			LoadedSaveData = save;
 			StartWithManifest(manifestXml, save.EpisodeId, save.ChapterId, save.CommandId, 1);
 			if (Engine != null)
-				m_servedManifest = manifestXml;
+				m_served = true;
 		}
 
 		/// <summary>After a served chapter: the episode's next one, or at the episode's end its reward (050017), the save dropped, and the main scene.</summary>
 		IEnumerator NextChapter()
 		{
 			yield return null;
-			if (m_servedManifest == null || Engine == null)
+			if (!m_served || Engine == null)
 				yield break;
 			UserSaveData save = LoadedSaveData;
 			List<ChapterManifest> chapters = Engine.Manifest.Episodes.Find(e => e.EpisodeId == save.EpisodeId).Chapters;
@@ -327,8 +327,8 @@ namespace QuavoTo
 		/// <summary>Starts a chapter of the playing episode at its first line; a served drama saves it and goes on after it.</summary>
 		public void StartChapter(int chapterId)
 		{
-			string served = m_servedManifest;
-			if (served != null)
+			bool served = m_served;
+			if (served)
 			{
 				LoadedSaveData.ChapterId = chapterId;
 				LoadedSaveData.CommandId = 1;
@@ -336,7 +336,7 @@ namespace QuavoTo
 			}
 			StartWithManifest(m_manifestXml, LoadedSaveData.EpisodeId, chapterId, 1, 1);
 			if (Engine != null)
-				m_servedManifest = served;
+				m_served = served;
 		}
 
 		/// <summary>Keeps the served drama's save: in a local file and on the server (050004, with 050015 for a new nickname).</summary>
@@ -440,7 +440,7 @@ namespace QuavoTo
 			if (thread.IsReadyToPlay)
 				thread.Run();
 			// A served drama is saved at each line it stops on.
-			if (m_servedManifest != null && thread.STATUS == CommandThread.COMMAND_STATUS.WAITING && thread.CommandId != LoadedSaveData.CommandId)
+			if (m_served && thread.STATUS == CommandThread.COMMAND_STATUS.WAITING && thread.CommandId != LoadedSaveData.CommandId)
 			{
 				LoadedSaveData.CommandId = thread.CommandId;
 				Save();
