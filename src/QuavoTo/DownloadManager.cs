@@ -228,8 +228,8 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
             Action<float> progressCB = null,
             Action cbFailed = null)
         {
-            // A cache hit calls cb at once but still falls through and starts the coroutine, so cb
-            // runs twice for cached URLs.
+            // A cache hit with a callback calls cb at once and ends there; without one the
+            // coroutine still reads the cached file.
             if (IsCached(url))
             {
                 if (cb != null)
@@ -237,6 +237,7 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
                     string cache_path = GetCachePath(url);
                     Texture2D texture = m_textures.Load(cache_path);
                     cb(texture);
+                    return;
                 }
             }
 
@@ -341,9 +342,17 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
                     CacheIfNotCached(www, url);
 
                     string cache_path = GetCachePath(url);
-                    // Loads from the cache path, so a failed cache write leaves nothing to load.
+                    // Loads from the cache path, so a failed cache write leaves nothing to load
+                    // and counts as a failure.
                     Texture2D texture = m_textures.Load(cache_path);
-                    if (cb != null)
+                    if (texture == null)
+                    {
+                        if (cbFailed != null)
+                        {
+                            cbFailed();
+                        }
+                    }
+                    else if (cb != null)
                     {
                         cb(texture);
                     }

@@ -280,14 +280,17 @@ namespace QuavoTo.Tests
 			Assert.Equal((8, 4), (got[0].width, got[0].height));
 			Assert.True(DownloadManager.IsCached(url));
 
-			// Served from the cache with the server gone: at once, then again from the cached file.
+			// Served from the cache with the server gone: at once, and only once.
 			m_server.Dispose();
 			bool failed = false;
 			DownloadManager.Instance.DownloadTexture(url, new Dictionary<string, object>(), got.Add, null, () => failed = true);
 			Assert.Equal(2, got.Count);
-			TestFiles.RunUntil(() => got.Count == 3 || failed);
+			EngineHost.RunFrames(2);
+			TestFiles.RunUntil(() => DownloadManager.Instance.DownloadQueue.Count == 0);
+			EngineHost.RunFrames(2);
 			Assert.False(failed);
-			Assert.Equal(8, got[2].width);
+			Assert.Equal(2, got.Count);
+			Assert.Equal(8, got[1].width);
 
 			// Past 300 hours the cached file no longer counts.
 			string cached = Directory.GetFiles(Path.Combine(FileIOManager.TemporaryCachePath, "cache")).Single();
