@@ -98,7 +98,7 @@ internal class DDSLoader  {
             var isBGRA8 = rBitMask == 0xff0000 && gBitMask == 0xff00 && bBitMask == 0xff;
             var isRGB565 = rBitMask == 0xf800 && gBitMask == 0x07E0 && bBitMask == 0x001F;
             var isARGB4 = aBitMask == 0xf000 && rBitMask == 0xf00 && gBitMask == 0x0f0 && bBitMask == 0x00f;
-            var isRGBA4 = aBitMask == 0x000f && rBitMask == 0xf000 && gBitMask == 0x0f0 && bBitMask == 0xf00;
+            var isRGBA4 = aBitMask == 0x000f && rBitMask == 0xf000 && gBitMask == 0xf00 && bBitMask == 0x0f0;
 
             TextureFormat format = TextureFormat.ARGB32;
             bool compressed = false;

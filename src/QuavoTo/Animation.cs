@@ -110,7 +110,7 @@ namespace QuavoTo
 			if (root == null || root.Name != "animation") return false;
 
 			// check loop
-			Looped = System.Convert.ToBoolean(root.GetAttribute("loop"));
+			Looped = root.HasAttribute("loop") && System.Convert.ToBoolean(root.GetAttribute("loop"));
 
 			// parse curves
 			m_curves = new List<KeyValuePair<string, object>>();

@@ -298,7 +298,7 @@ namespace QuavoTo {
                 // With no entries outputData is null, so null is returned while error stays unset.
                 return outputData;
             }
-            catch (IOException e) {
+            catch (Exception e) when (e is IOException || e is ZlibException) {
                 Close();
                 error = e.Message;
                 return null;
@@ -343,8 +343,9 @@ namespace QuavoTo {
                 mw.Write((byte)compressionType);
                 mw.Write((byte)dataEncryptionType);
 
-                // Ceiling division: rawSize 10 with dataSplitSize 4 gives 9 / 4 + 1 = 3 pieces.
-                uint dataPieces = dataSplitSize > 0 ? (rawSize - 1) / dataSplitSize + 1 : 1;
+                // Ceiling division: rawSize 10 with dataSplitSize 4 gives 9 / 4 + 1 = 3 pieces. Empty
+                // data is one empty piece.
+                uint dataPieces = dataSplitSize > 0 && rawSize > 0 ? (rawSize - 1) / dataSplitSize + 1 : 1;
                 mw.Write((ushort)dataPieces);
 
                 uint j = 0, poff = 0;

@@ -377,7 +377,7 @@ public class MMDLoader
                 mat.SetVector("_SpecularColor", new Vector4(specular.x, specular.y, specular.z, specPower));
 
                 if( texIdx >= 0 && texIdx < textures.Length && textures[texIdx] != null ) {
-                    textures[texIdx].wrapModeU = textures[texIdx].wrapModeW = TextureWrapMode.Repeat;
+                    textures[texIdx].wrapModeU = textures[texIdx].wrapModeV = TextureWrapMode.Repeat;
                     mat.SetTexture("_MainTex", textures[texIdx]);
                 }
 
@@ -732,8 +732,9 @@ public class MMDLoader
             }
 
             // The height is the ceiling of texels divided by width, so the texture is filled row
-            // by row and not square. For 300000 texels at width 1024 this gives 293.
-            var texHeight   = (int)((texelCount + texWidth - 1) / texWidth);
+            // by row and not square. For 300000 texels at width 1024 this gives 293. A model without
+            // vertex morphs still gets one row.
+            var texHeight   = (int)Math.Max(1, (texelCount + texWidth - 1) / texWidth);
 
             float[] data = new float[texWidth*texHeight*4];
             root.m_vmorphBuf = new Vector4[16];

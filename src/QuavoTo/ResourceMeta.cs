@@ -44,7 +44,7 @@ namespace QuavoTo
 			var value = GetValue(name);
 			// A value that is present but cannot be parsed throws rather than falling back to the
 			// default.
-			return value != null ? float.Parse(value) : defaultValue;
+			return value != null ? float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) : defaultValue;
 		}
 
 		public int GetInt(string name, int defaultValue = 0)

@@ -117,10 +117,12 @@ namespace QuavoTo
 				{
 					T res = (T)r.Target;
 					// Reloads into the existing object when the loader reuses it, then points the
-					// weak reference at the result.
+					// weak reference and a cached entry at the result.
 					ResourceLoad(name, ref res);
 					PropertyInfo p = r.GetType().GetProperty("Target");
 					p.SetValue(r, res, null);
+					if (m_resources.ContainsKey(name))
+						m_resources[name] = res;
 
 					UnloadLeastUsed();
 				}

@@ -45,6 +45,7 @@ namespace QuavoTo
 				tex = new Texture2D(2, 2, TextureFormat.ARGB32, false);
 				if (!tex.LoadImage(data, true))
 				{
+					Object.Destroy(tex);
 					tex = null;
 				}
 			}

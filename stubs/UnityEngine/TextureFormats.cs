@@ -35,6 +35,8 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
+			if (width <= 0 || height <= 0)
+				throw new UnityException("Failed to create texture because of invalid parameters.");
 			Resize(width, height);
 			format = textureFormat;
 			if (mipChain)

@@ -74,6 +74,8 @@ namespace QuavoTo.Tests
 			m_files.map["h.ktx"] = Ktx(0x1907, 1, 2, new byte[] { 1, 2, 3, 0, 4, 5, 6, 0 });
 			// TGA run-length 32 bits, 2x1 of one repeated pixel
 			m_files.map["e.tga"] = new byte[] { 0, 0, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 2, 0, 1, 0, 32, 8, 0x81, 30, 20, 10, 99 };
+			// DDS RGBA4444 with the standard masks, red in the top nibble
+			m_files.map["i.dds"] = Dds(1, 1, 0x41, null, 16, new uint[] { 0xf000, 0x0f00, 0x00f0, 0x000f }, new byte[] { 0x34, 0x12 });
 			m_files.map["f.png"] = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAADklEQVR4nGP4z8AAQv8BD/kD/YURmXYAAAAASUVORK5CYII=");
 
 			var textures = new SharedTextures();
@@ -92,6 +94,7 @@ namespace QuavoTo.Tests
 			Assert.Equal("RGBA(10, 20, 30, 99)", Px(tga, 1, 0).ToString());
 			Assert.Equal("RGBA(3, 2, 1, 128)", Px(textures.Load("g.bmp"), 0, 0).ToString());
 			Assert.Equal("RGBA(4, 5, 6, 255)", Px(textures.Load("h.ktx"), 0, 1).ToString());
+			Assert.Equal("RGBA(17, 34, 51, 68)", Px(textures.Load("i.dds"), 0, 0).ToString());
 			var png = textures.Load("f.png");
 			Assert.Equal("RGBA(0, 0, 255, 255)", Px(png, 1, 0).ToString());
 			Assert.Equal("f.png", png.name);
@@ -136,6 +139,11 @@ namespace QuavoTo.Tests
 			Assert.Same(a, textures.Load("a"));
 			Assert.Equal(4, m_files.loads);
 			Assert.Equal(64, SharedTextures.GetMemSize(a));
+
+			// A reload puts the newly loaded texture in the cache
+			m_files.map["a"] = Ktx(0x1908, 1, 1, new byte[4]);
+			textures.ReloadResource("a");
+			Assert.Equal(1, textures.Load("a").width);
 		}
 
 		[Fact]
@@ -154,6 +162,8 @@ namespace QuavoTo.Tests
 			Assert.Equal(0.75f, alpha.Get(2250), 3);
 			Assert.Null(anim.GetCurve<float>("pos"));
 			Assert.Null(new SharedAnimations().Load("missing.xml"));
+			m_files.Add("still.xml", "<animation><curve name=\"alpha\" type=\"float\"><f t=\"0\" v=\"1\"/></curve></animation>");
+			Assert.False(new SharedAnimations().Load("still.xml").Looped);
 		}
 
 		static byte[] Wav(int channels, int rate, int bits, int dataBytes) => Bytes(b =>
@@ -204,6 +214,10 @@ namespace QuavoTo.Tests
 				Assert.True(header.CheckCRC32(read));
 				Assert.False(header.CheckCRC32(new byte[] { 1 }));
 			}
+			// Empty data with a split size is one empty piece
+			var empty = new AssetPack();
+			Assert.True(empty.Open(Pack("e", new byte[0], null, AssetPack.CompressionType.RAW, 4)));
+			Assert.Empty(empty.ReadData());
 			// DEFLATE takes a single piece only
 			Assert.False(AssetPack.Write(new BinaryWriter(new MemoryStream()), "a", data, null, AssetPack.CompressionType.DEFLATE, dataSplitSize: 4));
 			Assert.Equal(0xCBF43926u, AssetPack.GetCRC32(Encoding.ASCII.GetBytes("123456789"), 0, 9));
@@ -294,7 +308,7 @@ namespace QuavoTo.Tests
 			Assert.Null(manifest.GetAsset("none"));
 		}
 
-		static byte[] Pmx() => Bytes(b =>
+		static byte[] Pmx(bool morph = true) => Bytes(b =>
 		{
 			void Str(string v) { var d = Encoding.Unicode.GetBytes(v); b.Write(d.Length); b.Write(d); }
 			void V(params float[] f) { foreach (var x in f) b.Write(x); }
@@ -313,7 +327,8 @@ namespace QuavoTo.Tests
 			Str("arm"); Str(""); V(0, 1, 0); b.Write((sbyte)0); b.Write(0); b.Write((ushort)1); b.Write((sbyte)-1);
 			Str("armIK"); Str(""); V(1, 1, 0); b.Write((sbyte)0); b.Write(0); b.Write((ushort)0x21); b.Write((sbyte)-1);
 			b.Write((sbyte)1); b.Write(4); V(0.5f); b.Write(1); b.Write((sbyte)0); b.Write((byte)1); V(-1, 0, 0, 1, 0, 0);
-			b.Write(1); Str("smile"); Str(""); b.Write((byte)1); b.Write((byte)1); b.Write(1); b.Write((byte)2); V(0, 0.5f, 0);
+			b.Write(morph ? 1 : 0);
+			if (morph) { Str("smile"); Str(""); b.Write((byte)1); b.Write((byte)1); b.Write(1); b.Write((byte)2); V(0, 0.5f, 0); }
 			b.Write(0); b.Write(0); b.Write(0);
 		});
 
@@ -341,6 +356,11 @@ namespace QuavoTo.Tests
 			Assert.Equal(new Vector4(1, 512, 1, 0), mat.GetVector("_VMorphsCount"));
 			Assert.Equal(0.8f, model.m_vmorphBuf[0].x, 3);
 			Assert.Equal(2, model.m_bonePos.Length);
+
+			// A prop without vertex morphs still gets a one-row morph texture
+			m_files.map["model/prop.pmx"] = Pmx(false);
+			var prop = MMDLoader.LoadPmx("model/prop.pmx");
+			Assert.Equal(1, prop.GetComponent<MeshRenderer>().materials[0].GetTexture("_VMorphTex").height);
 		}
 
 		[Fact]
