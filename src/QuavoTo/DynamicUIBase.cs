@@ -25,7 +25,7 @@ namespace QuavoTo
 		internal List<InputField> TextInputs = new List<InputField>();
 		internal List<Text> Labels = new List<Text>();
 
-		private bool InputEnabled = false;
+		internal bool InputEnabled = false;
 
 		public Transform Prefab;
 		public Transform PortraitCont;
@@ -96,6 +96,10 @@ namespace QuavoTo
 				
 		private void onButtonClick(Button btn)
 		{
+			if (!InputEnabled)
+			{
+				return;
+			}
 			iTween.PunchScale(btn.gameObject, new Vector3(0.2f, 0.1f, 0), 0.4f);
 			
 			// The first three characters drop the "Btn" prefix. The rest is a URL, a "Go<Screen>"
@@ -106,10 +110,7 @@ namespace QuavoTo
 			{
 				Application.OpenURL(method.Substring(UrlPrefix.Length));
 			}
-			
-			// A Url: button does not match Go either, so it also reaches Invoke with the whole
-			// "Url:..." string.
-			if (method.Left(TransitionSufix.Length) == TransitionSufix)
+			else if (method.Left(TransitionSufix.Length) == TransitionSufix)
 			{
 				var ScreenName = method.Substring(TransitionSufix.Length);
 				ScreenChange(ScreenName);
@@ -175,8 +176,8 @@ namespace QuavoTo
 			
 			Buttons.ForEach(b =>
 			{
-				// Elements are not cleared, but listeners are. Remapping the same prefab adds
-				// duplicate click handlers.
+				// Remapping the same prefab replaces the click handler rather than adding another.
+				b.onClick.RemoveAllListeners();
 				b.onClick.AddListener(() => onButtonClick(b));
 			});
 		}

@@ -133,7 +133,7 @@ namespace QuavoTo
                 onIntroMovEnds(videoPlayer);
             }
             // Go to menu
-            else if (ActualScreen && ActualScreen.transform.name == TITLE_SCREEN && Input.anyKeyDown)
+            else if (ActualScreen && ActualScreen.transform.name == TITLE_SCREEN && InputEnabled && Input.anyKeyDown)
             {
                 ScreenChange(MAIN_MENU_SCREEN);
             }
@@ -330,7 +330,7 @@ namespace QuavoTo
         /// <summary>
         /// The server reset is requested only after the player confirms the modal, and only if a
         /// save exists for the episode. On success the loading view is hidden and Play starts the
-        /// episode.
+        /// episode; without a readable save, Play starts it at once.
         /// </summary>
         void ResetEpisode(int episodeId)
         {
@@ -355,8 +355,10 @@ namespace QuavoTo
                                 if (loading != null) { loading.Hide(); }
                             }
                         );
+                        return;
                     }
                 }
+                Play();
             };
             System.Action cancel = () => { };
             UIManager.ShowMessageModal(txt, ok, cancel);

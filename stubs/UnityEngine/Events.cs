@@ -58,6 +58,7 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> m_listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) => m_listeners.Add(call);
+		public void RemoveAllListeners() => m_listeners.Clear();
 		public void Invoke()
 		{
 			InvokeCalls();
@@ -70,6 +71,7 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => m_listeners.Add(call);
+		public void RemoveAllListeners() => m_listeners.Clear();
 		public void Invoke(T0 arg0)
 		{
 			InvokeCalls(arg0);

@@ -80,6 +80,11 @@ namespace QuavoTo.Tests
 			var end = new ApiRequest().Add("050017", new MessagePackObjectDictionary { { "drama_id", 1 }, { "episode_id", 101 }, { "save_slot", 1 } });
 			Call((ok, err) => ApiManager.Instance.Request(end, UserStoryEndResponse.Unpack, ok, err));
 			SceneManager.LoadScene(GlobalSceneManager.LOGIN_SCENE);
+			AtMenu(waitFor);
+		}
+
+		static void AtMenu(string waitFor = Menu + "MainMenu/BtnPlay")
+		{
 			TestFiles.RunUntil(() => Find(waitFor) != null);
 			// The menu takes input once it has faded in.
 			EngineHost.RunFrames(30);
@@ -129,12 +134,18 @@ namespace QuavoTo.Tests
 			Click(Menu + "MainMenu/BtnGoTitle");
 			TestFiles.RunUntil(() => Find(Menu + "Title") != null && Find(Menu + "MainMenu") == null);
 			EngineHost.RunFrames(30);
+			// A second key while the title fades out changes nothing.
+			Key(KeyCode.A);
 			Key(KeyCode.A);
 			TestFiles.RunUntil(() => Find(Menu + "MainMenu") != null && Find(Menu + "Title") == null);
+			EngineHost.RunFrames(30);
 
+			// A second screen button clicked while the first one's screen fades is ignored.
 			Click(Menu + "MainMenu/BtnGoSettings");
+			Click(Menu + "MainMenu/BtnGoTitle");
 			TestFiles.RunUntil(() => Find(Menu + "Settings") != null);
 			EngineHost.RunFrames(30);
+			Assert.Null(Find(Menu + "Title") ?? Find("Canvas/IndividualScreen/ShopHeader"));
 			Click(Menu + "Settings/TglBgm");
 			Assert.Equal(0f, bgm.volume);
 			Click(Menu + "Settings/TextSizeSetting/BtnTextBig");
@@ -150,6 +161,12 @@ namespace QuavoTo.Tests
 		{
 			StartAtMenu();
 			UserDataManager.Instance.SetCharacterName("Mia");
+			// With no save, New game starts the episode at its first line.
+			Click(Menu + "MainMenu/BtnNewGame");
+			Click("GameUIManager/Root/Modals/ModalConfirm/BtnOK");
+			TestFiles.RunUntil(() => Line == "The library door is locked.");
+			Click("GameUIManager/Root/GameUI/BtnHome");
+			AtMenu();
 			// An unreadable local save counts as none: the episode starts at its first line.
 			SingletonMonoBehaviour<FileIOManager>.Instance.Write(Path.Combine(Application.persistentDataPath, "saves", "1", "101", "1.json"), new byte[] { 1 });
 			Click(Menu + "MainMenu/BtnPlay");
@@ -158,13 +175,13 @@ namespace QuavoTo.Tests
 			TestFiles.RunUntil(() => Line == "Welcome to Moonlit Academy, Mia.");
 			TestFiles.RunUntil(() => m_server.m_storySaves.TryGetValue("1/101/1", out var s) && s["command_id"].AsString() == "4");
 			Click("GameUIManager/Root/GameUI/BtnHome");
-			TestFiles.RunUntil(() => Find(Menu + "MainMenu/BtnContinueGame") != null);
+			AtMenu();
 			Assert.Null(GameManager.Instance.Engine);
 
 			Click(Menu + "MainMenu/BtnContinueGame");
 			TestFiles.RunUntil(() => Line == "Welcome to Moonlit Academy, Mia.");
 			Click("GameUIManager/Root/GameUI/BtnHome");
-			TestFiles.RunUntil(() => Find(Menu + "MainMenu/BtnNewGame") != null);
+			AtMenu();
 
 			Click(Menu + "MainMenu/BtnNewGame");
 			Assert.Equal(MasterDataManager.Instance.I18N("EPISODE_DATA_RESET"), Find("GameUIManager/Root/Modals/ModalConfirm/Message").GetComponent<Text>().text);
@@ -213,7 +230,7 @@ namespace QuavoTo.Tests
 			Find(Menu + "Settings/InpNickName").GetComponent<InputField>().text = "Kai";
 			Click(Menu + "Settings/BtnSavePlayerName");
 			Click(Menu + "Settings/BtnBack");
-			TestFiles.RunUntil(() => Find(Menu + "MainMenu/BtnPlay") != null);
+			AtMenu();
 			Click(Menu + "MainMenu/BtnPlay");
 			TestFiles.RunUntil(() => Line == "The library door is locked.");
 			Key(KeyCode.Return);

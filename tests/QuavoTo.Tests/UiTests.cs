@@ -229,6 +229,25 @@ namespace QuavoTo.Tests
 			Assert.False(Shown(Ui + "Modals/ModalConfirm"));
 		}
 
+		class Menu : DynamicUIBase
+		{
+			public int rubies;
+			void AddRuby() { rubies++; }
+		}
+
+		[Fact]
+		public void MenuButtonsAnswerOnceAfterTheirViewIsRemappedAgain()
+		{
+			var menu = new GameObject("Menu").AddComponent<Menu>();
+			menu.Prefab = PrefabManager.LoadPrefab("Prefabs/IndividualMainMenu", menu.transform).transform;
+			menu.Remap();
+			menu.Remap();
+			menu.ScreenChange("MainMenu");
+			EngineHost.RunFrames(30);
+			Click("Menu/IndividualMainMenu/Landscape/MainMenu/BtnAddRuby");
+			Assert.Equal(1, menu.rubies);
+		}
+
 		class Row : GNUIComponent
 		{
 			public List<string> log = new List<string>();
