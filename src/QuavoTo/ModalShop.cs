@@ -62,12 +62,18 @@ namespace QuavoTo
             // it fills.
             Remap();
             ClearObjects();
-            Refresh();
+            if (UserDataManager.Instance.UserStatus != null)
+            {
+                Refresh();
+            }
 
+            // Init runs again when the open shop is shown again, so the listeners are replaced,
+            // not added to.
             //ページ切り替え時使用
-            NavBar.GetToggles().ForEach(T => T.onValueChanged.AddListener((a) => OnTabChange(T)));
+            NavBar.GetToggles().ForEach(T => { T.onValueChanged.RemoveAllListeners(); T.onValueChanged.AddListener((a) => OnTabChange(T)); });
 
             //×ボタン
+            BtnClose.onClick.RemoveAllListeners();
             BtnClose.onClick.AddListener(() =>
             {
                 GlobalSceneManager.overrideBackHidingModals = GlobalSceneManager.HidingModalsOverride.DISABLED;
@@ -75,6 +81,7 @@ namespace QuavoTo
             });
 
             //Tapjoyボタン　押下処理
+            BtnTapjoy.onClick.RemoveAllListeners();
             BtnTapjoy.onClick.AddListener(() =>
             {
                 GNUIBase loading = GlobalSceneManager.ShowLoading(true);
@@ -156,6 +163,9 @@ namespace QuavoTo
             //商品情報一括リクエスト
             RequestShopProduct(() =>
             {
+                // Init emptied Content: the tab already selected, which fires no change below,
+                // lists its items again.
+                NavBar.GetToggles().Where(t => t.isOn).ForEach(OnTabChange);
                 //開くタブの指定があれば上書き
                 if (Data != null && Data.ContainsKey("tab"))
                 {

@@ -77,6 +77,21 @@ namespace QuavoTo.Tests
 		}
 
 		[Fact]
+		public void ShopShownAgainWhileOpenListsItsTabAndAnswersEachClickOnce()
+		{
+			OpenShop("ruby");
+			// The main menu's button under it opens it again, on the tab it shows.
+			OpenShop("ruby");
+			Assert.Equal(new[] { "10 Rubies", "60 Rubies" }, Rows());
+			int shown = 0;
+			Application.LogCallback log = (m, st, type) => shown += m.StartsWith("ads: offer wall") ? 1 : 0;
+			Application.logMessageReceived += log;
+			Click(Shop + "BtnTapjoy");
+			Application.logMessageReceived -= log;
+			Assert.Equal(1, shown);
+		}
+
+		[Fact]
 		public void UnpaidPurchaseGrantsNothingAndTellsTheUser()
 		{
 			bool activity = false;
