@@ -168,9 +168,10 @@ namespace QuavoTo
 				return;
 			}
 
-			// With fewer than two items there is no snap tween, and posX is not reset here.
+			// With fewer than two items there is no snap tween: the layout is put back at once.
 			if (m_itemList.Count < 2)
 			{
+				UpdatePosition();
 				return;
 			}
 
@@ -280,7 +281,7 @@ namespace QuavoTo
 
 		/// <summary>
 		/// Rebuilds the items and dots from scratch. m_dotList[i] always matches m_itemList[i],
-		/// which UpdatePosition relies on. index is not reset here.
+		/// which UpdatePosition relies on. index is kept unless it is past the new items.
 		/// </summary>
 		public void LoadBanners(DramaGroupData dramaGroup)
 		{
@@ -327,6 +328,7 @@ namespace QuavoTo
 				order++;
 			}
 
+			index = index < m_itemList.Count ? index : 0;
 			UpdatePosition();
 		}
 

@@ -176,6 +176,13 @@ namespace QuavoTo.Tests
 			Assert.Equal("Prologue", TextAt(Screens + "EpisodeScreen/Title"));
 			Click(Screens + "EpisodeScreen/Header/BtnBack");
 			Assert.Equal("ProductScreen", Shown());
+			// A lone banner stays centred after a drag.
+			Click(Screens + "ProductScreen/Header/BtnBack");
+			TestFiles.RunUntil(() => Find(Screens + "TopScreen/Slider/Wrap").transform.childCount == 5);
+			Slider.LoadBanners(new DramaGroupData { Name = "one", BannerList = { six.BannerList[0] } });
+			Tap(960, 600, 1060);
+			EngineHost.RunFrames(30);
+			Assert.Equal(0f, Find(Screens + "TopScreen/Slider/Wrap").transform.localPosition.x);
 		}
 
 		[Fact]
