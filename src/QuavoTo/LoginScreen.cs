@@ -103,8 +103,8 @@ namespace QuavoTo
 				m_languageWindow = GNUIManager.LoadUIBase(WindowName.LOGIN_LANGUAGE_PAGE,m_WindowWrapObj);
 			}
 
-		  // A new listener is added on every call and the window is cached, so repeated opens
-		  // stack callbacks. Each one will run onClose when the window hides.
+		  // The window is cached, so the listener of an earlier call is replaced by this call's.
+		  m_languageWindow.GetComponent<LanguagePageWindow>().onHide.RemoveAllListeners();
 		  m_languageWindow.GetComponent<LanguagePageWindow>().onHide.AddListener(()=>{
 					if(onClose != null)
 					{

@@ -21,9 +21,10 @@ namespace QuavoTo
         public override void Init()
         {
             base.Init();
-            // The message is blanked in Init so no text from an earlier opening shows before the
-            // new Data is applied a frame later.
+            // The message and callback are cleared in Init so nothing from an earlier opening
+            // shows or runs before the new Data is applied a frame later.
             m_Message.text = string.Empty;
+            cbOk = null;
         }
 
         public override void ExecuteAfterOneFrame()
