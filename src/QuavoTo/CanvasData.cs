@@ -1034,7 +1034,9 @@ namespace QuavoTo
 
 					foreach (var n in m_nodes)
 					{
-						XmlWriteNode(n, x, null);
+						// The included files' nodes are written here too, so their include elements are left out.
+						if (n.type != "include")
+							XmlWriteNode(n, x, null);
 					}
 
 					x.WriteEndDocument();

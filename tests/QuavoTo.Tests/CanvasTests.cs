@@ -107,6 +107,13 @@ namespace QuavoTo.Tests
 			Assert.Equal(new[] { "layer<bg>", "layer<chara>", "layer<front>" },
 				GameObject.Find("CanvasManager").transform.Cast<Transform>().Select(t => t.name));
 
+			// saved with ToXml, the canvas holds the included nodes itself and loads again
+			m_files.Add("saved.xml", data.ToXml());
+			var saved = new CanvasData();
+			Assert.True(saved.Load("saved.xml"));
+			Assert.Equal(new[] { "room", "card", "hero", "doll", "fx", "box", "deep" }, saved.Nodes.Select(n => n.id).Where(id => !id.StartsWith("_ID#")));
+			Assert.Equal(new[] { "chara", "bg", "front" }, saved.Layers.Select(l => l.name));
+
 			m_files.Add("bad.xml", "<canvas w='10' h='10'><include path='missing.xml'/></canvas>");
 			Assert.False(data.Load("bad.xml"));
 			Assert.False(CanvasManager.Load("bad.xml"));
