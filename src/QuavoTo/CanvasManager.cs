@@ -1267,7 +1267,7 @@ namespace QuavoTo
 						{
 							// The finish callback is kept only for a finite play count. With count
 							// 0 the animation loops and never completes, and a negative count
-							// jumps straight to the end.
+							// jumps straight to the end and finishes at once, below.
 							if(count > 0)
 								a.m_animationFinishDelegate = OnFinish;
 							else
@@ -1281,7 +1281,11 @@ namespace QuavoTo
 							a.PlayDragonBonesAnim(animName, count, layer);
 					});
 					if(applied)
+					{
+						if(count < 0 && layer == 0 && OnFinish != null)
+							OnFinish();
 						return;
+					}
 				}
 				// If no armature has the animation, it falls back to a scripted canvas animation
 				// on this group.

@@ -283,6 +283,8 @@ namespace QuavoTo.Tests
 			CanvasManager.SetAnim("doll", "wave", 1, 0, () => finished++);
 			CanvasManager.FinishAnimations();
 			Assert.Equal(2, finished);
+			CanvasManager.SetAnim("doll", "wave", -1, 0, () => finished++);	// a negative count goes to the end
+			Assert.Equal(3, finished);
 
 			var voice = new MemoryStream();
 			var w = new BinaryWriter(voice);
