@@ -1094,7 +1094,7 @@ namespace QuavoTo
 							// The leftover time carries into the next frame's threshold, so a slow
 							// tick does not lose time. For example, times 500;500 with time
 							// reaching 620 advances the frame and keeps 120.
-							time %= times[frame];
+							time %= times[(frame + times.Length - 1) % times.Length];
 						};
 						return true;
 					}

@@ -257,6 +257,8 @@ namespace QuavoTo.Tests
 			Assert.DoesNotContain("open", Shown("fx"));
 			EngineHost.RunFrame(0.25f);
 			Assert.Contains("open", Shown("fx"));
+			EngineHost.RunFrame(0.25f);
+			Assert.Contains("open", Shown("fx"));	// the first frame's 0.5 s again
 
 			Run("camera_move", "0", "0", "1.5");
 			EngineHost.RunFrame(0.25f);
