@@ -98,7 +98,7 @@ namespace QuavoTo
 					float fadeTime = 0;
 					if (args.Count > 0 && string.IsNullOrEmpty(args[0]) == false) {
 						// Text that does not parse leaves fadeTime at 0, turning fades off.
-						float.TryParse(args[0], out fadeTime);
+						fadeTime = ParseFloat(args[0], 0f);
 					}
 					PermanentState permanent = state.Permanent<PermanentState>();
 					permanent.fadeTime = fadeTime;

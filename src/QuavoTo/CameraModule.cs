@@ -59,7 +59,7 @@ public class CameraModule: ModuleBase<CameraModule>
 						continue;
 					}
 					if (kv.Key == "time") {
-						float.TryParse(kv.Value, out time);
+						time = ParseFloat(kv.Value, 0f);
 					}
 					else if (kv.Key == "ease") {
 						ease = kv.Value;

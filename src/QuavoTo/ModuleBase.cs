@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Xml.XPath;
 using UnityEngine;
@@ -420,7 +421,7 @@ namespace QuavoTo {
 
         protected static float ParseFloat(string s, float def) {
             float v;
-            return Single.TryParse(s, out v) ? v : def;
+            return Single.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : def;
         }
 
         protected static int ParseInt(string s, int def = 0) {

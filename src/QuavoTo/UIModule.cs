@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -99,10 +100,10 @@ namespace QuavoTo {
                 // used. A value that is not a number throws here.
                 if (args.Count > 2) 
                 {
-                        quakeevent.duration = System.Convert.ToSingle(args[0]);
+                        quakeevent.duration = System.Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
                         // Any "v" in the argument means vertical.
                         quakeevent.type = args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL;
-                        quakeevent.strength = System.Convert.ToSingle(args[2]);
+                        quakeevent.strength = System.Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
                 }
                 state.Immediate<ImmediateState>().quake = quakeevent;
                 break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -313,6 +314,26 @@ namespace QuavoTo.Tests
 			ok[0].onClick.Invoke();
 			EngineHost.RunFrames(3);
 			Assert.Equal("b", Line);
+		}
+
+		[Fact]
+		public void FractionsReadAlikeOnACommaDecimalDevice()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Play("Alice.enter(casual, smile, x:100.5)\nbackground_fade_time(0.5)\ncamera_move(x:1.5, time:0.25)\nquake(0.5, vertical, 1)\n: a");
+				var state = SceneStateManager.GetAppliedState();
+				Assert.Equal(100.5f, state.Permanent<CharacterModule.PermanentState>().characters.Get("Alice").location.x);
+				Assert.Equal(1.5f, CanvasManager.CameraPos.x);	// moved in 0.25 s
+				Assert.Contains("\"fadeTime\":0.5,", SceneStateManager.GetState().ToJson());
+				Assert.Equal(0f, GameObject.Find("CameraManager/BackgroundCamera").transform.localPosition.y);	// the 0.5 s quake is over
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
