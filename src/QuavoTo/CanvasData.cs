@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -63,7 +64,7 @@ namespace QuavoTo
 				string str = null;
 				float f;
 
-				return ((m_attributes.TryGetValue(a, out str) && str != null && float.TryParse(str, out f)) ? f : def);
+				return ((m_attributes.TryGetValue(a, out str) && str != null && float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) ? f : def);
 			}
 		}
 
@@ -801,7 +802,7 @@ namespace QuavoTo
 
 						layer.name = name;
 						layer.camera = ReadXmlAttribute(n, "camera");
-						if (!float.TryParse(ReadXmlAttribute(n, "influence"), out layer.influence))
+						if (!float.TryParse(ReadXmlAttribute(n, "influence"), NumberStyles.Float, CultureInfo.InvariantCulture, out layer.influence))
 							layer.influence = 1.0f;
 
 						Layers.Add(layer);
@@ -913,7 +914,7 @@ namespace QuavoTo
 				if (!attr.TryGetValue(f.Name, out value) || string.IsNullOrEmpty(value))
 					continue;
 
-				f.SetValue(result, Convert.ChangeType(value, f.FieldType));
+				f.SetValue(result, Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
 			}
 			return result;
 		}
@@ -960,7 +961,7 @@ namespace QuavoTo
 				if ((f.Name == "x" || f.Name == "y") && (float) v == 0.0)
 					continue;
 
-				string value = v.ToString();
+				string value = Convert.ToString(v, CultureInfo.InvariantCulture);
 				if (string.IsNullOrEmpty(value))
 					continue;
 
@@ -1026,7 +1027,7 @@ namespace QuavoTo
 							if (v == null)
 								continue;
 
-							x.WriteAttributeString(f.Name, v.ToString());
+							x.WriteAttributeString(f.Name, Convert.ToString(v, CultureInfo.InvariantCulture));
 						}
 
 						x.WriteEndElement();

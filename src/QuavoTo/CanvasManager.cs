@@ -2,6 +2,7 @@ using UnityEngine;
 using DragonBones;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Transform = UnityEngine.Transform;
 using AnimationState = DragonBones.AnimationState;
@@ -1053,7 +1054,7 @@ namespace QuavoTo
 						for(int i = 0; i < times.Length; i++)
 						{
 							float t;
-							if(!float.TryParse(ts[i], out t))
+							if(!float.TryParse(ts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
 								t = 0;
 							times[i] = (int)(t * 1000);
 							// A zero or unparsable duration becomes 1 ms. This keeps "time %

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -117,6 +118,30 @@ namespace QuavoTo.Tests
 			m_files.Add("bad.xml", "<canvas w='10' h='10'><include path='missing.xml'/></canvas>");
 			Assert.False(data.Load("bad.xml"));
 			Assert.False(CanvasManager.Load("bad.xml"));
+		}
+
+		[Fact]
+		public void CanvasFractionsReadAndWriteAlikeOnACommaDecimalDevice()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var data = new CanvasData();
+				Assert.True(data.Load("canvas.xml"));
+				m_files.Add("saved.xml", data.ToXml());
+				Assert.True(data.Load("saved.xml"));
+				Assert.Equal(0.5f, data.Layers[1].influence);
+				Assert.Equal(0.5f, ((CanvasData.Scroll)data.GetNode("fx").children[1]).speedx);
+				Assert.True(CanvasManager.Load("canvas.xml"));
+				Run("canvas_add", "fx", "fx");
+				EngineHost.RunFrames(2, 0.25f);
+				Assert.Contains("shut", Shown("fx"));	// after the first frame's 0.5 s
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
