@@ -313,13 +313,21 @@ namespace QuavoTo
                 if (length <= 0) return string.Empty;
                 if (length > Length) length = Length;
                 string partial = Text.Substring(0, length);
-                // Inserting from the last tag back keeps the earlier stored positions valid.
+                // Inserting from the last tag back keeps the earlier stored positions valid. A tag
+                // opened inside this one is closed inside it too, and its tags are in already, so
+                // this closing tag goes after them.
                 for (int i = m_tags.Count - 1; i >= 0; i--)
                 {
                     if (m_tags[i].from < length)
                     {
                         if (m_tags[i].to >= 0)
-                            partial = partial.Insert(m_tags[i].to <= length ? m_tags[i].to : length, m_tags[i].close);
+                        {
+                            int to = m_tags[i].to <= length ? m_tags[i].to : length, at = to;
+                            for (int j = i + 1; j < m_tags.Count; j++)
+                                if (m_tags[j].from < to)
+                                    at += m_tags[j].open.Length + m_tags[j].close.Length;
+                            partial = partial.Insert(at, m_tags[i].close);
+                        }
 
                         partial = partial.Insert(m_tags[i].from, m_tags[i].open);
                     }

@@ -60,6 +60,11 @@ namespace QuavoTo.Tests
 			ui.ChangeSpeakerText("");
 			Assert.False(Shown(Ui + "GameTextUI/SpeakerBox"));
 
+			// Typed text keeps its tags: a tag inside another one is closed before it.
+			var rich = new GameTextUI.RichParser("<color=red>ab<b>cd</b>ef</color> g");
+			Assert.Equal("<color=red>ab<b>cd</b>ef</color> g", rich.GetText(rich.Length));
+			Assert.Equal("<color=red>ab<b>c</b></color><color=#00000000>def</color>", rich.GetText(3));
+
 			// Pausing (and the editor's hidden text box) shows the scene alone until resumed.
 			ui.Paused = true;
 			Assert.False(Shown(Ui + "GameTextUI"));
