@@ -186,6 +186,7 @@ namespace QuavoTo
                 else
                 {
                     iTween.StopByName("typeLetters");
+                    typeWriting = false;
                     context.text = text;
                 }
             }
