@@ -92,6 +92,12 @@ namespace QuavoTo
 			{
 				GameUIManager.CloseAllModals();
 			}
+			// The previous preview thread ends, as in Finish, before its replacement starts.
+			if (m_previewCommandThread != null)
+			{
+				m_previewCommandThread.Terminate();
+			}
+			m_engine.transform.DestroyChildren();
 			m_previewCommandThread = m_engine.transform.AddChildGameObjectComponent<V1.CommandThreadV1>("preview");
 			m_previewCommandThread.Init(m_engine, script, m_previewCommandIdx);
 			if (m_previewCommandThread.Commands.Count == 0)

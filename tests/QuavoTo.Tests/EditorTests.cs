@@ -362,6 +362,7 @@ namespace QuavoTo.Tests
 			preview.Jump(4);
 			EngineHost.RunFrames(2);
 			Assert.Equal("The door creaks.", GameUIManager.Instance.GameText.context.text);
+			Assert.Single(m_eim.GetComponentsInChildren<V1.CommandThreadV1>());	// one preview thread plays
 		}
 
 		static void Drag(EditorPreview preview, Vector2 from, Vector2 to)
