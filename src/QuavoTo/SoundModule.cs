@@ -76,11 +76,11 @@ namespace QuavoTo {
                 state.Permanent<PermanentState>().bgmFadeTime = args.Count > 0 ? ParseFloat(args[0], BGMFade) : BGMFade;
                 break;
             case "ambient":
-                // Needs an argument; an empty string stops playback in ApplyState.
-                state.Permanent<PermanentState>().ambient = args[0];
+                // No argument or an empty string stops playback in ApplyState.
+                state.Permanent<PermanentState>().ambient = args.Count > 0 ? args[0] : null;
                 break;
             case "bgm":
-                state.Permanent<PermanentState>().bgm = args[0];
+                state.Permanent<PermanentState>().bgm = args.Count > 0 ? args[0] : null;
                 break;
             case "se":
                 if (args.Count > 0 && !string.IsNullOrEmpty(args[0])) {
