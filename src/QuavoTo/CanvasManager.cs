@@ -2,6 +2,7 @@ using UnityEngine;
 using DragonBones;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Transform = UnityEngine.Transform;
 using AnimationState = DragonBones.AnimationState;
@@ -1053,7 +1054,7 @@ namespace QuavoTo
 						for(int i = 0; i < times.Length; i++)
 						{
 							float t;
-							if(!float.TryParse(ts[i], out t))
+							if(!float.TryParse(ts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out t))
 								t = 0;
 							times[i] = (int)(t * 1000);
 							// A zero or unparsable duration becomes 1 ms. This keeps "time %
@@ -1094,7 +1095,7 @@ namespace QuavoTo
 							// The leftover time carries into the next frame's threshold, so a slow
 							// tick does not lose time. For example, times 500;500 with time
 							// reaching 620 advances the frame and keeps 120.
-							time %= times[frame];
+							time %= times[(frame + times.Length - 1) % times.Length];
 						};
 						return true;
 					}
@@ -1267,7 +1268,7 @@ namespace QuavoTo
 						{
 							// The finish callback is kept only for a finite play count. With count
 							// 0 the animation loops and never completes, and a negative count
-							// jumps straight to the end.
+							// jumps straight to the end and finishes at once, below.
 							if(count > 0)
 								a.m_animationFinishDelegate = OnFinish;
 							else
@@ -1281,7 +1282,11 @@ namespace QuavoTo
 							a.PlayDragonBonesAnim(animName, count, layer);
 					});
 					if(applied)
+					{
+						if(count < 0 && layer == 0 && OnFinish != null)
+							OnFinish();
 						return;
+					}
 				}
 				// If no armature has the animation, it falls back to a scripted canvas animation
 				// on this group.

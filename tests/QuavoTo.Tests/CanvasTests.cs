@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -107,9 +108,40 @@ namespace QuavoTo.Tests
 			Assert.Equal(new[] { "layer<bg>", "layer<chara>", "layer<front>" },
 				GameObject.Find("CanvasManager").transform.Cast<Transform>().Select(t => t.name));
 
+			// saved with ToXml, the canvas holds the included nodes itself and loads again
+			m_files.Add("saved.xml", data.ToXml());
+			var saved = new CanvasData();
+			Assert.True(saved.Load("saved.xml"));
+			Assert.Equal(new[] { "room", "card", "hero", "doll", "fx", "box", "deep" }, saved.Nodes.Select(n => n.id).Where(id => !id.StartsWith("_ID#")));
+			Assert.Equal(new[] { "chara", "bg", "front" }, saved.Layers.Select(l => l.name));
+
 			m_files.Add("bad.xml", "<canvas w='10' h='10'><include path='missing.xml'/></canvas>");
 			Assert.False(data.Load("bad.xml"));
 			Assert.False(CanvasManager.Load("bad.xml"));
+		}
+
+		[Fact]
+		public void CanvasFractionsReadAndWriteAlikeOnACommaDecimalDevice()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var data = new CanvasData();
+				Assert.True(data.Load("canvas.xml"));
+				m_files.Add("saved.xml", data.ToXml());
+				Assert.True(data.Load("saved.xml"));
+				Assert.Equal(0.5f, data.Layers[1].influence);
+				Assert.Equal(0.5f, ((CanvasData.Scroll)data.GetNode("fx").children[1]).speedx);
+				Assert.True(CanvasManager.Load("canvas.xml"));
+				Run("canvas_add", "fx", "fx");
+				EngineHost.RunFrames(2, 0.25f);
+				Assert.Contains("shut", Shown("fx"));	// after the first frame's 0.5 s
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -250,6 +282,8 @@ namespace QuavoTo.Tests
 			Assert.DoesNotContain("open", Shown("fx"));
 			EngineHost.RunFrame(0.25f);
 			Assert.Contains("open", Shown("fx"));
+			EngineHost.RunFrame(0.25f);
+			Assert.Contains("open", Shown("fx"));	// the first frame's 0.5 s again
 
 			Run("camera_move", "0", "0", "1.5");
 			EngineHost.RunFrame(0.25f);
@@ -276,6 +310,8 @@ namespace QuavoTo.Tests
 			CanvasManager.SetAnim("doll", "wave", 1, 0, () => finished++);
 			CanvasManager.FinishAnimations();
 			Assert.Equal(2, finished);
+			CanvasManager.SetAnim("doll", "wave", -1, 0, () => finished++);	// a negative count goes to the end
+			Assert.Equal(3, finished);
 
 			var voice = new MemoryStream();
 			var w = new BinaryWriter(voice);
