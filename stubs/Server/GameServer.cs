@@ -78,7 +78,12 @@ namespace QuavoTo.Server
 				try { context = m_listener.GetContext(); }
 				catch (Exception) { return; }
 				try { Answer(context); }
-				catch (Exception e) { Send(context.Response, 400, System.Text.Encoding.UTF8.GetBytes(e.Message)); }
+				catch (Exception e)
+				{
+					// The client may have gone, or Dispose closed the listener: then there is no one to answer.
+					try { Send(context.Response, 400, System.Text.Encoding.UTF8.GetBytes(e.Message)); }
+					catch (Exception) { }
+				}
 			}
 		}
 
