@@ -68,7 +68,7 @@ internal class DDSLoader  {
             /* DDS_PIXELFORMAT */
             var dwSize = reader.ReadUInt32();
             var ddpfFlags = reader.ReadUInt32();
-            var formatFlags = reader.ReadBytes(4);
+            var fourCC = reader.ReadBytes(4);
             var rgbBitCount = reader.ReadUInt32();
             // Bytes per pixel for uncompressed layouts, e.g. 32 bits gives 4; compressed formats
             // do not use it.
@@ -106,11 +106,11 @@ internal class DDSLoader  {
                 compressed = true;
 
                 // Any other FourCC keeps the ARGB32 default while still marked compressed.
-                if (fourCCEquals(formatFlags, "DXT1"))
+                if (fourCCEquals(fourCC, "DXT1"))
                 {
                     format = TextureFormat.DXT1;
                 }
-                else if (fourCCEquals(formatFlags, "DXT5"))
+                else if (fourCCEquals(fourCC, "DXT5"))
                 {
                     format = TextureFormat.DXT5;
                 }
@@ -140,11 +140,11 @@ internal class DDSLoader  {
             //mipmapBias default value is -1, but since bias 0 also does nothing, clamp it as 0
             int kBias = mipmapBias <= 0 ? 0 : mipmapBias;
             // Bytes per 4x4 block: 8 for DXT1, 16 otherwise.
-            int etc1Size = format == TextureFormat.DXT1 ? 8 : 16;
+            int blockSize = format == TextureFormat.DXT1 ? 8 : 16;
             // Each skipped level moves the data offset past it and halves the size, never below 1.
             // Example: 256x256 DXT5 with bias 1 skips 64*64*16 = 65536 bytes and loads 128x128.
             for (int i = System.Math.Min(kBias, mipmapCount - 1); i > 0; --i) {
-                long levelSize = compressed ? (((long)width + 3) / 4) * (((long)height + 3) / 4) * etc1Size : (long)width * height * pixelSize;
+                long levelSize = compressed ? (((long)width + 3) / 4) * (((long)height + 3) / 4) * blockSize : (long)width * height * pixelSize;
                 // Stops when a level would run past the end of the data, so the offset cannot
                 // leave the buffer.
                 if (levelSize < 0 || levelSize > reader.BaseStream.Length - pixelOffset) return null;
