@@ -277,7 +277,7 @@ public class MMDLoader
                 return null;
             }
             var root = (new GameObject("mmd " + modelName)).AddComponent<MMDModel>();
-            var smr = root.gameObject.AddComponent<MeshRenderer>();
+            var meshRenderer = root.gameObject.AddComponent<MeshRenderer>();
             var mf = root.gameObject.AddComponent<MeshFilter>();
 
             // Reading mf.mesh creates a fresh mesh instance owned by this filter.
@@ -796,7 +796,7 @@ public class MMDLoader
             // including uv2 above, must happen before this call.
             mesh.UploadMeshData(true);
 
-            smr.materials = materials;
+            meshRenderer.materials = materials;
             root.m_materials = materials;
 
             int displayCount = r.ReadInt32();

@@ -191,10 +191,10 @@ namespace QuavoTo
 							n = ik.iterations;
 							break;
 						}
-						float rad = Mathf.Clamp(Vector3.Dot(cio, lio), -1, 1);
+						float cos = Mathf.Clamp(Vector3.Dot(cio, lio), -1, 1);
 						// The per-step angle is capped by fact times 4 per iteration, e.g. fact
 						// 0.1 gives at most 0.4 rad on the first pass and 0.8 on the second.
-						float angle = Mathf.Min(Mathf.Acos(rad), ik.fact * (n + 1) * 4);
+						float angle = Mathf.Min(Mathf.Acos(cos), ik.fact * (n + 1) * 4);
 						Vector3 rotaxis = Normalize(link.target.InverseTransformDirection(Vector3.Cross(cio, lio)));
 
 						Quaternion r;
