@@ -44,7 +44,7 @@ namespace QuavoTo
 					if (i == 0) return m_frames[i].Value;
 
 					// interpolate two frames
-					float p = (float)(time - m_frames[i - 1].Key) / (float)(m_frames[i].Key - m_frames[i - 1].Key);
+					float p = (float)(time - m_frames[i - 1].Key) / (m_frames[i].Key - m_frames[i - 1].Key);
 					// p is the fraction between the two frames. Frames at 200 and 600 with time
 					// 300 give p = 0.25. Two frames sharing a time never divide by zero here,
 					// because the earlier one matches first.

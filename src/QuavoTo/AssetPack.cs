@@ -452,7 +452,7 @@ namespace QuavoTo {
                     uint k;
                     for (k = 0; k < 8; k++) {
                         if ((c & 1) != 0) {
-                            c = (UInt32)(0xedb88320 ^ (c >> 1));
+                            c = 0xedb88320 ^ (c >> 1);
                         }
                         else {
                             c = c >> 1;
@@ -465,7 +465,7 @@ namespace QuavoTo {
             var crc = ~(uint)0;
 
             for (uint n = offset; n < (offset + size); n++) {
-                crc = (uint)(CRC32Table[(crc ^ data[n]) & 0xff] ^ (crc >> 8));
+                crc = CRC32Table[(crc ^ data[n]) & 0xff] ^ (crc >> 8);
             }
 
             return ~crc;
