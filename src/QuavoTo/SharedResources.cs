@@ -25,8 +25,7 @@ namespace QuavoTo
 		public SharedResources()
 		{
 			// delet weak ref
-			var weakData = m_allSharedResources;
-			foreach (var data in weakData.Where(w => !w.IsAlive).ToList())
+			foreach (var data in m_allSharedResources.Where(w => !w.IsAlive).ToList())
 			{
 				m_allSharedResources.Remove(data);
 			}
