@@ -107,9 +107,9 @@ namespace QuavoTo
 			case "background_set_var":
 				if (args.Count > 0 && string.IsNullOrEmpty(args[0]) == false) {
 					Dictionary<string, string> varValues = state.Permanent<PermanentState>().value.variants;
-					string name1 = args[0];
-					string value1 = (args.Count > 1) ? args[1] : null;
-					varValues[name1] = value1;
+					string varName = args[0];
+					string varValue = (args.Count > 1) ? args[1] : null;
+					varValues[varName] = varValue;
 				}
 				break;
 			default:

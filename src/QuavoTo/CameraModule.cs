@@ -185,15 +185,15 @@ public class CameraModule: ModuleBase<CameraModule>
 				applied.effectCamera = state.effectCamera;
 			}
 		}
-		ImmediateState state2 = state_.Immediate<ImmediateState>();
-		if (state2.move != null) {
+		ImmediateState immediate = state_.Immediate<ImmediateState>();
+		if (immediate.move != null) {
 			// カメラ移動
-			m_move = state2.move;
+			m_move = immediate.move;
 			// ApplyCommandToState only stores moves with time > 0, so this division has a nonzero
 			// divisor. Seconds are turned into a per-second progress rate.
-			m_moveSpeed = 1.0f / state2.move.time;
+			m_moveSpeed = 1.0f / immediate.move.time;
 			m_move.time = 0.0f;
-			SetCameraLocation(state2.move.from);
+			SetCameraLocation(immediate.move.from);
 		}
 	}
 	private CameraManager.EFFECT_TYPE EffectFromString(string name)

@@ -746,13 +746,13 @@ namespace QuavoTo
 								// command was parsed.
 								if (!string.IsNullOrEmpty(location.id))
 								{
-									CanvasManager.PosScale id = CanvasManager.GetObjectPosScale(location.id);
+									CanvasManager.PosScale anchor = CanvasManager.GetObjectPosScale(location.id);
 
 									location = new Location()
 									{
-										x = id.Pos.x,
-										y = id.Pos.y,
-										scale = id.Scale
+										x = anchor.Pos.x,
+										y = anchor.Pos.y,
+										scale = anchor.Scale
 									};
 								}
 

@@ -444,9 +444,9 @@ namespace QuavoTo {
 
             int unnamed = 0;
             for (int i = offset; i < args.Count; i++) {
-                int iPathChar = args[i].IndexOf(':');
-                if (iPathChar > 0) {
-                    results[args[i].Substring(0, iPathChar).TrimEnd().TrimEnd('"')] = args[i].Substring(iPathChar + 1).TrimStart().TrimStart('"');
+                int colon = args[i].IndexOf(':');
+                if (colon > 0) {
+                    results[args[i].Substring(0, colon).TrimEnd().TrimEnd('"')] = args[i].Substring(colon + 1).TrimStart().TrimStart('"');
                 } else if (unnamed < defaultNames.Length) {
                     results[defaultNames[unnamed++]] = args[i];
                 }
