@@ -270,11 +270,10 @@ namespace QuavoTo
 					{
 						return RequestResult(requestID, string.Empty, "Canvas not found");
 					}
-					// l collects asset names to return. k collects canvas node names whose own
-					// assets are expanded below. add skips empty names and duplicates, so
-					// insertion order is kept.
-					List<string> l = new List<string>();
-					List<string> k = new List<string>();
+					// The assets of the canvas nodes in nodeNames join assets below. add skips empty names
+					// and duplicates, so insertion order is kept.
+					List<string> assets = new List<string>();
+					List<string> nodeNames = new List<string>();
 					Action<string, List<string>> add = (n, list) =>
 					{
 						if (!string.IsNullOrEmpty(n))
@@ -292,8 +291,8 @@ namespace QuavoTo
 						if (cmd.GetType() == typeof(CharacterCommand))
 						{
 							var c2 = (CharacterCommand)cmd;
-							add(c2.Name, k);
-							if (c2.FuncName == "speak" && c2.Args.Count > 0) add(c2.Args[0], l);
+							add(c2.Name, nodeNames);
+							if (c2.FuncName == "speak" && c2.Args.Count > 0) add(c2.Args[0], assets);
 						}
 						else if (cmd.GetType() == typeof(FuncCommand))
 						{
@@ -301,49 +300,49 @@ namespace QuavoTo
 							switch (c2.Name)
 							{
 								case "background":
-									if (c2.Args.Count > 0) add(c2.Args[0], k);
+									if (c2.Args.Count > 0) add(c2.Args[0], nodeNames);
 									break;
 								case "background_anim":
-									if (c2.Args.Count > 1) add(c2.Args[1], l);
+									if (c2.Args.Count > 1) add(c2.Args[1], assets);
 									break;
 								case "canvas_add":
-									if (c2.Args.Count > 1) add(c2.Args[1], k);
+									if (c2.Args.Count > 1) add(c2.Args[1], nodeNames);
 									break;
 								case "ambient":
-									if (c2.Args.Count > 0) add(c2.Args[0], l);
+									if (c2.Args.Count > 0) add(c2.Args[0], assets);
 									break;
 								case "bgm":
-									if (c2.Args.Count > 0) add(c2.Args[0], l);
+									if (c2.Args.Count > 0) add(c2.Args[0], assets);
 									break;
 								case "se":
-									if (c2.Args.Count > 0) add(c2.Args[0], l);
+									if (c2.Args.Count > 0) add(c2.Args[0], assets);
 									break;
 								case "voice":
-									if (c2.Args.Count > 0) add(c2.Args[0], l);
+									if (c2.Args.Count > 0) add(c2.Args[0], assets);
 									break;
 							}
 						}
 					}
 					// process each node
-					foreach (var name in k)
+					foreach (var name in nodeNames)
 					{
 						var node = c.GetNode(name);
 						if (node == null) continue;
 						var list = node.GetAssetsList();
 						foreach (var name2 in list)
 						{
-							add(name2, l);
+							add(name2, assets);
 						}
 					}
 					foreach (var include in c.Includes)
 					{
-						add(include, l);
+						add(include, assets);
 					}
 					// The script and canvas URLs are listed too. When they are empty, add ignores
 					// them.
-					add(canvasURL, l);
-					add(scriptURL, l);
-					return RequestResult(requestID, JsonHelper.ToJson(l));
+					add(canvasURL, assets);
+					add(scriptURL, assets);
+					return RequestResult(requestID, JsonHelper.ToJson(assets));
 				}
 				case "GetCanvasTypes":
 				{
@@ -583,8 +582,7 @@ namespace QuavoTo
 				return null;
 			}
 			//しょり
-			string ret = OnMessage(messageObj);
-			return ret;
+			return OnMessage(messageObj);
 		}
 
 		public static void OnCommandExecute(int cmdIdx)
