@@ -61,7 +61,7 @@ namespace QuavoTo
             // Only one "screenFade" tween runs at a time; a new fade cancels the old one, so its
             // onFinish never fires.
             iTween.StopByName("screenFade");
-            Action oc = () =>
+            Action onComplete = () =>
             {
                 // A fade IN ends fully transparent, so the image is hidden to stop it catching
                 // clicks.
@@ -82,7 +82,7 @@ namespace QuavoTo
             iTween.ValueTo(base.gameObject, from, to, (float newAlpha) =>
             {
                 SetAlpha(newAlpha);
-            }, ftime, oc, "screenFade");
+            }, ftime, onComplete, "screenFade");
         }
 
         public IEnumerator FadeTask(FADE_TYPE ftype, float ftime = 0.5f, FADE_COLOR fcolor = FADE_COLOR.BLACK)

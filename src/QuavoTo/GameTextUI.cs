@@ -270,7 +270,7 @@ namespace QuavoTo
                     start = Text.IndexOf('>', start + 1);
                     // A '<' with no later '>' stops parsing and leaves the rest as plain text.
                     if (start < 0) break;
-                    var tagBodyIndex = start + 1 - tagStart;
+                    var tagLength = start + 1 - tagStart;
                     if (Text[tagStart + 1] == '/')
                     {
                         var tagFound = false;
@@ -280,7 +280,7 @@ namespace QuavoTo
                         {
                             if (m_tags[i].to >= 0) continue;
                             m_tags[i].to = tagStart;
-                            m_tags[i].close = Text.Substring(tagStart, tagBodyIndex);
+                            m_tags[i].close = Text.Substring(tagStart, tagLength);
                             tagFound = true;
                             break;
                         }
@@ -291,16 +291,16 @@ namespace QuavoTo
                     {
                         m_tags.Add(new Tag
                         {
-                            open = Text.Substring(tagStart, tagBodyIndex),
+                            open = Text.Substring(tagStart, tagLength),
                             from = tagStart,
                             to = -1,
                         });
                     }
 
-                    Text = Text.Remove(tagStart, tagBodyIndex);
+                    Text = Text.Remove(tagStart, tagLength);
                     // Moves the search back by the removed length so the next search starts right
                     // after the removed tag.
-                    start -= tagBodyIndex;
+                    start -= tagLength;
                 }
             }
 
