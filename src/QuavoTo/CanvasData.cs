@@ -146,7 +146,7 @@ namespace QuavoTo
 			{
 				// Used as the XML tag kind, e.g. class Image gives "image" and the base class
 				// gives "node".
-				get { return GetType().Name.ToString().ToLower(); }
+				get { return GetType().Name.ToLower(); }
 			}
 
 

@@ -94,8 +94,7 @@ public class CanvasModule: ModuleBase<CanvasModule>
 				if (v == null) {
 					break;
 				}
-				Dictionary<string, string> arr = NamedArgs(args, 1);
-				foreach (var kv in arr) {
+				foreach (var kv in NamedArgs(args, 1)) {
 					v.variants[kv.Key] = kv.Value;
 				}
 			}

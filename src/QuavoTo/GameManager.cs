@@ -97,7 +97,7 @@ namespace QuavoTo
 				Debug.LogError("StartWithScript: unable to load canvas " + canvasURL);
 				return;
 			}
-			Begin(new QuavoToManifest { Episodes = new System.Collections.Generic.List<EpisodeManifest>() }, script, commandId);
+			Begin(new QuavoToManifest { Episodes = new List<EpisodeManifest>() }, script, commandId);
 		}
 
 		/// <summary>

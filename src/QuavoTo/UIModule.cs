@@ -102,7 +102,7 @@ namespace QuavoTo {
                 {
                         quakeevent.duration = System.Convert.ToSingle(args[0], CultureInfo.InvariantCulture);
                         // Any "v" in the argument means vertical.
-                        quakeevent.type = args[1].ToString().Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL;
+                        quakeevent.type = args[1].Contains("v") ? CameraManager.QUAKE_TYPE.PORTRAIT : CameraManager.QUAKE_TYPE.HORIZONTAL;
                         quakeevent.strength = System.Convert.ToSingle(args[2], CultureInfo.InvariantCulture);
                 }
                 state.Immediate<ImmediateState>().quake = quakeevent;
