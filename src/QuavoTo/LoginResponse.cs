@@ -70,7 +70,7 @@ namespace QuavoTo
 				foreach (RecommendDramaData recommendDramaData in MasterDataManager.Instance.RecommendDramaList)
 				{
 					DramaMasterData dramaMaster = MasterDataManager.Instance.GetDramaMasterData(recommendDramaData.DramaId);
-					string url = dramaMaster.GetUrl(4);
+					string url = dramaMaster.GetUrl(ImageType.banner);
 
 					var download_optional_args = new Dictionary<string, object>();
 					DownloadManager.Instance.DownloadTexture(url, download_optional_args, null, null, null);
