@@ -19,29 +19,29 @@ namespace QuavoTo
         /// </summary>
         public static ShopProductMasterData Unpack (MessagePackObject obj){
             ShopProductMasterData shopProductMasterData = new ShopProductMasterData();
-            var Products = obj.AsList();
+            var values = obj.AsList();
             int cnt = 0;
-            shopProductMasterData.ShopProductId = Products[cnt].AsInt32();
+            shopProductMasterData.ShopProductId = values[cnt].AsInt32();
             cnt ++;
-            shopProductMasterData.AssetGroupId = Products[cnt].AsInt32();
+            shopProductMasterData.AssetGroupId = values[cnt].AsInt32();
             cnt ++;
-            shopProductMasterData.Title = Products[cnt].AsString();
+            shopProductMasterData.Title = values[cnt].AsString();
             cnt ++;
-            shopProductMasterData.Description = Products[cnt].AsString();
+            shopProductMasterData.Description = values[cnt].AsString();
             cnt ++;
-            shopProductMasterData.Sku = Products[cnt].AsString();
+            shopProductMasterData.Sku = values[cnt].AsString();
             cnt ++;
-            shopProductMasterData.Price = Products[cnt].AsString();
+            shopProductMasterData.Price = values[cnt].AsString();
             cnt ++;
             // Num, Bonus and DealFlg are read only when the list has more than six items; then all
             // three must be present, so a seven-item list throws.
-            if(Products.Count>cnt){
-                shopProductMasterData.Num = Products[cnt].AsInt32();
+            if(values.Count>cnt){
+                shopProductMasterData.Num = values[cnt].AsInt32();
                 cnt ++;
-                shopProductMasterData.Bonus = Products[cnt].AsInt32();
+                shopProductMasterData.Bonus = values[cnt].AsInt32();
                 cnt ++;
                 // DealFlg must arrive as a MessagePack boolean, not 0 or 1.
-                shopProductMasterData.DealFlg = Products[cnt].AsBoolean();
+                shopProductMasterData.DealFlg = values[cnt].AsBoolean();
                 cnt ++;
             }
             return shopProductMasterData;
