@@ -47,9 +47,9 @@ namespace QuavoTo
 						// check for null as well as empty.
 						result.resources = new List<DramaResourceMasterData>();
 
-						foreach (MessagePackObject list in value.AsList())
+						foreach (MessagePackObject resource in value.AsList())
 						{
-							result.resources.Add(DramaResourceMasterData.Unpack(list));
+							result.resources.Add(DramaResourceMasterData.Unpack(resource));
 						}
 						break;
 				}

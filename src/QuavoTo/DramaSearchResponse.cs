@@ -51,9 +51,9 @@ namespace QuavoTo
 						result.DramaList = new List<SimpleDramaMasterData>();
 
 						// ドラマのリストを追加する
-						foreach (MessagePackObject list in searchList[0].AsList())
+						foreach (MessagePackObject drama in searchList[0].AsList())
 						{
-							SimpleDramaMasterData dramaMasterData = SimpleDramaMasterData.Unpack(list);
+							SimpleDramaMasterData dramaMasterData = SimpleDramaMasterData.Unpack(drama);
 							result.DramaList.Add(dramaMasterData);
 						}
 						break;
