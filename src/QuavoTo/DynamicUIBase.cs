@@ -17,7 +17,7 @@ namespace QuavoTo
 		private const string UrlPrefix = "Url:";
 		private const string LabelPrefix = "Lbl";
 		private const string InputPrefix = "Inp";
-		private const string TransitionSufix = "Go";
+		private const string TransitionPrefix = "Go";
 
 		internal List<Transform> Elements = new List<Transform>();
 		internal List<CanvasRenderer> Screens = new List<CanvasRenderer>();
@@ -104,15 +104,15 @@ namespace QuavoTo
 			
 			// The first three characters drop the "Btn" prefix. The rest is a URL, a "Go<Screen>"
 			// transition, or a method name passed to Invoke.
-			var method = btn.transform.name.Substring(3);
+			var method = btn.transform.name.Substring(ButtonPrefix.Length);
 		
 			if (method.Left(UrlPrefix.Length) == UrlPrefix)
 			{
 				Application.OpenURL(method.Substring(UrlPrefix.Length));
 			}
-			else if (method.Left(TransitionSufix.Length) == TransitionSufix)
+			else if (method.Left(TransitionPrefix.Length) == TransitionPrefix)
 			{
-				var ScreenName = method.Substring(TransitionSufix.Length);
+				var ScreenName = method.Substring(TransitionPrefix.Length);
 				ScreenChange(ScreenName);
 			}
 			else
