@@ -26,7 +26,7 @@ public class TouchParticles : MonoBehaviour {
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(myCanvas.transform as RectTransform, Input.mousePosition, myCanvas.worldCamera, out localPoint); //out localPoint is a Vector2
                 Vector3 theTransformPoint = myCanvas.transform.TransformPoint(localPoint);
     
-                GameObject particlesObject = GameObject.Instantiate(particlesAsset) as GameObject;
+                GameObject particlesObject = GameObject.Instantiate(particlesAsset);
                 ParticleSystem p = particlesObject.GetComponent<ParticleSystem>();
                 p.gameObject.transform.position = theTransformPoint;
                 // The instance is destroyed after the constant start lifetime. A curve-based

@@ -47,7 +47,7 @@ namespace QuavoTo
 		{
 			if (!Instance)
 			{
-				var obj = GNUIManager.LoadUIBase<ShopHeader>(ENGINE_V1_COMPONENT.SHOP_HEADER, container);
+				GNUIManager.LoadUIBase<ShopHeader>(ENGINE_V1_COMPONENT.SHOP_HEADER, container);
 			}
 			else if (!Instance.gameObject.activeSelf)
 			{
