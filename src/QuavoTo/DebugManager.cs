@@ -99,7 +99,7 @@ namespace QuavoTo
                 {
                     // Matches by substring, so a listed entry "a/b.png" also matches a path of
                     // "b.png".
-                    return OverrideFiles.Any(F => F.Contains(path) || F.Contains(path));
+                    return OverrideFiles.Any(file => file.Contains(path));
                 }
                 else
                 {
