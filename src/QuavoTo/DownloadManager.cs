@@ -39,7 +39,7 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
         public void Awake()
         {
             // Extra instances remove only this component and leave the GameObject in place.
-            if (this != SingletonMonoBehaviour<DownloadManager>.Instance)
+            if (this != DownloadManager.Instance)
             {
                 Destroy(this);
             }
@@ -208,7 +208,7 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
             {
                 if (!exists)
                 {
-                    SingletonMonoBehaviour<FileIOManager>.Instance.Write(save_path, www.W3.bytes);
+                    FileIOManager.Instance.Write(save_path, www.W3.bytes);
                 }
             }
             else
@@ -463,7 +463,7 @@ public class DownloadManager : SingletonMonoBehaviour<DownloadManager>
                             file_bytes = Crypt.EncryptAES(file_bytes, Crypt.MasterKey, encryption_key, Crypt.CRYPT_TYPE.AES_256);
                         }
 
-                        if (SingletonMonoBehaviour<FileIOManager>.Instance.Write(path, file_bytes))
+                        if (FileIOManager.Instance.Write(path, file_bytes))
                         {
                             isSuccess = true;
                         }

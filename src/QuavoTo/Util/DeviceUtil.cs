@@ -9,7 +9,7 @@ namespace QuavoTo
 		/// <summary>The app's package name: the one the standalone config names, else the application's identifier.</summary>
 		public static string GetPakcageName()
 		{
-			StandaloneConfigAsset config = SingletonMonoBehaviour<GameManager>.Instance.individualConfig;
+			StandaloneConfigAsset config = GameManager.Instance.individualConfig;
 			return config != null && !string.IsNullOrEmpty(config.packageName) ? config.packageName : Application.identifier;
 		}
 
