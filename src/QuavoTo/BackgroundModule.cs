@@ -63,7 +63,7 @@ namespace QuavoTo
 			// Unknown effect names are silently ignored and leave the current camera effect on.
 			try {
 				effectType = (CameraManager.EFFECT_TYPE)System.Enum.Parse(typeof(CameraManager.EFFECT_TYPE), name.ToUpper());
-				SingletonMonoBehaviour<CameraManager>.Instance.EffectOn(CameraManager.CAMERA_TYPE.BACKGROUND, effectType);
+				CameraManager.Instance.EffectOn(CameraManager.CAMERA_TYPE.BACKGROUND, effectType);
 			}catch(System.Exception) {
 			}
 		}

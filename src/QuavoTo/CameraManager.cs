@@ -88,7 +88,7 @@ namespace QuavoTo
 		{
 			// A duplicate manager removes only this component, not its GameObject, and skips
 			// ClearCam so no second fallback camera is added.
-			if (this != SingletonMonoBehaviour<CameraManager>.Instance)
+			if (this != CameraManager.Instance)
 			{
 				Destroy(this);
 				return;

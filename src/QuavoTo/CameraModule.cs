@@ -164,7 +164,7 @@ public class CameraModule: ModuleBase<CameraModule>
 						CameraManager.CAMERA_TYPE e = (CameraManager.CAMERA_TYPE)
 						Enum.Parse(typeof(CameraManager.CAMERA_TYPE),
 							applied.effectCamera.ToUpper());
-						SingletonMonoBehaviour<CameraManager>.Instance.
+						CameraManager.Instance.
 						EffectOn(e, CameraManager.EFFECT_TYPE.NORMAL);
 					}
 					catch (Exception) {
@@ -175,7 +175,7 @@ public class CameraModule: ModuleBase<CameraModule>
 						CameraManager.CAMERA_TYPE e = (CameraManager.CAMERA_TYPE)
 						Enum.Parse(typeof(CameraManager.CAMERA_TYPE),
 							state.effectCamera.ToUpper());
-						SingletonMonoBehaviour<CameraManager>.Instance.
+						CameraManager.Instance.
 						EffectOn(e, EffectFromString(state.effect));
 					}
 					catch (Exception) {

@@ -59,7 +59,7 @@ namespace QuavoTo
 			CameraPos = Vector2.zero;
 			CameraScale = 1.0f;
 
-			SingletonMonoBehaviour<CanvasManager>.Instance.transform.DestroyChildren();
+			CanvasManager.Instance.transform.DestroyChildren();
 			if(m_textures != null)
 				m_textures.Clear();
 		}
@@ -1172,7 +1172,7 @@ namespace QuavoTo
 								continue;
 							if(r.material == null || r.sprite.texture == null)
 								continue;
-							r.material = SingletonMonoBehaviour<CanvasManager>.Instance.DisplaceMaterial;
+							r.material = CanvasManager.Instance.DisplaceMaterial;
 							var image = r.sprite.texture;
 							var wH = new Vector4(breath.weightRX / image.width, breath.weightRY / image.height, breath.weightGX / image.width, breath.weightGY / image.height);
 							var wL = new Vector4(breath.weightBX / image.width, breath.weightBY / image.height, breath.weightAX / image.width, breath.weightAY / image.height);
@@ -1220,7 +1220,7 @@ namespace QuavoTo
 						var r = t.gameObject.GetComponent<SpriteRenderer>();
 						if(r != null)
 						{
-							r.material = SingletonMonoBehaviour<CanvasManager>.Instance.ScrollMaterial;
+							r.material = CanvasManager.Instance.ScrollMaterial;
 							mat = r.material;
 						}
 					}
@@ -1873,10 +1873,10 @@ namespace QuavoTo
 			{
 				switch(effectName)
 				{
-					case EffectName.GREYSCALE:			m_material = SingletonMonoBehaviour<CanvasManager>.Instance.GrayScaleMaterial;		break;
-					case EffectName.SEPIA:				m_material = SingletonMonoBehaviour<CanvasManager>.Instance.SepiaMaterial;			break;
+					case EffectName.GREYSCALE:			m_material = CanvasManager.Instance.GrayScaleMaterial;		break;
+					case EffectName.SEPIA:				m_material = CanvasManager.Instance.SepiaMaterial;			break;
 					case EffectName.NORMAL:
-					default:							m_material = SingletonMonoBehaviour<CanvasManager>.Instance.SpriteDefaultMaterial;	break;
+					default:							m_material = CanvasManager.Instance.SpriteDefaultMaterial;	break;
 				}
 				SetMaterial(m_material);
 			}
@@ -1970,13 +1970,13 @@ namespace QuavoTo
 
 				switch(cameraName)
 				{
-					case "foreground":	camera = SingletonMonoBehaviour<CameraManager>.Instance.GetCamera(CameraManager.CAMERA_TYPE.FOREGROUND);	break;
-					case "background":	camera = SingletonMonoBehaviour<CameraManager>.Instance.GetCamera(CameraManager.CAMERA_TYPE.BACKGROUND);	break;
-					case "character":	camera = SingletonMonoBehaviour<CameraManager>.Instance.GetCamera(CameraManager.CAMERA_TYPE.CHARACTER);		break;
-					default:			camera = SingletonMonoBehaviour<CameraManager>.Instance.GetCamera(CameraManager.CAMERA_TYPE.FOREGROUND);	break;
+					case "foreground":	camera = CameraManager.Instance.GetCamera(CameraManager.CAMERA_TYPE.FOREGROUND);	break;
+					case "background":	camera = CameraManager.Instance.GetCamera(CameraManager.CAMERA_TYPE.BACKGROUND);	break;
+					case "character":	camera = CameraManager.Instance.GetCamera(CameraManager.CAMERA_TYPE.CHARACTER);		break;
+					default:			camera = CameraManager.Instance.GetCamera(CameraManager.CAMERA_TYPE.FOREGROUND);	break;
 				}
 
-				SingletonMonoBehaviour<CanvasManager>.Instance.transform.AddChild(go);
+				CanvasManager.Instance.transform.AddChild(go);
 				go.layer = (camera != null) ? camera.gameObject.layer : 1;
 				root = go.transform;
 				UpdateTransform();

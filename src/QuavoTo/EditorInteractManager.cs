@@ -164,7 +164,7 @@ namespace QuavoTo
 			// asset, finalUrl becomes empty and ParseScript falls back to url.
 			if (string.IsNullOrEmpty(asset) == false)
 			{
-				finalUrl = SingletonMonoBehaviour<GameManager>.Instance.Engine.Manifest.GetAsset(asset) != null ? asset : string.Empty;
+				finalUrl = GameManager.Instance.Engine.Manifest.GetAsset(asset) != null ? asset : string.Empty;
 			}
 			switch (msg.cmd)
 			{
@@ -184,10 +184,10 @@ namespace QuavoTo
 					// applied over a reset scene rather than merged into the current one.
 					if (msg.GetArg("force", false))
 					{
-						SceneStateManager.ApplyState(SingletonMonoBehaviour<GameManager>.Instance.Engine, state);
+						SceneStateManager.ApplyState(GameManager.Instance.Engine, state);
 					}
 					state.FromJson(json);
-					SceneStateManager.ApplyState(SingletonMonoBehaviour<GameManager>.Instance.Engine, state);
+					SceneStateManager.ApplyState(GameManager.Instance.Engine, state);
 					break;
 				}
 				case "LoadManifestBase64":
@@ -424,11 +424,11 @@ namespace QuavoTo
 							m_canvas = new CanvasData();
 							m_canvas.Load(canvasURL);
 						}
-						SingletonMonoBehaviour<GameManager>.Instance.StartWithScript(script, canvasURL, msg.GetArg("command", 0), 1);
+						GameManager.Instance.StartWithScript(script, canvasURL, msg.GetArg("command", 0), 1);
 					}
 					else if (string.IsNullOrEmpty(m_manifest) == false)
 					{
-						SingletonMonoBehaviour<GameManager>.Instance.StartWithManifest(m_manifest, msg.GetArg("episode", 1), msg.GetArg("chapter", 1), msg.GetArg("command", 0), 1);
+						GameManager.Instance.StartWithManifest(m_manifest, msg.GetArg("episode", 1), msg.GetArg("chapter", 1), msg.GetArg("command", 0), 1);
 						// The chapter's canvas is held too, for GetCanvasTypes and later starts without canvasURL.
 						m_canvas = CanvasManager.LoadedCanvas;
 					}
@@ -452,7 +452,7 @@ namespace QuavoTo
 				}
 				case "Auth":
 				{
-					SingletonMonoBehaviour<NetworkManager>.Instance.OauthRequest(() =>
+					NetworkManager.Instance.OauthRequest(() =>
 					{
 					}, () =>
 					{
@@ -601,7 +601,7 @@ namespace QuavoTo
 
 		private void StopAllEditors()
 		{
-			SingletonMonoBehaviour<GameManager>.Instance.Stop();
+			GameManager.Instance.Stop();
 		}
 
 		public static bool ShouldReload(ref string url)

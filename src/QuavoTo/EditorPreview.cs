@@ -68,10 +68,10 @@ namespace QuavoTo
 				{
 					m_engine.transform.DestroyChildren();
 				}
-				SingletonMonoBehaviour<GameUIManager>.Instance.Clear();
-				SingletonMonoBehaviour<GameUIManager>.Instance.Activate(true);
-				SingletonMonoBehaviour<GameUIManager>.Instance.LoadComponentsEditor();
-				SingletonMonoBehaviour<GameUIManager>.Instance.Paused = m_hideTextBox;
+				GameUIManager.Instance.Clear();
+				GameUIManager.Instance.Activate(true);
+				GameUIManager.Instance.LoadComponentsEditor();
+				GameUIManager.Instance.Paused = m_hideTextBox;
 				// The script is reapplied only once the game scene is ready, because SetScript
 				// returns early while m_engine is null.
 				SetScript(m_script);
@@ -88,7 +88,7 @@ namespace QuavoTo
 			{
 				return;
 			}
-			if (SingletonMonoBehaviour<GameUIManager>.IsInstantiated())
+			if (GameUIManager.IsInstantiated())
 			{
 				GameUIManager.CloseAllModals();
 			}
@@ -126,22 +126,22 @@ namespace QuavoTo
 
 		public void SetText(string speaker, string text)
 		{
-			if (SingletonMonoBehaviour<GameUIManager>.IsInstantiated() == false)
+			if (GameUIManager.IsInstantiated() == false)
 			{
 				return;
 			}
 			text = GameManager.ReplacePlayerName(text);
-			SingletonMonoBehaviour<GameUIManager>.Instance.ChangeText(text ?? string.Empty, false);
+			GameUIManager.Instance.ChangeText(text ?? string.Empty, false);
 			speaker = GameManager.ReplacePlayerName(speaker);
-			SingletonMonoBehaviour<GameUIManager>.Instance.ChangeSpeakerText(speaker);
+			GameUIManager.Instance.ChangeSpeakerText(speaker);
 		}
 
 		public void HideTextBox(bool hidden)
 		{
 			m_hideTextBox = hidden;
-			if (SingletonMonoBehaviour<GameUIManager>.IsInstantiated())
+			if (GameUIManager.IsInstantiated())
 			{
-				SingletonMonoBehaviour<GameUIManager>.Instance.Paused = hidden;
+				GameUIManager.Instance.Paused = hidden;
 			}
 		}
 
@@ -166,10 +166,10 @@ namespace QuavoTo
 				m_engine.transform.DestroyChildren();
 			}
 			AudioManager.StopAll(0f);
-			if (SingletonMonoBehaviour<GameUIManager>.IsInstantiated())
+			if (GameUIManager.IsInstantiated())
 			{
-				SingletonMonoBehaviour<GameUIManager>.Instance.Paused = false;
-				SingletonMonoBehaviour<GameUIManager>.Instance.Activate(false);
+				GameUIManager.Instance.Paused = false;
+				GameUIManager.Instance.Activate(false);
 			}
 			if (m_previewCommandThread != null)
 			{

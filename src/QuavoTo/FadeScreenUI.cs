@@ -79,7 +79,7 @@ namespace QuavoTo
             // frame.
             SetAlpha(from);
             
-            iTween.ValueTo(base.gameObject, from, to, (float newAlpha) =>
+            iTween.ValueTo(gameObject, from, to, (float newAlpha) =>
             {
                 SetAlpha(newAlpha);
             }, ftime, onComplete, "screenFade");

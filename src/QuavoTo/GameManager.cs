@@ -200,7 +200,7 @@ namespace QuavoTo
 			SceneStateManager.ApplyState(null);
 			AudioManager.StopAll(0.5f);
 			if (served)
-				SingletonMonoBehaviour<AppManager>.Instance.OpenFirstScene();
+				AppManager.Instance.OpenFirstScene();
 		}
 
 		/// <summary>
@@ -212,7 +212,7 @@ namespace QuavoTo
 		{
 			DramaResourceResponse resources = null;
 			var request = new ApiRequest().Add("020007").Add("020002", new MessagePackObjectDictionary { { "drama_id", dramaId } });
-			SingletonMonoBehaviour<ApiManager>.Instance.Request(request,
+			ApiManager.Instance.Request(request,
 				obj =>
 				{
 					ArchivedManifestResponse.Unpack(obj);
@@ -224,7 +224,7 @@ namespace QuavoTo
 
 		IEnumerator DownloadAndStart(int dramaId, int episodeId, int saveSlot, List<DramaResourceMasterData> resources)
 		{
-			DramaMasterData drama = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(dramaId);
+			DramaMasterData drama = MasterDataManager.Instance.GetDramaMasterData(dramaId);
 			ManifestData newest = drama.ManifestList.OrderByDescending(m => m.serial).FirstOrDefault();
 			if (newest == null)
 			{
@@ -239,10 +239,10 @@ namespace QuavoTo
 			bool failed = false;
 			// The newest manifest is kept under the package's name, which ExistAssets and DeleteAssets read.
 			string manifestPath = ToDramaAssetPath(drama.PackageName);
-			SingletonMonoBehaviour<DownloadManager>.Instance.DownloadAsset(newest.url, manifestPath, param, () => pending--, () => { pending--; failed = true; });
+			DownloadManager.Instance.DownloadAsset(newest.url, manifestPath, param, () => pending--, () => { pending--; failed = true; });
 			while (pending > 0)
 				yield return null;
-			string manifestXml = failed ? null : System.Text.Encoding.UTF8.GetString(SingletonMonoBehaviour<FileIOManager>.Instance.FileReadAllBytes(manifestPath));
+			string manifestXml = failed ? null : System.Text.Encoding.UTF8.GetString(FileIOManager.Instance.FileReadAllBytes(manifestPath));
 			QuavoToManifest manifest = null;
 			try
 			{
@@ -264,7 +264,7 @@ namespace QuavoTo
 			{
 				string path = ToDramaAssetPath(asset.Hash);
 				DramaResourceMasterData resource = resources.Find(r => r.Hash == asset.Hash);
-				if (SingletonMonoBehaviour<FileIOManager>.Instance.Exists(path))
+				if (FileIOManager.Instance.Exists(path))
 					continue;
 				if (resource == null)
 				{
@@ -272,7 +272,7 @@ namespace QuavoTo
 					yield break;
 				}
 				pending++;
-				SingletonMonoBehaviour<DownloadManager>.Instance.DownloadAsset(resource.Url, path, new Dictionary<string, object>(param), () => pending--, () => { pending--; failed = true; });
+				DownloadManager.Instance.DownloadAsset(resource.Url, path, new Dictionary<string, object>(param), () => pending--, () => { pending--; failed = true; });
 			}
 			while (pending > 0)
 				yield return null;
@@ -284,7 +284,7 @@ namespace QuavoTo
 			ResourcesProvider.provider = new GameResProvider();
 			UserSaveData save = LoadSaveData(dramaId, episodeId, saveSlot)
 				?? new UserSaveData { DramaId = dramaId, EpisodeId = episodeId, SaveSlot = saveSlot, ChapterId = episode.Chapters[0].ChapterId, CommandId = 1 };
-			UserStatus status = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus;
+			UserStatus status = UserDataManager.Instance.UserStatus;
 			if (status != null && !string.IsNullOrEmpty(status.NickName))
 				PlayerName = status.NickName;
 			m_sentNickName = null;
@@ -319,7 +319,7 @@ namespace QuavoTo
 			}
 			var request = new ApiRequest().Add("050017", new MessagePackObjectDictionary {
 				{ "drama_id", save.DramaId }, { "episode_id", save.EpisodeId }, { "save_slot", save.SaveSlot } });
-			SingletonMonoBehaviour<ApiManager>.Instance.Request(request, UserStoryEndResponse.Unpack, null, () => Debug.LogWarning("The episode's end was not sent"));
+			ApiManager.Instance.Request(request, UserStoryEndResponse.Unpack, null, () => Debug.LogWarning("The episode's end was not sent"));
 			DeleteSaveData(save.DramaId, save.EpisodeId, save.SaveSlot);
 			EndGame();
 		}
@@ -345,13 +345,13 @@ namespace QuavoTo
 			UserSaveData save = LoadedSaveData;
 			save.IsDirty = true;
 			string path = SavePath(save.DramaId, save.EpisodeId, save.SaveSlot);
-			SingletonMonoBehaviour<FileIOManager>.Instance.Write(path, JsonSerializer.SerializeToUtf8Bytes(save, SaveFormat));
-			UserStatus status = SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus;
+			FileIOManager.Instance.Write(path, JsonSerializer.SerializeToUtf8Bytes(save, SaveFormat));
+			UserStatus status = UserDataManager.Instance.UserStatus;
 			if (status != null && !string.IsNullOrEmpty(PlayerName) && status.NickName != PlayerName)
-				SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(PlayerName);
+				UserDataManager.Instance.SetCharacterName(PlayerName);
 			var drama = new UserDramaSaveData { DramaId = save.DramaId, NickName = PlayerName, IsDirty = !string.IsNullOrEmpty(PlayerName) && PlayerName != m_sentNickName };
 			m_sentNickName = PlayerName;
-			SingletonMonoBehaviour<ApiManager>.Instance.Request(new UserStorySaveRequest { SaveData = save, DramaSaveData = drama },
+			ApiManager.Instance.Request(new UserStorySaveRequest { SaveData = save, DramaSaveData = drama },
 				UserStorySaveResponse.Unpack, null, () => Debug.LogWarning("The story save was not sent"));
 			save.IsDirty = false;
 		}
@@ -365,7 +365,7 @@ namespace QuavoTo
 
 		public bool ExistsSaveData(int dramaId, int episodeId, int saveSlot)
 		{
-			return SingletonMonoBehaviour<FileIOManager>.Instance.Exists(SavePath(dramaId, episodeId, saveSlot));
+			return FileIOManager.Instance.Exists(SavePath(dramaId, episodeId, saveSlot));
 		}
 
 		/// <summary>The slot's local save, or null when there is none or it is unreadable.</summary>
@@ -373,7 +373,7 @@ namespace QuavoTo
 		{
 			if (!ExistsSaveData(dramaId, episodeId, saveSlot))
 				return null;
-			byte[] data = SingletonMonoBehaviour<FileIOManager>.Instance.FileReadAllBytes(SavePath(dramaId, episodeId, saveSlot));
+			byte[] data = FileIOManager.Instance.FileReadAllBytes(SavePath(dramaId, episodeId, saveSlot));
 			try
 			{
 				return data == null ? null : JsonSerializer.Deserialize<UserSaveData>(data, SaveFormat);

@@ -25,7 +25,7 @@ namespace QuavoTo
             base.Init();
             ClearObjects();
             // Opening the settings stops auto-play first.
-            SingletonMonoBehaviour<GameManager>.Instance.AutoStop();
+            GameManager.Instance.AutoStop();
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace QuavoTo
 
         void LoadItems()
         {
-            AddSettingItem(SingletonMonoBehaviour<MasterDataManager>.Instance.I18N("SETTING_NAME"), "Items/SettingItems/RenameItem", () =>
+            AddSettingItem(MasterDataManager.Instance.I18N("SETTING_NAME"), "Items/SettingItems/RenameItem", () =>
             {
                 OpenNameSetting();
             });
@@ -79,11 +79,11 @@ namespace QuavoTo
             // DEBUG
             // -------------------------------------------
             
-            if (SingletonMonoBehaviour<DebugManager>.Instance.IsDebugBuild)
+            if (DebugManager.Instance.IsDebugBuild)
             {
                 AddSettingItem("AUTO", "Items/SettingItem", () =>
                 {
-                    SingletonMonoBehaviour<GameManager>.Instance.Auto();
+                    GameManager.Instance.Auto();
                     Hide();
                 });
                 AddLine();
@@ -97,11 +97,11 @@ namespace QuavoTo
                     StartCoroutine(GameUIManager.OpenInputJumpCommand());
                 });
                 AddLine();
-                AddSettingItemToggle("SHOW DEBUG INFO", SingletonMonoBehaviour<DebugManager>.Instance.ShowDebugInfo, 
+                AddSettingItemToggle("SHOW DEBUG INFO", DebugManager.Instance.ShowDebugInfo, 
                     "Items/SettingItemToggle", (bool newVal) =>
                     {
-                        SingletonMonoBehaviour<DebugManager>.Instance.ShowDebugInfo = newVal; 
-                        SingletonMonoBehaviour<GameUIManager>.Instance.InGameDebugUI.gameObject.SetActive(newVal);
+                        DebugManager.Instance.ShowDebugInfo = newVal; 
+                        GameUIManager.Instance.InGameDebugUI.gameObject.SetActive(newVal);
                     });
 
                 AddLine();

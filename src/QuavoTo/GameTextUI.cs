@@ -88,7 +88,7 @@ namespace QuavoTo
                 this.speakerbg = images.FirstOrDefault(img => img.name == SPEAKER_BG);
             }
             
-            dialogBoxAlpha = SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.DialogBoxAlpha;
+            dialogBoxAlpha = UserDataManager.Instance.UserLocal.DialogBoxAlpha;
             context.fontSize = useBigFont ? bigFontSize : smallFontSize;
         }
 
@@ -104,7 +104,7 @@ namespace QuavoTo
 
         public void OnPause()
         {
-            SingletonMonoBehaviour<GameManager>.Instance.Pause();
+            GameManager.Instance.Pause();
         }
 
         #region Drama Functions

@@ -25,11 +25,11 @@ namespace QuavoTo
             // Set before base.Init so the object starts inactive.
             visible = false;
             base.Init();
-            SingletonMonoBehaviour<GameUIManager>.Instance.OnDramaAccelerateStops.AddListener(()=>
+            GameUIManager.Instance.OnDramaAccelerateStops.AddListener(()=>
             {
                 ToggleByAutoMode(false);
             });
-            SingletonMonoBehaviour<GameUIManager>.Instance.OnDramaAccelerate.AddListener(()=>
+            GameUIManager.Instance.OnDramaAccelerate.AddListener(()=>
             {
                 ToggleByAutoMode(true);
             });
@@ -109,7 +109,7 @@ namespace QuavoTo
 
         public void OnHome()
         {
-            SingletonMonoBehaviour<GameManager>.Instance.EndGame();
+            GameManager.Instance.EndGame();
         }
 
         public void OnStory()
@@ -120,14 +120,14 @@ namespace QuavoTo
         public void OnFastFoward(bool active)
         {
             // Fast-forward and auto-play both stop through the same AutoStop.
-            if (active) SingletonMonoBehaviour<GameManager>.Instance.Auto();
-            else SingletonMonoBehaviour<GameManager>.Instance.AutoStop();
+            if (active) GameManager.Instance.Auto();
+            else GameManager.Instance.AutoStop();
         }
 
         public void OnAutoMode(bool active)
         {
-            if (active) SingletonMonoBehaviour<GameManager>.Instance.AutoNormal();
-            else SingletonMonoBehaviour<GameManager>.Instance.AutoStop();
+            if (active) GameManager.Instance.AutoNormal();
+            else GameManager.Instance.AutoStop();
         }
         #endregion
 

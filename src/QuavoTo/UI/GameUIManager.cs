@@ -149,8 +149,8 @@ namespace QuavoTo
                 item.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     m_question.SetActive(false);
-                    SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.IsChoiced = true;
-                    SingletonMonoBehaviour<GameManager>.Instance.JumpCommand(firstCommand);
+                    UserDataManager.Instance.UserLocal.IsChoiced = true;
+                    GameManager.Instance.JumpCommand(firstCommand);
                 });
             }
             m_question.SetActive(true);
@@ -237,7 +237,7 @@ namespace QuavoTo
         {
             var data = new Dictionary<string, object>
             {
-                { "cbOk", new Action<string>(name => SingletonMonoBehaviour<GameManager>.Instance.PlayerName = name.Trim()) },
+                { "cbOk", new Action<string>(name => GameManager.Instance.PlayerName = name.Trim()) },
                 { "validateFunc", new Func<string, bool>(name => name.Trim().Length > 0) },
                 { "cancelable", cancelable },
             };
@@ -249,7 +249,7 @@ namespace QuavoTo
         {
             var data = new Dictionary<string, object>
             {
-                { "cbOk", new Action<string>(id => SingletonMonoBehaviour<GameManager>.Instance.JumpCommand(int.Parse(id))) },
+                { "cbOk", new Action<string>(id => GameManager.Instance.JumpCommand(int.Parse(id))) },
                 { "validateFunc", new Func<string, bool>(id => { int value; return int.TryParse(id, out value) && value > 0; }) },
             };
             return OpenInput(data);

@@ -15,7 +15,7 @@ namespace QuavoTo
         public override void Init()
         {
             base.Init();
-            GameManager game = SingletonMonoBehaviour<GameManager>.Instance;
+            GameManager game = GameManager.Instance;
             EpisodeManifest episode = game.Engine == null ? null : game.Engine.Manifest.Episodes.Find(e => e.EpisodeId == game.LoadedSaveData.EpisodeId);
             if (episode == null)
             {

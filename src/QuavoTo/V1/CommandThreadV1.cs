@@ -54,9 +54,9 @@ namespace QuavoTo.V1 {
 			if (IsPaused) {
 				Resume();
 			} else {
-				if (SingletonMonoBehaviour<GameUIManager>.Instance.GameText.TypeWriting) {
+				if (GameUIManager.Instance.GameText.TypeWriting) {
 					// 재생중일 때는 타자 연출을 건너 뛴다
-					SingletonMonoBehaviour<GameUIManager>.Instance.GameText.CompleteTypeAnimation();
+					GameUIManager.Instance.GameText.CompleteTypeAnimation();
 				} else if (STATUS == COMMAND_STATUS.WAITING) {
 					// 멈춰 있을 때 엔터 키를 누르면 Wait 명령의 다음부터 연출한다
 					STATUS = COMMAND_STATUS.PLAYING;
@@ -93,13 +93,13 @@ namespace QuavoTo.V1 {
 			}
 		}
 		public override void Pause() {
-			SingletonMonoBehaviour<GameUIManager>.Instance.Paused = true;
+			GameUIManager.Instance.Paused = true;
 			IsPaused = true;
 		}
 		public override void Resume() {
 			if (IsPaused) {
 				IsPaused = false;
-				SingletonMonoBehaviour<GameUIManager>.Instance.Paused = false;
+				GameUIManager.Instance.Paused = false;
 			}
 		}
 		public override void Terminate() {
@@ -120,7 +120,7 @@ namespace QuavoTo.V1 {
 			}
 			// The nickname prompt appears before the first state is applied whenever no player
 			// name is set yet.
-			if (string.IsNullOrEmpty(SingletonMonoBehaviour<GameManager>.Instance.PlayerName) == true) {
+			if (string.IsNullOrEmpty(GameManager.Instance.PlayerName) == true) {
 				yield return new WaitForSeconds(0.5f); // 타임라인 UI 활성화 대기
 				yield return GameUIManager.OpenInputNickName(false);
 			}
@@ -167,8 +167,8 @@ namespace QuavoTo.V1 {
 								yield return null;
 							}
 						} else {
-							SingletonMonoBehaviour<GameManager>.Instance.AutoStop();
-							SingletonMonoBehaviour<GameUIManager>.Instance.OpenQuestion(choiceStart);
+							GameManager.Instance.AutoStop();
+							GameUIManager.Instance.OpenQuestion(choiceStart);
 							yield return ApplyState();
 							int prevCommand = CommandId;
 							// The question UI picks the branch by changing CommandId elsewhere;
@@ -237,8 +237,8 @@ namespace QuavoTo.V1 {
 				} else if (Current.GetType() == typeof(SetExpressionCommand)) {
 					if (CommandId >= startCommand) {
 						yield return ApplyState();
-						if (SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData != null && SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.Data != null) {
-							Expressions expressions = SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.Data;
+						if (GameManager.Instance.LoadedSaveData != null && GameManager.Instance.LoadedSaveData.Data != null) {
+							Expressions expressions = GameManager.Instance.LoadedSaveData.Data;
 							SetExpressionCommand expression = (SetExpressionCommand)Current;
 							expressions.Assign(expression.Expression);
 						}
@@ -247,8 +247,8 @@ namespace QuavoTo.V1 {
 				} else if (Current.GetType() == typeof(ConditionStartCommand)) {
 					ConditionStartCommand conditionStart = (ConditionStartCommand)Current;
 					if (CommandId >= startCommand) {
-						if (SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData != null && SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.Data != null) {
-							Expressions expressions = SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.Data;
+						if (GameManager.Instance.LoadedSaveData != null && GameManager.Instance.LoadedSaveData.Data != null) {
+							Expressions expressions = GameManager.Instance.LoadedSaveData.Data;
 							bool satisfy = false;	// 만족하는 조건이 없으면
 							// 조건을 만족하는지 체크한다
 							foreach(ConditionCommand condition in conditionStart.conditions) {
@@ -325,8 +325,8 @@ namespace QuavoTo.V1 {
 						SceneStateManager.GetState().ClearImmediate();
 					}
 					// Ids of skipped lines are also added to history during fast-forward.
-					if (SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData != null && SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.HistoryTextIDs != null) {
-						SingletonMonoBehaviour<GameManager>.Instance.LoadedSaveData.HistoryTextIDs.Add(CommandId);
+					if (GameManager.Instance.LoadedSaveData != null && GameManager.Instance.LoadedSaveData.HistoryTextIDs != null) {
+						GameManager.Instance.LoadedSaveData.HistoryTextIDs.Add(CommandId);
 					}
 					CommandId += 1;
 				} else if (Current.GetType() == typeof(FuncCommand)) {
@@ -407,7 +407,7 @@ namespace QuavoTo.V1 {
 				Current = GetCommand(CommandId, m_commands);
 			}
 			STATUS = COMMAND_STATUS.END;
-			SingletonMonoBehaviour<GameManager>.Instance.EndChapter();
+			GameManager.Instance.EndChapter();
 		}
 	}
 }

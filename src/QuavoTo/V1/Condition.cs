@@ -51,7 +51,7 @@ namespace QuavoTo.V1
 		{
 			if (engine == null)
 				return;
-			SingletonMonoBehaviour<GameManager>.Instance.JumpCommand (Id + 1);
+			GameManager.Instance.JumpCommand (Id + 1);
 		}
 	}
 }
