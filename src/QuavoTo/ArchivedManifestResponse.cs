@@ -41,7 +41,7 @@ namespace QuavoTo
 						{
 							// Manifests whose drama is not in the master data are dropped without
 							// notice.
-							DramaMasterData dramaMaster = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(manifestData.drama_id);
+							DramaMasterData dramaMaster = MasterDataManager.Instance.GetDramaMasterData(manifestData.drama_id);
 							if (dramaMaster != null)
 							{
 								// This appends to the existing list, so unpacking the same reply

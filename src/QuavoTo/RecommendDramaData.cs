@@ -23,7 +23,7 @@ namespace QuavoTo {
 					DramaMasterData masterData = DramaMasterData.Unpack(value);
 					// Registering here means unpacking a recommendation also changes the central
 					// store, so the manager instance must exist before this runs.
-					SingletonMonoBehaviour<MasterDataManager>.Instance.SetDramaMasterData(masterData);
+					MasterDataManager.Instance.SetDramaMasterData(masterData);
 					drama_data.DramaId = masterData.DramaId;
 				}
 	        }

@@ -98,7 +98,7 @@ namespace QuavoTo
 					writer.Write(texts.Count);
 					texts.ForEach(t => t.Write(writer));
 					writer.Flush();
-					SingletonMonoBehaviour<FileIOManager>.Instance.Write(GetI18nCachePath(languageId), stream.ToArray());
+					FileIOManager.Instance.Write(GetI18nCachePath(languageId), stream.ToArray());
 				}
 			}
 			catch (Exception e)
@@ -113,7 +113,7 @@ namespace QuavoTo
 		/// </summary>
 		public bool LoadLocalI18n(int languageId)
 		{
-			byte[] bytes = SingletonMonoBehaviour<FileIOManager>.Instance.FileReadAllBytes(GetI18nCachePath(languageId));
+			byte[] bytes = FileIOManager.Instance.FileReadAllBytes(GetI18nCachePath(languageId));
 			if (bytes == null)
 			{
 				return false;

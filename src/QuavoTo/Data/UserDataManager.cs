@@ -48,7 +48,7 @@ namespace QuavoTo
 				UserStatus.NickName = name;
 			}
 			// The story's {PlayerName}.
-			SingletonMonoBehaviour<GameManager>.Instance.PlayerName = name;
+			GameManager.Instance.PlayerName = name;
 		}
 
 		/// <summary>050001: {identifier, language_id, nickname, ruby, ticket, point}.</summary>
