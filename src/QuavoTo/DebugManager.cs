@@ -162,7 +162,7 @@ namespace QuavoTo
                     GNUIBase loading = GlobalSceneManager.ShowLoading(true);
                     // Both the success and failure callbacks only hide the overlay. A failed grant
                     // shows nothing beyond what ApiManager shows.
-                    SingletonMonoBehaviour<ApiManager>.Instance.RequestDebugAssetGrant(UserAsset.UserAssetType.RUBY, grant_amount,
+                    ApiManager.Instance.RequestDebugAssetGrant(UserAsset.UserAssetType.RUBY, grant_amount,
                         () =>
                         {
                             if (loading != null)
@@ -183,7 +183,7 @@ namespace QuavoTo
 
             // In-game scenes use the game modal with the callback and validator passed by key.
             // Other scenes use the generic input modal.
-            if (SingletonMonoBehaviour<GameManager>.Instance.IsInGame)
+            if (GameManager.Instance.IsInGame)
             {
                 IDictionary<string, object> data = new Dictionary<string, object>{
                     { "cbOk", callback },
@@ -205,7 +205,7 @@ namespace QuavoTo
                 if (int.TryParse(value, out grant_amount))
                 {
                     GNUIBase loading = GlobalSceneManager.ShowLoading(true);
-                    SingletonMonoBehaviour<ApiManager>.Instance.RequestDebugAssetGrant(UserAsset.UserAssetType.TICKET, grant_amount,
+                    ApiManager.Instance.RequestDebugAssetGrant(UserAsset.UserAssetType.TICKET, grant_amount,
                         () =>
                         {
                             if (loading != null)
@@ -224,7 +224,7 @@ namespace QuavoTo
                 }
             });
 
-            if (SingletonMonoBehaviour<GameManager>.Instance.IsInGame)
+            if (GameManager.Instance.IsInGame)
             {
                 IDictionary<string, object> data = new Dictionary<string, object>{
                     { "cbOk", callback },
@@ -246,7 +246,7 @@ namespace QuavoTo
                 if (int.TryParse(value, out grant_amount))
                 {
                     GNUIBase loading = GlobalSceneManager.ShowLoading(true);
-                    SingletonMonoBehaviour<ApiManager>.Instance.RequestDebugAssetGrant(UserAsset.UserAssetType.POINT, grant_amount,
+                    ApiManager.Instance.RequestDebugAssetGrant(UserAsset.UserAssetType.POINT, grant_amount,
                         () =>
                         {
                             if (loading != null)
@@ -265,7 +265,7 @@ namespace QuavoTo
                 }
             });
 
-            if (SingletonMonoBehaviour<GameManager>.Instance.IsInGame)
+            if (GameManager.Instance.IsInGame)
             {
                 IDictionary<string, object> data = new Dictionary<string, object>{
                     { "cbOk", callback },
@@ -283,7 +283,7 @@ namespace QuavoTo
         {
             GNUIBase loading = GlobalSceneManager.ShowLoading(true);
 
-            SingletonMonoBehaviour<ApiManager>.Instance.RequestDebugInit(() =>
+            ApiManager.Instance.RequestDebugInit(() =>
             {
                 if (loading != null) loading.Hide();
                 // After the flags are reset, the login scene is reloaded so the client state
@@ -299,7 +299,7 @@ namespace QuavoTo
         {
             GNUIBase loading = GlobalSceneManager.ShowLoading(true);
 
-            SingletonMonoBehaviour<ApiManager>.Instance.RequestDebugAssetInit(() =>
+            ApiManager.Instance.RequestDebugAssetInit(() =>
             {
                 // Unlike InitFlag, no scene reload follows, so cached asset values stay on screen
                 // until they are refetched.

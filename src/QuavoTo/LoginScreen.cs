@@ -83,10 +83,10 @@ namespace QuavoTo
 		void LoadNextScene() {
 			// A non-empty recommended drama list sends the player to the tutorial scene instead of
 			// the first scene.
-			if (SingletonMonoBehaviour<MasterDataManager>.Instance.RecommendDramaList.Count > 0) {
+			if (MasterDataManager.Instance.RecommendDramaList.Count > 0) {
 				GlobalSceneManager.LoadTutorialScene();
 			} else {
-				SingletonMonoBehaviour<AppManager>.Instance.OpenFirstScene();
+				AppManager.Instance.OpenFirstScene();
 			}
 
 		}
@@ -178,10 +178,10 @@ namespace QuavoTo
 			// Requests login when there is no user status yet or a language is already set. A
 			// status with language 0 goes to language selection first.
 			if (
-				SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus == null
+				UserDataManager.Instance.UserStatus == null
 				|| (
-					SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus != null
-					&& SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId > 0
+					UserDataManager.Instance.UserStatus != null
+					&& UserDataManager.Instance.UserStatus.LanguageId > 0
 					)
 				)
 			{
@@ -190,7 +190,7 @@ namespace QuavoTo
 					{
 						// Logging in may return a user who still has no language; re-entering this
 						// method then takes the language selection branch.
-						if (SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId == 0)
+						if (UserDataManager.Instance.UserStatus.LanguageId == 0)
 						{
 							GeniusLogin(OnFinish);
 						}
@@ -217,9 +217,9 @@ namespace QuavoTo
 					{
 						var idx = 0;
 						/// patch logic to only use one language
-						if (SingletonMonoBehaviour<MasterDataManager>.Instance.LanguageList.Count == 1)
+						if (MasterDataManager.Instance.LanguageList.Count == 1)
 						{
-							var lang = SingletonMonoBehaviour<MasterDataManager>.Instance.LanguageList[idx].LanguageId;
+							var lang = MasterDataManager.Instance.LanguageList[idx].LanguageId;
 							RequestLanguageSelect(lang, OnFinish);
 						}
 						else if (instance)
@@ -269,7 +269,7 @@ namespace QuavoTo
 		{
 			// Uses the locally stored texts when they load. Otherwise it fetches them from the
 			// server and retries until that succeeds.
-			if (SingletonMonoBehaviour<MasterDataManager>.Instance.LoadLocalI18n(SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId))
+			if (MasterDataManager.Instance.LoadLocalI18n(UserDataManager.Instance.UserStatus.LanguageId))
 			{
 
 				if (OnFinish != null)
@@ -279,7 +279,7 @@ namespace QuavoTo
 
 			}else{
 				ApiManager.Instance.RequestI18nMaster(
-					SingletonMonoBehaviour<UserDataManager>.Instance.UserStatus.LanguageId,
+					UserDataManager.Instance.UserStatus.LanguageId,
 				() =>
 				{
 					if (OnFinish != null)
@@ -323,7 +323,7 @@ namespace QuavoTo
 			// Always logs in through the GGPS login type; NONE is overwritten straight away.
 			loginVal = LoginManager.LoginType.GGPS;
 
-			SingletonMonoBehaviour<LoginManager>.Instance.Login(
+			LoginManager.Instance.Login(
 				loginVal,
 				() =>
 				{

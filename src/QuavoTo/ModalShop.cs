@@ -113,14 +113,14 @@ namespace QuavoTo
         {
             // The children are looked up by name, and these results replace whatever was assigned
             // in the inspector.
-            Content = base.transform.Child(CONTENT, logOnNull: true);
-            DealWrap = base.transform.Child(DEAL_WRAP, logOnNull: true);
-            NavBar = base.transform.Child<ToggleGroup>(NAV_TAB, logOnNull: true);
-            CoinsCounter = base.transform.Child<Text>(COINS_COUNTER, logOnNull: true);
-            TicketsCounter = base.transform.Child<Text>(TICKETS_COUNTER, logOnNull: true);
-            RubiesCounter = base.transform.Child<Text>(RUBIES_COUNTER, logOnNull: true);
-            BtnClose = base.transform.Child<Button>(BTN_CLOSE, logOnNull: true);
-            BtnTapjoy = base.transform.Child<Button>(BTN_TAPJOY, logOnNull: true);
+            Content = transform.Child(CONTENT, logOnNull: true);
+            DealWrap = transform.Child(DEAL_WRAP, logOnNull: true);
+            NavBar = transform.Child<ToggleGroup>(NAV_TAB, logOnNull: true);
+            CoinsCounter = transform.Child<Text>(COINS_COUNTER, logOnNull: true);
+            TicketsCounter = transform.Child<Text>(TICKETS_COUNTER, logOnNull: true);
+            RubiesCounter = transform.Child<Text>(RUBIES_COUNTER, logOnNull: true);
+            BtnClose = transform.Child<Button>(BTN_CLOSE, logOnNull: true);
+            BtnTapjoy = transform.Child<Button>(BTN_TAPJOY, logOnNull: true);
 
         }
 

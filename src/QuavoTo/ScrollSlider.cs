@@ -88,7 +88,7 @@ namespace QuavoTo
 			// already cleared it by then.
 			if(!isDrag)
 			{
-				var uiCamera = SingletonMonoBehaviour<RuntimeEngine.UIManager>.Instance.UICamera;
+				var uiCamera = RuntimeEngine.UIManager.Instance.UICamera;
 				if (uiCamera == null)
 				{
 					return;
@@ -302,11 +302,11 @@ namespace QuavoTo
 				var objData = new Dictionary<string, object>();
 				if (episodeId > 0)
 				{
-					objData["EpisodeMasterData"] = SingletonMonoBehaviour<MasterDataManager>.Instance.GetEpisodeMasterData(episodeId);
+					objData["EpisodeMasterData"] = MasterDataManager.Instance.GetEpisodeMasterData(episodeId);
 				}
 				else
 				{
-					objData["DramaMasterData"] = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(dramaId);
+					objData["DramaMasterData"] = MasterDataManager.Instance.GetDramaMasterData(dramaId);
 				}
 
 				objData["UserClickBehavior"] = new UserClickBehavior

@@ -45,7 +45,7 @@ namespace QuavoTo
 				if(!string.IsNullOrEmpty(InputText.text) && !IsRequesting)
 				{
 					IsRequesting = true;
-					SingletonMonoBehaviour<ApiManager>.Instance.RequestDramaSearch(InputText.text, ()=>
+					ApiManager.Instance.RequestDramaSearch(InputText.text, ()=>
 					{
 						IsRequesting = false;
 						var screen = (SearchScreen)UIManager.FindScreen("Prefabs/Screens/SearchScreen");

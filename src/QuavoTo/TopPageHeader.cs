@@ -35,7 +35,7 @@ namespace QuavoTo
 
 			// In the dev environment the header image is tinted, so the build is easy to tell
 			// apart.
-			if (SingletonMonoBehaviour<UserDataManager>.Instance.UseDev)
+			if (UserDataManager.Instance.UseDev)
 			{
 				var ObjImage = transform.Find ("Image").gameObject;
 				if (ObjImage != null) {

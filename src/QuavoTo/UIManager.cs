@@ -22,7 +22,7 @@ namespace QuavoTo
 		{
 			var data = new Dictionary<string, object>
 			{
-				{ "cbOk", new Action<string>(name => SingletonMonoBehaviour<UserDataManager>.Instance.SetCharacterName(name.Trim())) },
+				{ "cbOk", new Action<string>(name => UserDataManager.Instance.SetCharacterName(name.Trim())) },
 				{ "validateFunc", new Func<string, bool>(name => name.Trim().Length > 0) },
 				{ "cancelable", cancelable },
 			};

@@ -38,9 +38,9 @@ namespace QuavoTo
         /// </summary>
         public static void LoadTutorialScene()
         {
-            RecommendDramaData recommend = SingletonMonoBehaviour<MasterDataManager>.Instance.RecommendDramaList[0];
-            DramaMasterData drama = SingletonMonoBehaviour<MasterDataManager>.Instance.GetDramaMasterData(recommend.DramaId);
-            SingletonMonoBehaviour<GameManager>.Instance.RequestGameStart(drama.DramaId, drama.PrologueEpisodeId, 1);
+            RecommendDramaData recommend = MasterDataManager.Instance.RecommendDramaList[0];
+            DramaMasterData drama = MasterDataManager.Instance.GetDramaMasterData(recommend.DramaId);
+            GameManager.Instance.RequestGameStart(drama.DramaId, drama.PrologueEpisodeId, 1);
         }
 
         public static void ReloadLoginScene()
