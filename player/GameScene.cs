@@ -41,7 +41,7 @@ namespace QuavoTo.Player
 			string folder = Path.GetDirectoryName(s_canvas ?? s_script);
 			EditorResProvider.m_urlPrefix = folder + Path.DirectorySeparatorChar;
 			ResourcesProvider.provider = new EditorResProvider();
-			SingletonMonoBehaviour<GameManager>.Instance.StartWithScript(File.ReadAllText(s_script),
+			GameManager.Instance.StartWithScript(File.ReadAllText(s_script),
 				s_canvas == null ? null : Path.GetFileName(s_canvas), 1, 1);
 			return true;
 		}

@@ -168,7 +168,7 @@ namespace QuavoTo.Tests
 			Click("GameUIManager/Root/GameUI/BtnHome");
 			AtMenu();
 			// An unreadable local save counts as none: the episode starts at its first line.
-			SingletonMonoBehaviour<FileIOManager>.Instance.Write(Path.Combine(Application.persistentDataPath, "saves", "1", "101", "1.json"), new byte[] { 1 });
+			FileIOManager.Instance.Write(Path.Combine(Application.persistentDataPath, "saves", "1", "101", "1.json"), new byte[] { 1 });
 			Click(Menu + "MainMenu/BtnPlay");
 			TestFiles.RunUntil(() => Line == "The library door is locked.");
 			Key(KeyCode.Return);

@@ -347,7 +347,7 @@ namespace QuavoTo.Tests
 			{
 				http.Release.Reset();
 				string local = Path.Combine(EngineHost.DataRoot, "local.bin");
-				SingletonMonoBehaviour<FileIOManager>.Instance.Write(local, new byte[] { 1 });
+				FileIOManager.Instance.Write(local, new byte[] { 1 });
 				var logged = new List<LogType>();
 				Application.LogCallback log = (m, st, type) => logged.Add(type);
 				Application.logMessageReceived += log;

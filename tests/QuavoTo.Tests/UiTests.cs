@@ -55,7 +55,7 @@ namespace QuavoTo.Tests
 			Assert.Equal(60f, box.sizeDelta.y);
 			Assert.True(Shown(Ui + "GameUI"));
 			// The box alpha comes from the user's setting.
-			Assert.Equal(SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.DialogBoxAlpha, Find(Ui + "GameTextUI/textbg").GetComponent<Image>().color.a);
+			Assert.Equal(UserDataManager.Instance.UserLocal.DialogBoxAlpha, Find(Ui + "GameTextUI/textbg").GetComponent<Image>().color.a);
 
 			ui.ChangeSpeakerText("");
 			Assert.False(Shown(Ui + "GameTextUI/SpeakerBox"));
@@ -94,7 +94,7 @@ namespace QuavoTo.Tests
 			EngineHost.RunFrames(3);
 			Assert.False(Shown(Ui + "GameQuestionUI"));
 			Assert.Equal(5, game.Engine.Thread.CommandId);
-			Assert.True(SingletonMonoBehaviour<UserDataManager>.Instance.UserLocal.IsChoiced);
+			Assert.True(UserDataManager.Instance.UserLocal.IsChoiced);
 		}
 
 		[Fact]
